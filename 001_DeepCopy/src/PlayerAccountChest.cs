@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using PlayerAccountData;
 using System;
 using System.Collections.Generic;
 

@@ -1,5 +1,4 @@
 using System;
-using PlayerAccountData;
 using Newtonsoft.Json;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using PlayerAccountData;
 
 [PlayerAccountData(true)]
 public class PlayerAccountHero

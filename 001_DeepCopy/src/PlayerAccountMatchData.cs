@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using System.Linq;
 using UnityEngine;
-using PlayerAccountData;
 
 [Serializable]
 [PlayerAccountData(true, true)]

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using System;
 using System.Linq;
-using PlayerAccountData;
 
 [PlayerAccountData(true, false)]
 public class PlayerAccountChestDrop

@@ -1,6 +1,5 @@
 using System;
 using Newtonsoft.Json;
-using PlayerAccountData;
 
 [Serializable]
 [PlayerAccountData(true, false)]

@@ -1,4 +1,3 @@
-using PlayerAccountData;
 using System;
 using System.Collections.Generic;
 

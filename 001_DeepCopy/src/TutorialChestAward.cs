@@ -1,4 +1,3 @@
-using PlayerAccountData;
 
 /// <summary>
 /// A plain pair of a chest id and a coin amount, marked as not persisted.

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using PlayerAccountData;
 using Newtonsoft.Json;
 
 [PlayerAccountData(false)]

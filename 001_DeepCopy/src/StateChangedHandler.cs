@@ -1,0 +1,4 @@
+/// <summary>
+/// Raised by StateEvents when a state is entered or left; handlers take no arguments.
+/// </summary>
+public delegate void StateChangedHandler();
