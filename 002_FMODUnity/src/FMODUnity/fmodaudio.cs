@@ -8,7 +8,6 @@ namespace FMODUnity
 	using System.Collections.Generic;
 	using UnityEngine;
 	using UnityEngine.SceneManagement;
-	using UnityEngine.Rendering;
 	using FMOD;
 	using FMOD.Studio;
 
