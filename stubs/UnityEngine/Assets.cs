@@ -45,9 +45,9 @@ namespace UnityEngine
 	/// </summary>
 	public class Camera : Behaviour
 	{
-		public float fieldOfView = 60f;
+		const float FieldOfView = 60f;
 
-		float TanHalfFov { get { return Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad); } }
+		float TanHalfFov { get { return Mathf.Tan(FieldOfView * 0.5f * Mathf.Deg2Rad); } }
 		float Aspect { get { return (float)Screen.width / Screen.height; } }
 
 		public Ray ViewportPointToRay(Vector3 viewport)

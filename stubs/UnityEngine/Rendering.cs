@@ -51,12 +51,12 @@ namespace UnityEngine
 			set { sharedMaterial = value; }
 		}
 
-		/// <summary>World bounds of the mesh in this object's MeshFilter (or the skinned mesh).</summary>
+		/// <summary>World bounds of the mesh in this object's MeshFilter.</summary>
 		public Bounds bounds
 		{
 			get
 			{
-				Mesh mesh = (this as SkinnedMeshRenderer)?.sharedMesh ?? GetComponent<MeshFilter>()?.sharedMesh;
+				Mesh mesh = GetComponent<MeshFilter>()?.sharedMesh;
 				Matrix4x4 m = transform.localToWorldMatrix;
 				if (mesh == null || mesh.vertices.Length == 0) return new Bounds(transform.position, Vector3.zero);
 				var b = new Bounds(m.MultiplyPoint3x4(mesh.vertices[0]), Vector3.zero);
