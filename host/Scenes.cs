@@ -7,7 +7,7 @@ public static class Scenes
 	public static void Register()
 	{
 		EnginePlayer.RegisterScene("Boot", () => Add<BootManager>("BootManager"));
-		EnginePlayer.RegisterScene("ServerBoot", () => { });
+		EnginePlayer.RegisterScene("ServerBoot", () => Add<BootManagerServer>("BootManagerServer"));
 		EnginePlayer.RegisterScene("ClientBoot", () => { });
 		EnginePlayer.RegisterScene("Empty", () => { });
 		EnginePlayer.RegisterScene("Transition", () => { });

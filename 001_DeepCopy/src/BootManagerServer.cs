@@ -1,5 +1,4 @@
 using UnityEngine;
-using KTUnityCommon;
 using IxneLixInternal;
 
 public class BootManagerServer : MonoBehaviour
