@@ -2,6 +2,7 @@ using IxneLixInternal;
 using UnityEngine;
 using Xunit;
 
+[Collection("Engine")]
 public class ServerBootTests
 {
 	[Fact]
