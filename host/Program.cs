@@ -2,10 +2,13 @@
 // screen and keys from standard input, and runs the frame loop from the Boot scene. The game's
 // own options (-server, -masterAddr=, …) are read by CommandLineManager from the process arguments.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 
 public static class Program
 {
@@ -29,7 +32,7 @@ public static class Program
 		}
 	}
 
-	/// <summary>One line of input: dump, quit, key KeyCode.</summary>
+	/// <summary>One line of input: dump, quit, key KeyCode, tap path, type path text.</summary>
 	public static void Handle(string line)
 	{
 		string[] parts = line.Split(new[] { ' ' }, 2);
@@ -45,10 +48,56 @@ public static class Program
 				if (parts.Length > 1 && Enum.TryParse(parts[1], true, out KeyCode key)) Input.PressKey(key);
 				else Console.WriteLine("[host] unknown key: " + line);
 				break;
+			case "tap":
+				GameObject over = parts.Length > 1 ? GameObject.Find(parts[1]) : null;
+				if (over == null) Console.WriteLine("[host] no active object: " + line);
+				else Tap(over);
+				break;
+			case "type":
+				string[] pathAndText = parts.Length > 1 ? parts[1].Split(new[] { ' ' }, 2) : new string[0];
+				InputField field = pathAndText.Length > 0 ? GameObject.Find(pathAndText[0])?.GetComponent<InputField>() : null;
+				if (field == null) Console.WriteLine("[host] no active input field: " + line);
+				else Type(field, pathAndText.Length > 1 ? pathAndText[1] : string.Empty);
+				break;
 			default:
-				Console.WriteLine("[host] commands: dump, quit, key <KeyCode>");
+				Console.WriteLine("[host] commands: dump, quit, key <KeyCode>, tap <path>, type <path> <text>");
 				break;
 		}
+	}
+
+	/// <summary>
+	/// A touch on the object: the canvas raycasters see it, then the press, the release and the click go
+	/// to the handlers on the object hit or its nearest parent having them (a Button, an EventTrigger, …).
+	/// </summary>
+	static void Tap(GameObject over)
+	{
+		var data = new PointerEventData { button = PointerEventData.InputButton.Left, position = over.transform.position, pointerCurrentRaycast = new RaycastResult { gameObject = over } };
+		var hits = new List<RaycastResult>();
+		foreach (GraphicRaycaster raycaster in UnityEngine.Object.FindObjectsOfType<GraphicRaycaster>()) raycaster.Raycast(data, hits);
+		if (hits.Count > 0) data.pointerCurrentRaycast = hits[0];
+		over = data.pointerCurrentRaycast.gameObject;
+		GameObject clickHandler = ExecuteEvents.GetEventHandler<IPointerClickHandler>(over);
+		data.pointerPress = ExecuteEvents.ExecuteHierarchy(over, data, ExecuteEvents.pointerDownHandler) ?? clickHandler;
+		if (data.pointerPress == null)
+		{
+			Console.WriteLine("[host] nothing to tap on " + over.name);
+			return;
+		}
+		ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);
+		if (clickHandler == data.pointerPress) ExecuteEvents.Execute(clickHandler, data, ExecuteEvents.pointerClickHandler);
+	}
+
+	/// <summary>Fills the field as typed: each character through its onValidateInput, then onEndEdit.</summary>
+	static void Type(InputField field, string typed)
+	{
+		if (!field.isActiveAndEnabled || !field.interactable) return;
+		field.text = string.Empty;
+		foreach (char c in typed)
+		{
+			char added = field.onValidateInput != null ? field.onValidateInput(field.text, field.text.Length, c) : c;
+			if (added != '\0') field.text += added;
+		}
+		field.onEndEdit.Invoke(field.text);
 	}
 
 	/// <summary>Prints the active objects, their components and the text they show.</summary>
@@ -63,8 +112,8 @@ public static class Program
 		if (!go.activeInHierarchy) return;
 		var components = go.GetComponents<Component>().Where(c => !(c is Transform)).Select(c =>
 		{
-			var text = c.GetType().GetProperty("text", typeof(string));
-			string shown = text != null ? (string)text.GetValue(c) : null;
+			var text = c is Text ? null : c.GetType().GetProperty("text", typeof(string));
+			string shown = c is Text label ? label.text : text != null ? (string)text.GetValue(c) : null;
 			return c.GetType().Name + (shown != null ? " \"" + shown + "\"" : "");
 		});
 		output.WriteLine(new string(' ', depth * 2) + go.name + " [" + string.Join(", ", components) + "]");

@@ -98,6 +98,10 @@ namespace UnityEngine
 					{
 						if (map.TryGetValue(o, out Object mapped)) f.SetValue(c, mapped);
 					}
+					else if (value is Events.UnityEventBase)
+					{
+						f.SetValue(c, Activator.CreateInstance(value.GetType(), true));
+					}
 					else if (value is Array array)
 					{
 						Array copyArray = (Array)array.Clone();
@@ -242,6 +246,7 @@ namespace UnityEngine
 					if (t != null && GetComponent(t) == null) AddComponent(t);
 				}
 			}
+			if (typeof(Transform).IsAssignableFrom(componentType)) return transform.ReplaceWith(componentType);
 			Component c = AddComponentInternal(componentType);
 			if (c is MonoBehaviour mb && activeInHierarchy) mb.OnActivated();
 			return c;
@@ -303,6 +308,7 @@ namespace UnityEngine
 		internal GameObject CloneHierarchy(Dictionary<Object, Object> map)
 		{
 			var copy = new GameObject(name, false);
+			if (transform is RectTransform rect) rect.CopyTo((RectTransform)copy.transform.ReplaceWith(typeof(RectTransform)));
 			copy._activeSelf = _activeSelf;
 			copy.tag = tag;
 			copy.layer = layer;
@@ -408,6 +414,22 @@ namespace UnityEngine
 			if (p != null) p.children.Add(this);
 			else if (!gameObject.destroyed) EnginePlayer.Register(gameObject);
 			if (worldPositionStays) { position = pos; rotation = rot; }
+		}
+
+		/// <summary>Gives the object a transform of another kind (a UI object's RectTransform), keeping its place and children.</summary>
+		internal Transform ReplaceWith(Type type)
+		{
+			if (type.IsInstanceOfType(this)) return this;
+			var t = (Transform)Activator.CreateInstance(type, true);
+			t.gameObject = gameObject;
+			t.localPosition = localPosition; t.localRotation = localRotation; t.localScale = localScale;
+			t._parent = _parent;
+			if (_parent != null) _parent.children[_parent.children.IndexOf(this)] = t;
+			t.children.AddRange(children);
+			foreach (Transform c in children) c._parent = t;
+			gameObject.components[0] = t;
+			destroyed = true;
+			return t;
 		}
 
 		public int GetSiblingIndex() { return _parent == null ? 0 : _parent.children.IndexOf(this); }

@@ -1,0 +1,57 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>The start's touch screen: `tap` and `type` lines on objects of a scene built here.</summary>
+public class UiInputTests
+{
+	static GameObject Add(GameObject parent, string name, params System.Type[] components)
+	{
+		var go = new GameObject(name, components);
+		go.transform.SetParent(parent.transform, false);
+		return go;
+	}
+
+	[Fact]
+	public void TapPressesReleasesAndClicksWhatIsUnderThePointer()
+	{
+		var canvas = new GameObject("TapCanvas", typeof(Canvas), typeof(GraphicRaycaster));
+		GameObject panel = Add(canvas, "Panel");
+		var button = Add(panel, "Button", typeof(Button)).GetComponent<Button>();
+		Add(button.gameObject, "Label", typeof(Text));
+		int clicks = 0;
+		button.onClick.AddListener(() => clicks++);
+		var card = Add(panel, "Card", typeof(EventTrigger)).GetComponent<EventTrigger>();
+		var release = new EventTrigger.Entry { eventID = EventTriggerType.PointerUp };
+		GameObject releasedOver = null;
+		release.callback.AddListener(data => releasedOver = ((PointerEventData)data).pointerPress);
+		card.triggers.Add(release);
+
+		Program.Handle("tap TapCanvas/Panel/Button/Label");
+		Program.Handle("tap TapCanvas/Panel/Card");
+		button.interactable = false;
+		Program.Handle("tap TapCanvas/Panel/Button");
+
+		Assert.Equal(1, clicks);
+		Assert.Same(card.gameObject, releasedOver);
+		Object.DestroyImmediate(canvas);
+	}
+
+	[Fact]
+	public void TypeFillsAFieldThroughTheGamesCharacterRules()
+	{
+		var field = new GameObject("GuildNameField", typeof(InputField)).GetComponent<InputField>();
+		field.text = "old";
+		field.onValidateInput += InputFieldConstraints.ValidateChar;
+		field.characterLimit = 8;
+		string ended = null;
+		field.onEndEdit.AddListener(text => ended = text);
+
+		Program.Handle("type GuildNameField  Guild\u00a7Name!");
+
+		Assert.Equal("GuildNam", field.text);
+		Assert.Equal("GuildNam", ended);
+		Object.DestroyImmediate(field.gameObject);
+	}
+}
