@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's renderers, meshes and text measuring (not Unity): nothing is
+// Stand-in for the Unity engine's renderers and meshes (not Unity): nothing is
 // drawn; renderers, meshes and materials keep what the code sets on them.
 using System;
 using System.Collections.Generic;
@@ -171,30 +171,6 @@ namespace UnityEngine
 			if (hex.Length != 8 || !uint.TryParse(hex, System.Globalization.NumberStyles.HexNumber, null, out uint v)) return false;
 			color = new Color32((byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v);
 			return true;
-		}
-	}
-
-	public struct TextGenerationSettings
-	{
-		public int fontSize;
-		public float lineSpacing;
-		public Vector2 generationExtents;
-		public float scaleFactor;
-	}
-
-	/// <summary>Measures text with a fixed advance of half the font size per character, wrapped to the width.</summary>
-	public class TextGenerator
-	{
-		public float GetPreferredHeight(string str, TextGenerationSettings settings)
-		{
-			float advance = settings.fontSize * 0.5f * settings.scaleFactor;
-			float width = settings.generationExtents.x * settings.scaleFactor;
-			int lines = 0;
-			foreach (string line in (str ?? "").Split('\n'))
-			{
-				lines += width > 0f && advance > 0f ? Math.Max(1, Mathf.CeilToInt(line.Length * advance / width)) : 1;
-			}
-			return lines * settings.fontSize * settings.lineSpacing * settings.scaleFactor;
 		}
 	}
 }
