@@ -1,5 +1,6 @@
 using System;
 using Newtonsoft.Json;
+using UnityEngine;
 
 [Serializable]
 public struct ProtoDataRef : IEquatable<ProtoDataRef>, ICloneable

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Resources and ScriptableObject (not Unity). A ScriptableObject asset is
-// read from Resources/<name>.json into its public and [SerializeField] fields; a field that holds
+// read from Resources/<name>.json (of the class its "m_Script" names, if any) into its public and [SerializeField] fields; a field that holds
 // another asset names it. A GameObject is the prefab the start registered under that name, else a
 // blank placeholder holding the component class of that name. Other assets are blank placeholders.
 using System;
@@ -72,9 +72,13 @@ namespace UnityEngine
 			if (typeof(ScriptableObject).IsAssignableFrom(type) || (type == typeof(Object) && File.Exists(file)))
 			{
 				if (!File.Exists(file)) return null;
-				var asset = (ScriptableObject)Activator.CreateInstance(type == typeof(Object) ? typeof(ScriptableObject) : type, true);
+				string json = File.ReadAllText(file);
+				// Like Unity's m_Script, "m_Script" names the asset's own class when it is a subclass of the type asked for.
+				string script = (string)Newtonsoft.Json.Linq.JObject.Parse(json)["m_Script"];
+				Type assetType = script != null ? FindType(script, type) : type;
+				var asset = (ScriptableObject)Activator.CreateInstance(assetType == typeof(Object) ? typeof(ScriptableObject) : assetType, true);
 				asset.name = name;
-				JsonConvert.PopulateObject(File.ReadAllText(file), asset, Settings);
+				JsonConvert.PopulateObject(json, asset, Settings);
 				asset.SendMessage("Awake");
 				asset.SendMessage("OnEnable");
 				return asset;
@@ -164,6 +168,12 @@ namespace UnityEngine
 					members.AddRange(t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Where(IsSerialized));
 				}
 				return members;
+			}
+
+			/// <summary>An asset is read field by field, also one that is a collection (a data library).</summary>
+			protected override JsonContract CreateContract(Type objectType)
+			{
+				return typeof(Object).IsAssignableFrom(objectType) ? CreateObjectContract(objectType) : base.CreateContract(objectType);
 			}
 
 			protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)

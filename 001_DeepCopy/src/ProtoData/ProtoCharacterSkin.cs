@@ -1,0 +1,24 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// A skin of one hero.
+/// </summary>
+[Serializable]
+public class ProtoCharacterSkin : ProtoData
+{
+	public ProtoDataRef name;
+	public Rarity rarity;
+	public ProtoDataRef character;
+
+	public string GetCardId()
+	{
+		return id + "_Card"; // PlayerAccount.CardIdSuffix
+	}
+
+	public ProtoCharacter GetCharacter()
+	{
+		return character.Data<ProtoCharacter>();
+	}
+}

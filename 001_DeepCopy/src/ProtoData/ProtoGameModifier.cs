@@ -1,0 +1,12 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// A match modifier such as Mod_Random or Mod_Mirror.
+/// </summary>
+[Serializable]
+public class ProtoGameModifier : ProtoData
+{
+	public bool disablesTrophies;
+}

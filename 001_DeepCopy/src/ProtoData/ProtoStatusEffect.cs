@@ -1,0 +1,45 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// A status effect: the stats it changes and the triggers it fires on.
+/// </summary>
+[Serializable]
+public class ProtoStatusEffect : ProtoData
+{
+	public enum EffectTrigger
+	{
+		OnApply,
+		OnTick,
+		OnRemove,
+	}
+
+	[Serializable]
+	public class StatProperty
+	{
+		public enum Stat
+		{
+			MoveSpeed,
+			Knockback,
+			KnockToSide,
+			KnockbackReverse,
+			Stun,
+			Root,
+			Disarm,
+			Untargetable,
+			IgnoreTerrain,
+		}
+
+		public Stat stat;
+	}
+
+	[Serializable]
+	public class EffectTriggerRef
+	{
+		public EffectTrigger trigger;
+	}
+
+	public List<StatProperty> statProperties = new List<StatProperty>();
+	public List<EffectTriggerRef> triggers = new List<EffectTriggerRef>();
+}

@@ -1,0 +1,11 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// A text style.
+/// </summary>
+[Serializable]
+public class ProtoTextStyle : ProtoData
+{
+}
