@@ -13,7 +13,7 @@ public static class Program
 	{
 		Application.SetPersistentDataPath(Path.Combine(Directory.GetCurrentDirectory(), "PersistentData"));
 		Scenes.Register();
-		UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) => Console.WriteLine("[host] scene " + scene.name + " loaded");
+		UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) => Debug.Log("[host] scene " + scene.name + " loaded");
 		var input = new Thread(ReadInput) { IsBackground = true };
 		input.Start();
 		EnginePlayer.Run("Boot");
@@ -25,11 +25,13 @@ public static class Program
 		while ((line = Console.ReadLine()) != null)
 		{
 			string command = line.Trim();
-			if (command.Length > 0) EnginePlayer.RunOnMainThread(() => Handle(command));
+			// log <text>: logged here, on the input thread, so LogManager hands it to LogManagerHeartbeat.
+			if (command.StartsWith("log ")) Debug.Log(command.Substring(4));
+			else if (command.Length > 0) EnginePlayer.RunOnMainThread(() => Handle(command));
 		}
 	}
 
-	/// <summary>One line of input: dump, quit, key KeyCode.</summary>
+	/// <summary>One line of input: dump, quit, key KeyCode (log text is taken by the input thread).</summary>
 	public static void Handle(string line)
 	{
 		string[] parts = line.Split(new[] { ' ' }, 2);
@@ -46,7 +48,7 @@ public static class Program
 				else Console.WriteLine("[host] unknown key: " + line);
 				break;
 			default:
-				Console.WriteLine("[host] commands: dump, quit, key <KeyCode>");
+				Console.WriteLine("[host] commands: dump, quit, key <KeyCode>, log <text>");
 				break;
 		}
 	}

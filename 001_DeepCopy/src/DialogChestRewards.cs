@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using ProtoBuf;
-using Debug = UnityEngine.Debug;
 using Random = UnityEngine.Random;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Debug=UnityEngine.Debug;
 
 public static class Log
 {

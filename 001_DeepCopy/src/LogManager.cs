@@ -530,6 +530,12 @@ public static class LogManager
 
     private static void PrintToFile(string message)
     {
+        if (sw == null)
+        {
+            sw = new StreamWriter(LogFilename, true);
+            sw.AutoFlush = true;
+        }
+        sw.WriteLine(message);
     }
 
 #region FrameLogging instrumentation
