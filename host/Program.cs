@@ -16,7 +16,7 @@ public static class Program
 	{
 		Application.SetPersistentDataPath(Path.Combine(Directory.GetCurrentDirectory(), "PersistentData"));
 		Scenes.Register();
-		UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) => Console.WriteLine("[host] scene " + scene.name + " loaded");
+		UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) => Debug.Log("[host] scene " + scene.name + " loaded");
 		var input = new Thread(ReadInput) { IsBackground = true };
 		input.Start();
 		EnginePlayer.Run("Boot");
@@ -28,11 +28,13 @@ public static class Program
 		while ((line = Console.ReadLine()) != null)
 		{
 			string command = line.Trim();
-			if (command.Length > 0) EnginePlayer.RunOnMainThread(() => Handle(command));
+			// log <text>: logged here, on the input thread, so LogManager hands it to LogManagerHeartbeat.
+			if (command.StartsWith("log ")) Debug.Log(command.Substring(4));
+			else if (command.Length > 0) EnginePlayer.RunOnMainThread(() => Handle(command));
 		}
 	}
 
-	/// <summary>One line of input: dump, quit, key KeyCode, tap path, type path text.</summary>
+	/// <summary>One line of input: dump, quit, key KeyCode, tap path, type path text (log text is taken by the input thread).</summary>
 	public static void Handle(string line)
 	{
 		string[] parts = line.Split(new[] { ' ' }, 2);
@@ -60,7 +62,7 @@ public static class Program
 				else Type(field, pathAndText.Length > 1 ? pathAndText[1] : string.Empty);
 				break;
 			default:
-				Console.WriteLine("[host] commands: dump, quit, key <KeyCode>, tap <path>, type <path> <text>");
+				Console.WriteLine("[host] commands: dump, quit, key <KeyCode>, tap <path>, type <path> <text>, log <text>");
 				break;
 		}
 	}
