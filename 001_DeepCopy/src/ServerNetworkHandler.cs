@@ -690,7 +690,7 @@ public class ServerNetworkHandler : GameNetworkHandler
 
     void BindPlayerGameObjectToClient(NetworkMessage nm)
     {
-        var msg = nm.ReadMessage<NetworkSystem.StringMessage>();
+        var msg = nm.ReadMessage<UnityEngine.Networking.NetworkSystem.StringMessage>();
 
         // Bind incoming connection with a player
         var playerToken = msg.value;
