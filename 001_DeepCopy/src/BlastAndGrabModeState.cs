@@ -105,7 +105,7 @@ public class BlastAndGrabModeState : GameModeState<BlastAndGrabModeState.BlastAn
         foreach (CellState cell in MapHelper.inst.AllCells())
         {
             if (cell.state != CellState.State.Special) continue;
-            gemSpawnCenter = cell.coord.CoordToGame();
+            gemSpawnCenter = KTTransform.CoordToGame(cell.coord);
             break;
         }
         // The first timed gem appears once CountdownTime minus 1.5 of ticked time has elapsed.

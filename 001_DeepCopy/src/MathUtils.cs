@@ -432,6 +432,34 @@ public static partial class MathUtils
 		return intersections > 0;
 	}
 
+	/// <summary>
+	/// Where the segment point1-point2 crosses the circle, in x and y: returns 0, 1 or 2 and fills
+	/// that many points, the one nearer point1 first.
+	/// </summary>
+	public static int FindLineCircleIntersections( Vector3 center, float radius, Vector3 point1, Vector3 point2, out Vector3 intersection1, out Vector3 intersection2 )
+	{
+		intersection1 = Vector3.zero;
+		intersection2 = Vector3.zero;
+		float dx = point2.x - point1.x;
+		float dy = point2.y - point1.y;
+		float a = dx * dx + dy * dy;
+		float b = 2 * (dx * (point1.x - center.x) + dy * (point1.y - center.y));
+		float c = (point1.x - center.x) * (point1.x - center.x) + (point1.y - center.y) * (point1.y - center.y) - radius * radius;
+		float det = b * b - 4 * a * c;
+		if (a <= 0.0000001f || det < 0)
+			return 0;
+		float sq = Mathf.Sqrt(det);
+		int count = 0;
+		foreach (float t in new float[] { (-b - sq) / (2 * a), (-b + sq) / (2 * a) })
+		{
+			if (t < 0f || t > 1f || (count == 1 && det == 0))
+				continue;
+			Vector3 p = new Vector3(point1.x + t * dx, point1.y + t * dy);
+			if (count++ == 0) intersection1 = p; else intersection2 = p;
+		}
+		return count;
+	}
+
 	public static GameVec[] RotatedRectCorners( Rect r, float theta )
 	{
 		GameVec[] corners = new GameVec[4];

@@ -63,6 +63,7 @@ public class ProtoAbility : ProtoData
 	public bool doOffset;
 	public float offsetForward;
 	public float offsetRight;
+	public List<StatusAffector> onUseEffects = new List<StatusAffector>();
 	public float chargeSpeed;
 	public float chargeRange;
 	public List<ChainedAbility> chainedAbilities = new List<ChainedAbility>();

@@ -8,4 +8,13 @@ using UnityEngine;
 [Serializable]
 public class ProtoCharacterAI : ProtoData
 {
+	/// <summary>
+	/// The fraction of its ability's range a bot closes to before it stops walking.
+	/// </summary>
+	public float preferredRange = 0.8f;
+
+	/// <summary>
+	/// Seconds between a bot's shots, by AIManager.EDifficultyLevel.
+	/// </summary>
+	public float[] shotDelay = new float[0];
 }

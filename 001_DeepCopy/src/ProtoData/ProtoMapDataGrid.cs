@@ -42,11 +42,17 @@ public partial class ProtoMapData
 	public List<ProtoOvertimeEdgeSet> overtimeEdgeSets = new List<ProtoOvertimeEdgeSet>();
 
 	/// <summary>
+	/// The id of the active match's map; null means the default map. (The active match itself,
+	/// MetagameNetworkManager.inst.ActiveMatch.map, is read here once MetagameNetworkManager and
+	/// MatchInfo build.)
+	/// </summary>
+	public static string activeMapId;
+
+	/// <summary>
 	/// The map of the active match, else the default map.
 	/// </summary>
 	public static ProtoMapData GetMap()
 	{
-		MatchInfo match = MetagameNetworkManager.inst.ActiveMatch;
-		return ProtoDatabase.Get<ProtoMapData>(match != null ? match.map : MatchInfo.DefaultMap);
+		return ProtoDatabase.Get<ProtoMapData>(activeMapId ?? "Map1");
 	}
 }

@@ -29,6 +29,8 @@ public class ProtoProjectile : ProtoData
 
 	public Type type;
 	public List<Properties> properties = new List<Properties>();
+	public int damage;
+	public List<StatusAffector> onHitEffects = new List<StatusAffector>();
 	public float range;
 	public float speed;
 	public float fuseTime;

@@ -32,6 +32,8 @@ public class ProtoStatusEffect : ProtoData
 		}
 
 		public Stat stat;
+		public float addMod;
+		public float multMod;
 	}
 
 	[Serializable]
@@ -40,6 +42,10 @@ public class ProtoStatusEffect : ProtoData
 		public EffectTrigger trigger;
 	}
 
+	/// <summary>
+	/// Seconds each stack lasts.
+	/// </summary>
+	public float duration;
 	public List<StatProperty> statProperties = new List<StatProperty>();
 	public List<EffectTriggerRef> triggers = new List<EffectTriggerRef>();
 }
