@@ -7,8 +7,25 @@ using Xunit;
 public class MatchTests
 {
 	/// <summary>
-	/// Sets a match up the way ServerNetworkHandler does: InitialSetup, SetGameMode, a hero per
-	/// start position, FinishSetup; then the countdown phase.
+	/// The match server's manager as far as a match needs it: StartGameServerMatch sets the active
+	/// match the master hands it (without the master link and the scene load).
+	/// </summary>
+	class MatchServer : MetagameNetworkManager
+	{
+		public void StartMatch(MatchInfo match)
+		{
+			ActiveMatch = match;
+		}
+
+		protected override RpcReferenceMap GetRpcMessageHandler()
+		{
+			return null;
+		}
+	}
+
+	/// <summary>
+	/// Sets a match up the way ServerNetworkHandler does: InitialSetup, SetGameMode with the active
+	/// match's mode, a hero per start position of its map, FinishSetup; then the countdown phase.
 	/// </summary>
 	static Resolver Setup(string mode, string map, AIManager.EDifficultyLevel difficulty = AIManager.EDifficultyLevel.Normal, params float[] options)
 	{
@@ -16,10 +33,11 @@ public class MatchTests
 		go.AddComponent<GameStateManager>();
 		go.AddComponent<GameModifierMgr>();
 		Resolver resolver = go.AddComponent<Resolver>();
-		ProtoMapData.activeMapId = map;
+		go.AddComponent<MatchServer>().StartMatch(new MatchInfo("0.0.0.0", 7777, "match", map, new GameModeWithOptions(mode, options), new GameModifier[0]));
 		string[] heroes = { "Sniper", "Commando", "Brawler", "Grenadier" };
 		resolver.InitialSetup();
-		resolver.SetGameMode(new GameModeWithOptions(mode, options), new GameModifierSet());
+		MatchInfo match = MetagameNetworkManager.inst.ActiveMatch;
+		resolver.SetGameMode(match.mode, match.modifiers);
 		int id = 0;
 		foreach (ProtoMapData.ProtoStartPosition start in ProtoMapData.GetMap().startPositions)
 		{

@@ -42,17 +42,12 @@ public partial class ProtoMapData
 	public List<ProtoOvertimeEdgeSet> overtimeEdgeSets = new List<ProtoOvertimeEdgeSet>();
 
 	/// <summary>
-	/// The id of the active match's map; null means the default map. (The active match itself,
-	/// MetagameNetworkManager.inst.ActiveMatch.map, is read here once MetagameNetworkManager and
-	/// MatchInfo build.)
-	/// </summary>
-	public static string activeMapId;
-
-	/// <summary>
-	/// The map of the active match, else the default map.
+	/// The map of the active match; without one (ServerNetworkHandler spawns at every start
+	/// position then), the default map.
 	/// </summary>
 	public static ProtoMapData GetMap()
 	{
-		return ProtoDatabase.Get<ProtoMapData>(activeMapId ?? "Map1");
+		MatchInfo match = MetagameNetworkManager.inst != null ? MetagameNetworkManager.inst.ActiveMatch : null;
+		return ProtoDatabase.Get<ProtoMapData>(match != null ? match.map : MatchInfo.DefaultMap);
 	}
 }
