@@ -24,25 +24,6 @@ public class ClientMetagameNetworkManager : MetagameNetworkManager
 	}
 
 	/// <summary>
-	/// A part of the client's metagame (matches, account, guild, party, …) living beside the
-	/// manager; the master's calls reach it through inst.
-	/// </summary>
-	public abstract class SubManager<T> : MonoBehaviour where T : SubManager<T>
-	{
-		public static T inst { get; private set; }
-
-		protected virtual void Awake()
-		{
-			inst = (T)this;
-			OnInit();
-		}
-
-		protected virtual void OnInit()
-		{
-		}
-	}
-
-	/// <summary>
 	/// The client's map of the master's calls is ClientRpcMethodReferenceMap; it waits with
 	/// ActiveMatchManager for the client UI, and nothing creates the client's MasterClient yet,
 	/// so there is no handler to give.
