@@ -59,6 +59,9 @@ public class DataTests
 		Assert.Equal(6, mode.totalPlayers);
 		Assert.Equal("Deathmatch", mode.name.Data<ProtoLocalizedString>().GetValue());
 		Assert.Equal(new[] { 7, 9 }, new[] { map.width, map.height });
+		Assert.Equal(map.width * map.height, map.cellData.Count);
+		Assert.Equal(mode.totalPlayers, map.startPositions.Count);
+		Assert.Equal(new[] { 0, 1 }, map.startPositions.Select(p => p.team).Distinct().OrderBy(t => t));
 	}
 
 	[Fact]
