@@ -27,7 +27,7 @@ public class MatchTests
 	/// Sets a match up the way ServerNetworkHandler does: InitialSetup, SetGameMode with the active
 	/// match's mode, a hero per start position of its map, FinishSetup; then the countdown phase.
 	/// </summary>
-	static Resolver Setup(string mode, string map, AIManager.EDifficultyLevel difficulty = AIManager.EDifficultyLevel.Normal, params float[] options)
+	internal static Resolver Setup(string mode, string map, AIManager.EDifficultyLevel difficulty = AIManager.EDifficultyLevel.Normal, params float[] options)
 	{
 		var go = new GameObject("ServerMgr");
 		go.AddComponent<GameStateManager>();
@@ -53,7 +53,7 @@ public class MatchTests
 	/// <summary>
 	/// Drives the phases in Conductor's order with fixed frames until Finished (or maxSeconds).
 	/// </summary>
-	static void Run(Resolver resolver, float maxSeconds)
+	internal static void Run(Resolver resolver, float maxSeconds)
 	{
 		GameStateManager gsm = GameStateManager.inst;
 		float dt = 1.0f / 30.0f;
@@ -88,7 +88,7 @@ public class MatchTests
 		}
 	}
 
-	static Dictionary<GameEvent.EType, int> CountEvents()
+	internal static Dictionary<GameEvent.EType, int> CountEvents()
 	{
 		var counts = new Dictionary<GameEvent.EType, int>();
 		GameStateManager.inst.OnGameEvent += e => counts[e.type] = (counts.TryGetValue(e.type, out int n) ? n : 0) + 1;
