@@ -174,3 +174,100 @@ public class RulesTests
 		Assert.Equal(0.0f, cellBack.timeToRegenerate);   // [NonSerialized]
 	}
 }
+
+[Collection("Engine")]
+public class RuleBranchTests
+{
+	static void Kill(Resolver resolver, int killed, int killer)
+	{
+		GameStateManager gsm = GameStateManager.inst;
+		resolver.DamageCharacter(gsm.GetHeroState(killed), gsm.GetHeroState(killer), 100000);
+	}
+
+	[Fact]
+	public void DeathmatchIsWonAtKillsToWinAndDrawnOnEqualScoresWhenTimeIsUp()
+	{
+		Resolver resolver = MatchTests.Setup("Deathmatch", "Map1", AIManager.EDifficultyLevel.Normal, 60, 2);
+		GameStateManager.inst.UpdateGamePhase(GameStateManager.GamePhase.Active);
+		Kill(resolver, 3, 0);
+		Kill(resolver, 1, 0);   // a team kill scores nothing
+		resolver.MainTick(0.1f);
+		Assert.False(resolver.gameConcluded);
+		Kill(resolver, 4, 0);
+		resolver.MainTick(0.1f);
+		Assert.True(resolver.gameConcluded);
+		Assert.Equal(0, resolver.winningTeam);
+
+		resolver = MatchTests.Setup("Deathmatch", "Map1", AIManager.EDifficultyLevel.Normal, 60, 2);
+		GameStateManager.inst.UpdateGamePhase(GameStateManager.GamePhase.Active);
+		Kill(resolver, 3, 0);
+		Kill(resolver, 0, 3);
+		GameStateManager.inst.UpdatePhaseTime(60);
+		resolver.MainTick(0.1f);
+		Assert.True(resolver.gameConcluded);
+		Assert.Equal(-1, resolver.winningTeam);
+	}
+
+	[Fact]
+	public void AKilledHeroRespawnsAfterItsModesTimeAtItsStartWithFullHealth()
+	{
+		Resolver resolver = MatchTests.Setup("Deathmatch", "Map1");
+		HeroState hs = GameStateManager.inst.GetHeroState(3);
+		hs.pos = new GameVec(2, 5);
+		Kill(resolver, 3, 0);
+		resolver.MainTick(4.9f);
+		Assert.True(hs.Dead);
+		resolver.MainTick(0.2f);
+		Assert.True(hs.Alive);
+		Assert.Equal(new GameVec(1, 8), hs.pos);
+		Assert.Equal(hs.characterData.maxHP.ValI, hs.hp.ValI);
+
+		resolver = MatchTests.Setup("SoleSurvivor", "Map_SoleSurvivor1");
+		hs = GameStateManager.inst.GetHeroState(3);
+		Kill(resolver, 3, 0);
+		resolver.MainTick(60.0f);
+		Assert.True(hs.Dead);
+	}
+
+	[Fact]
+	public void KnockbackPushesAHeroAwayFromTheHitAndDisruptsItUntilItWearsOff()
+	{
+		Resolver resolver = MatchTests.Setup("Deathmatch", "Map1");
+		HeroState hs = GameStateManager.inst.GetHeroState(1);
+		hs.isAiControlled = false;
+		hs.pos = new GameVec(3, 3);
+		resolver.ApplyStatusEffect(hs, new StatusAffector { effectId = new ProtoDataRef("Effect_Knockback") }, 4, new GameVec(3, 2));
+		hs.Control.MoveControl = new GameVec(1, 0);
+		Assert.True(hs.IsDisrupted);
+		resolver.MainTick(0.1f);
+		Assert.Equal(new GameVec(3, 3.6f), hs.pos);
+
+		resolver.MainTick(0.25f);
+		resolver.MainTick(0.1f);
+		Assert.False(hs.IsDisrupted);
+		Assert.True(hs.pos.x > 3.0f);
+	}
+
+	[Theory]
+	[InlineData(AIManager.EDifficultyLevel.Normal, 0.5f)]
+	[InlineData(AIManager.EDifficultyLevel.Easy, 0.9f)]
+	public void ABotsAimAndShotDelayFollowItsDifficulty(AIManager.EDifficultyLevel difficulty, float shotDelay)
+	{
+		Resolver resolver = MatchTests.Setup("Deathmatch", "Map1", difficulty);
+		GameState state = GameStateManager.inst.GameState;
+		HeroState bot = GameStateManager.inst.GetHeroState(4);   // the team 1 Sniper at (3,8)
+		HeroState target = GameStateManager.inst.GetHeroState(1);
+		target.pos = new GameVec(3, 2);
+		target.vel = new GameVec(2, 0);
+		foreach (HeroState hs in state.heroStates)
+			hs.isAiControlled = hs == bot;
+
+		resolver.PreTick(0.0f);
+		ActionMsg shot = Assert.Single(bot.Control.ActionQueue);
+		Assert.Equal(difficulty == AIManager.EDifficultyLevel.Easy, shot.Target == target.pos);
+		resolver.PreTick(shotDelay - 0.05f);
+		Assert.Single(bot.Control.ActionQueue);
+		resolver.PreTick(0.1f);
+		Assert.Equal(2, bot.Control.ActionQueue.Count);
+	}
+}
