@@ -156,7 +156,7 @@ public class Resolver : KTSingleton<Resolver>
 
 	/// <summary>
 	/// Puts a status effect on a character, or one more stack of it if the same source already
-	/// applied it. Knockbacks push the target away from sourcePos at the effect's addMod speed.
+	/// applied it; then the effects on the character that trigger on apply fire.
 	/// </summary>
 	public void ApplyStatusEffect(CharacterState target, StatusAffector affector, int sourceMatchId, GameVec sourcePos)
 	{
@@ -166,20 +166,37 @@ public class Resolver : KTSingleton<Resolver>
 		{
 			effect = new StatusEffect { protoEffectId = data.id, sourceMatchId = sourceMatchId };
 			target.statusEffects.Add(effect);
-			foreach (ProtoStatusEffect.StatProperty prop in data.statProperties)
-			{
-				target.AddStatBuff(new StatBuff { stat = prop.stat, addMod = prop.addMod, multMod = prop.multMod, sourceEffect = effect });
-				if (prop.stat == ProtoStatusEffect.StatProperty.Stat.Knockback)
-				{
-					target.velControl = (target.pos - sourcePos).normalized * prop.addMod;
-				}
-			}
 		}
 		for (int i = 0; i < affector.stacks; ++i)
 		{
 			effect.stackDurations.Add(data.duration);
 		}
+		foreach (StatusEffect triggered in ResolverTriggerHelper.GetTriggeredEffectsForCharacter(target, ProtoStatusEffect.EffectTrigger.OnApply))
+		{
+			FireEffect(target, triggered, sourcePos);
+		}
 		target.RefreshTargetable();
+	}
+
+	/// <summary>
+	/// A fired effect puts its stat changes on the character until its last stack ends; firing
+	/// again while they are on does nothing. Knockbacks push the target away from sourcePos at the
+	/// effect's addMod speed.
+	/// </summary>
+	private void FireEffect(CharacterState target, StatusEffect effect, GameVec sourcePos)
+	{
+		if (target.activeBuffs.Exists(b => b.sourceEffect == effect))
+		{
+			return;
+		}
+		foreach (ProtoStatusEffect.StatProperty prop in effect.Data.statProperties)
+		{
+			target.AddStatBuff(new StatBuff { stat = prop.stat, addMod = prop.addMod, multMod = prop.multMod, sourceEffect = effect });
+			if (prop.stat == ProtoStatusEffect.StatProperty.Stat.Knockback)
+			{
+				target.velControl = (target.pos - sourcePos).normalized * prop.addMod;
+			}
+		}
 	}
 
 	private void TickStatusEffects(CharacterState cs, float dtime)

@@ -71,6 +71,31 @@ public class RulesTests
 	}
 
 	[Fact]
+	public void AStatusEffectChangesStatsOnlyWhenItsTriggerFires()
+	{
+		Resolver resolver = Active();
+		HeroState hs = Hero(1);
+		var slow = new StatusAffector { effectId = new ProtoDataRef("Effect_Slow") };
+		ProtoStatusEffect data = ProtoDatabase.Get<ProtoStatusEffect>("Effect_Slow");
+		var triggers = data.triggers;
+		data.triggers = new List<ProtoStatusEffect.EffectTriggerRef>();
+		try
+		{
+			resolver.ApplyStatusEffect(hs, slow, 3, hs.pos);
+		}
+		finally
+		{
+			data.triggers = triggers;
+		}
+		Assert.Single(hs.statusEffects);
+		Assert.Empty(hs.activeBuffs);
+
+		resolver.ApplyStatusEffect(hs, slow, 3, hs.pos);
+		Assert.Equal(2, hs.statusEffects[0].stackDurations.Count);
+		Assert.Single(hs.activeBuffs);
+	}
+
+	[Fact]
 	public void ABodyMovesOnTheGridAndStopsAtAWall()
 	{
 		Active();

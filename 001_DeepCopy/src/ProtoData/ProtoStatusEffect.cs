@@ -8,11 +8,12 @@ using UnityEngine;
 [Serializable]
 public class ProtoStatusEffect : ProtoData
 {
+	/// <summary>
+	/// When an effect fires (the Resolver asks ResolverTriggerHelper for the effects to fire).
+	/// </summary>
 	public enum EffectTrigger
 	{
 		OnApply,
-		OnTick,
-		OnRemove,
 	}
 
 	[Serializable]
