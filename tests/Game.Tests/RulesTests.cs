@@ -11,9 +11,9 @@ using Xunit;
 [Collection("Engine")]
 public class RulesTests
 {
-	static Resolver Active(string mode = "Deathmatch", params float[] options)
+	static Resolver Active()
 	{
-		Resolver resolver = MatchTests.Setup(mode, mode == "Deathmatch" ? "Map1" : "Map_" + mode + "1", AIManager.EDifficultyLevel.Normal, options);
+		Resolver resolver = MatchTests.Setup("Deathmatch", "Map1");
 		GameStateManager.inst.UpdateGamePhase(GameStateManager.GamePhase.Active);
 		return resolver;
 	}
