@@ -127,6 +127,34 @@ public class MatchTests
 			Assert.Single(GameStateManager.inst.GameState.heroStates, h => h.Alive);
 	}
 
+	/// <summary>
+	/// The tutorial match has no clock: it runs until the tutorial's steps end it. Here the steps'
+	/// game-side work is done as they do it: an enemy spawned mid-match (TSSpawnEnemy), waited on
+	/// until dead (TSWaitForEnemyDeath), then done set (TSFinishTutorialMatch); the player's team 0 wins.
+	/// </summary>
+	[Fact]
+	public void TutorialMatchRunsUntilTheTutorialFinishesItAndTeam0Wins()
+	{
+		Resolver resolver = Setup("Tutorial", "Map1");
+		Run(resolver, 60);
+		Assert.Equal(GameStateManager.GamePhase.Active, GameStateManager.inst.CurrentGamePhase);
+
+		resolver.AddHero(10, "", 1, Coord2.zero, new PlayerAccountMatchHero("Brawler"), true, AIManager.EDifficultyLevel.VeryEasy);
+		HeroState enemy = GameStateManager.inst.GetHeroState(10);
+		enemy.hp = new StatScalar(1);
+		enemy.characterData.maxHP = new StatScalar(1);
+		enemy.pos = GameStateManager.inst.GetHeroState(0).pos;
+		for (int i = 0; i < 60 && enemy.Alive; i++)
+			Run(resolver, 1);
+		Assert.True(enemy.Dead);
+		Assert.False(resolver.gameConcluded);
+
+		((TutorialModeState)GameStateManager.inst.GameState.gameModeState).done = true;
+		Run(resolver, 30);
+		Assert.Equal(GameStateManager.GamePhase.Finished, GameStateManager.inst.CurrentGamePhase);
+		Assert.Equal(0, resolver.winningTeam);
+	}
+
 	[Fact]
 	public void StunStopsAHeroAndRootKeepsItFiringAndBothWearOff()
 	{
