@@ -43,7 +43,6 @@ namespace UnityEngine
 		internal static void RemoveBehaviour(MonoBehaviour mb) { behaviours.Remove(mb); }
 		internal static void AddCoroutine(Coroutine c) { coroutines.Add(c); }
 		internal static void StopCoroutines(Func<Coroutine, bool> which) { foreach (Coroutine c in coroutines.Where(which).ToList()) c.Stop(); }
-		internal static bool HasCoroutine(Func<Coroutine, bool> which) { return coroutines.Any(c => !c.finished && which(c)); }
 		internal static void QueueDestroy(Object obj, float delay) { destroyQueue.Add(new KeyValuePair<Object, float>(obj, Time.time + delay)); }
 
 		/// <summary>Runs the [RuntimeInitializeOnLoadMethod] methods of the loaded assemblies for one load phase.</summary>
@@ -180,10 +179,7 @@ namespace UnityEngine.SceneManagement
 		readonly string _name;
 		internal Scene(string name) { _name = name; }
 		public string name { get { return _name; } }
-		public bool isLoaded { get { return _name != null; } }
 		public bool IsValid() { return _name != null; }
-		public int buildIndex { get { return -1; } }
-		public GameObject[] GetRootGameObjects() { string n = _name; return EnginePlayer.RootObjects.Where(r => r.scene.name == n).ToArray(); }
 		public override string ToString() { return _name; }
 	}
 
@@ -195,7 +191,6 @@ namespace UnityEngine.SceneManagement
 
 		public static event Action<Scene, LoadSceneMode> sceneLoaded;
 		public static Scene GetActiveScene() { return new Scene(activeScene); }
-		public static int sceneCount { get { return activeScene == null ? 0 : 1; } }
 
 		/// <summary>Loads at the end of the frame, as the engine does.</summary>
 		public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }

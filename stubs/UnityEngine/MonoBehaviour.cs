@@ -31,7 +31,6 @@ namespace UnityEngine
 			}
 		}
 
-		internal bool HasMessage(string message) { return FindMessage(GetType(), message) != null; }
 
 		internal object SendEngineMessage(string message)
 		{
@@ -136,7 +135,6 @@ namespace UnityEngine
 		}
 		public void CancelInvoke() { EnginePlayer.StopCoroutines(c => c.owner == this && c.methodName != null && c.methodName.StartsWith("Invoke:")); }
 		public void CancelInvoke(string methodName) { EnginePlayer.StopCoroutines(c => c.owner == this && c.methodName == "Invoke:" + methodName); }
-		public bool IsInvoking(string methodName) { return EnginePlayer.HasCoroutine(c => c.owner == this && c.methodName == "Invoke:" + methodName); }
 
 		public static void print(object message) { Debug.Log(message); }
 	}

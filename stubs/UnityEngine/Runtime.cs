@@ -36,17 +36,9 @@ namespace UnityEngine
 		public static bool isEditor { get { return false; } }
 		public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer; } }
 		public static bool isPlaying { get { return true; } }
-		public static bool isFocused { get { return true; } }
 		public static int targetFrameRate { get; set; } = -1;
-		public static bool runInBackground { get; set; }
 		public static string version { get; set; } = "0.0";
-		public static string productName { get; set; } = "Game";
-		public static string identifier { get; set; } = "";
-		public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
-		public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
 		public static string dataPath { get; set; } = AppContext.BaseDirectory;
-		public static string streamingAssetsPath { get { return Path.Combine(dataPath, "StreamingAssets"); } }
-		public static string temporaryCachePath { get { return Path.GetTempPath(); } }
 
 		static string _persistentDataPath;
 		/// <summary>The folder the start names; by default a folder "PersistentData" in the working directory.</summary>
@@ -78,9 +70,6 @@ namespace UnityEngine
 		}
 	}
 
-	public enum SystemLanguage { English = 10, Unknown = 42 }
-	public enum NetworkReachability { NotReachable = 0, ReachableViaCarrierDataNetwork = 1, ReachableViaLocalAreaNetwork = 2 }
-
 	public static class Time
 	{
 		static System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
@@ -94,7 +83,6 @@ namespace UnityEngine
 		public static float fixedDeltaTime { get; set; } = 0.02f;
 		public static int frameCount { get; private set; }
 		public static float realtimeSinceStartup { get { return (float)clock.Elapsed.TotalSeconds; } }
-		public static float timeSinceLevelLoad { get { return time; } }
 
 		internal static void Begin()
 		{
@@ -116,7 +104,6 @@ namespace UnityEngine
 
 	public static class Debug
 	{
-		public static bool isDebugBuild { get { return true; } }
 
 		static void Write(LogType type, string message)
 		{
@@ -132,7 +119,6 @@ namespace UnityEngine
 		public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args)); }
 		public static void LogWarning(object message) { Write(LogType.Warning, Text(message)); }
 		public static void LogWarning(object message, Object context) { Write(LogType.Warning, Text(message)); }
-		public static void LogWarningFormat(string format, params object[] args) { Write(LogType.Warning, string.Format(format, args)); }
 		public static void LogError(object message) { Write(LogType.Error, Text(message)); }
 		public static void LogError(object message, Object context) { Write(LogType.Error, Text(message)); }
 		public static void LogErrorFormat(string format, params object[] args) { Write(LogType.Error, string.Format(format, args)); }
@@ -146,12 +132,10 @@ namespace UnityEngine
 		public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
 		public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, Text(message)); }
 		public static void Assert(bool condition, string message) { if (!condition) Write(LogType.Assert, message); }
-		public static void AssertFormat(bool condition, string format, params object[] args) { if (!condition) Write(LogType.Assert, string.Format(format, args)); }
 		public static void DrawLine(Vector3 start, Vector3 end) { }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f, bool depthTest = true) { }
 		public static void DrawRay(Vector3 start, Vector3 dir) { }
 		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f) { }
-		public static void Break() { }
 	}
 
 	/// <summary>xorshift128, seeded the way the engine seeds it, with its state readable and settable.</summary>
@@ -172,7 +156,6 @@ namespace UnityEngine
 		}
 
 		public static State state { get { return s; } set { s = value; } }
-		public static void InitState(int seed) { s = Seeded(seed); }
 
 		static uint Next()
 		{
@@ -199,8 +182,6 @@ namespace UnityEngine
 				return new Vector3(r * Mathf.Cos(a), r * Mathf.Sin(a), z);
 			}
 		}
-		public static Vector3 insideUnitSphere { get { return onUnitSphere * Mathf.Pow(value, 1f / 3f); } }
-		public static Vector2 insideUnitCircle { get { float a = Range(0f, 2f * Mathf.PI), r = Mathf.Sqrt(value); return new Vector2(r * Mathf.Cos(a), r * Mathf.Sin(a)); } }
 		public static Quaternion rotation { get { return Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f)); } }
 	}
 
@@ -234,9 +215,6 @@ namespace UnityEngine
 		public static float GetFloat(string key, float defaultValue) { return Values.TryGetValue(key, out object v) && (v is double || v is float) ? Convert.ToSingle(v) : defaultValue; }
 		public static string GetString(string key) { return GetString(key, ""); }
 		public static string GetString(string key, string defaultValue) { return Values.TryGetValue(key, out object v) && v is string str ? str : defaultValue; }
-		public static bool HasKey(string key) { return Values.ContainsKey(key); }
-		public static void DeleteKey(string key) { Values.Remove(key); Save(); }
-		public static void DeleteAll() { Values.Clear(); Save(); }
 		public static void Save()
 		{
 			lock (Values) File.WriteAllText(FilePath, JsonConvert.SerializeObject(Values, Formatting.Indented));
@@ -247,9 +225,7 @@ namespace UnityEngine
 	{
 		public static int width { get; set; } = 1920;
 		public static int height { get; set; } = 1080;
-		public static float dpi { get; set; } = 96f;
 		public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
-		public static Rect safeArea { get { return new Rect(0, 0, width, height); } }
 	}
 
 	public static class SleepTimeout
@@ -262,9 +238,7 @@ namespace UnityEngine
 
 	public struct Touch
 	{
-		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
-		public Vector2 deltaPosition { get; set; }
 		public TouchPhase phase { get; set; }
 	}
 
@@ -295,19 +269,8 @@ namespace UnityEngine
 		}
 
 		public static bool GetKey(KeyCode key) { return held.Contains(key); }
-		public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
 		public static bool GetKeyUp(KeyCode key) { return up.Contains(key); }
-		public static bool anyKey { get { return held.Count > 0; } }
-		public static bool anyKeyDown { get { return down.Count > 0; } }
 		public static Touch[] touches { get { return new Touch[0]; } }
-		public static int touchCount { get { return 0; } }
-		public static Touch GetTouch(int index) { return touches[index]; }
-		public static Vector3 mousePosition { get; set; }
-		public static bool GetMouseButton(int button) { return false; }
-		public static bool GetMouseButtonDown(int button) { return false; }
-		public static bool GetMouseButtonUp(int button) { return false; }
-		public static float GetAxis(string axisName) { return 0f; }
-		public static bool multiTouchEnabled { get; set; }
 	}
 
 	public enum KeyCode
@@ -338,21 +301,10 @@ namespace UnityEngine
 		public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
 		public int length { get { return keys.Length; } }
 		public Keyframe this[int index] { get { return keys[index]; } }
-		public int AddKey(float time, float value)
-		{
-			var list = new List<Keyframe>(keys) { new Keyframe(time, value) };
-			list.Sort((a, b) => a.time.CompareTo(b.time));
-			keys = list.ToArray();
-			return list.FindIndex(k => k.time == time);
-		}
 		public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
 		{
 			float tangent = timeEnd == timeStart ? 0f : (valueEnd - valueStart) / (timeEnd - timeStart);
 			return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
-		}
-		public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-		{
-			return new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
 		}
 		public float Evaluate(float time)
 		{
