@@ -16,6 +16,9 @@ public static class Program
 	{
 		Application.SetPersistentDataPath(Path.Combine(Directory.GetCurrentDirectory(), "PersistentData"));
 		Scenes.Register();
+		// -device=Android: the device the game runs on (default: this machine's OS).
+		string device = args.FirstOrDefault(a => a.StartsWith("-device="));
+		if (device != null) Application.SetPlatform((RuntimePlatform)Enum.Parse(typeof(RuntimePlatform), device.Substring(8), true));
 		UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) => Debug.Log("[host] scene " + scene.name + " loaded");
 		var input = new Thread(ReadInput) { IsBackground = true };
 		input.Start();
@@ -34,7 +37,7 @@ public static class Program
 		}
 	}
 
-	/// <summary>One line of input: dump, quit, key KeyCode, tap path, type path text (log text is taken by the input thread).</summary>
+	/// <summary>One line of input: dump, quit, key KeyCode, tap path, type path text, touch fingers, pause, resume (log text is taken by the input thread).</summary>
 	public static void Handle(string line)
 	{
 		string[] parts = line.Split(new[] { ' ' }, 2);
@@ -45,6 +48,14 @@ public static class Program
 				break;
 			case "dump":
 				Dump(Console.Out);
+				break;
+			case "pause":
+			case "resume":
+				EnginePlayer.SetPaused(parts[0] == "pause");
+				break;
+			case "touch":
+				if (parts.Length > 1 && int.TryParse(parts[1], out int fingers)) Input.Touch(fingers);
+				else Console.WriteLine("[host] touch <fingers>");
 				break;
 			case "key":
 				if (parts.Length > 1 && Enum.TryParse(parts[1], true, out KeyCode key)) Input.PressKey(key);
@@ -62,7 +73,7 @@ public static class Program
 				else Type(field, pathAndText.Length > 1 ? pathAndText[1] : string.Empty);
 				break;
 			default:
-				Console.WriteLine("[host] commands: dump, quit, key <KeyCode>, tap <path>, type <path> <text>, log <text>");
+				Console.WriteLine("[host] commands: dump, quit, key <KeyCode>, tap <path>, type <path> <text>, touch <fingers>, pause, resume, log <text>");
 				break;
 		}
 	}

@@ -103,7 +103,7 @@ public class AbilityButtonUlt_Simple : Spawnable, IPointerClickHandler {
 		switch( state ) {
 			case EState.Idle: {
 				if( KTSingletonSpawned< ScreenHighlight >.inst != null )
-					KTSingletonSpawned< ScreenHighlight >.inst.StopBorderLoop( ScreenHighlight.Priority.NORMAL );
+					KTSingletonSpawned< ScreenHighlight >.inst.StopBorderLoop( ScreenHighlight.Border_UltButton );
 
 				canvasGroup.DOFade( 1f, 0.3f );
 				transform.DOScale( 1f, 0.3f );
@@ -128,7 +128,7 @@ public class AbilityButtonUlt_Simple : Spawnable, IPointerClickHandler {
 			}
 			case EState.Charged: {
 				if( KTSingletonSpawned< ScreenHighlight >.inst != null )
-					KTSingletonSpawned< ScreenHighlight >.inst.DoBorderLoop( ScreenHighlight.Priority.NORMAL, 0.2f, 0.4f, 0.6f, screenHighlightCharged );
+					KTSingletonSpawned< ScreenHighlight >.inst.DoBorderLoop( ScreenHighlight.Border_UltButton, 0.2f, 0.4f, 0.6f, screenHighlightCharged );
 
 				canvasGroup.DOFade( 1f, 0.3f );
 				transform.DOScale( 1f, 0.3f );
@@ -154,7 +154,7 @@ public class AbilityButtonUlt_Simple : Spawnable, IPointerClickHandler {
 			}
 			case EState.Engaged: {
 				if( KTSingletonSpawned< ScreenHighlight >.inst != null )
-					KTSingletonSpawned< ScreenHighlight >.inst.DoBorderLoop( ScreenHighlight.Priority.NORMAL, 0.4f, 0.8f, 0.6f, screenHighlightEngaged );
+					KTSingletonSpawned< ScreenHighlight >.inst.DoBorderLoop( ScreenHighlight.Border_UltButton, 0.4f, 0.8f, 0.6f, screenHighlightEngaged );
 
 				KTSingleton< AudioMgr >.inst.Trigger( blastEngagedSound );
 				// Keeps the loop handle so the loop can be stopped when this state is left.

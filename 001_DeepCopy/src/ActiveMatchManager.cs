@@ -5,7 +5,6 @@ using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.Networking;
-using Valteren.Util;
 
 /// <summary>
 /// Client's handling of all things match-related. (Verbose, but that's to be expected.)

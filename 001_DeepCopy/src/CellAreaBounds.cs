@@ -283,9 +283,9 @@ public class CellAreaBounds : MonoBehaviour {
                     corners[i] = ECornerTypes.Straight;
                 }
 
-                Vector3 AB90 = -AB.normalized.Rotate90_XZ();
+                Vector3 AB90 = -KTUtils.Rotate90_XZ(AB.normalized);
                 Vector3 AB90H = AB90 * Width * .5f;
-                Vector3 BC90 = -BC.normalized.Rotate90_XZ();
+                Vector3 BC90 = -KTUtils.Rotate90_XZ(BC.normalized);
                 Vector3 BC90H = BC90 * Width * .5f;
 
                 // The first point has no predecessor, so its outgoing ends are set square to the
@@ -340,7 +340,7 @@ public class CellAreaBounds : MonoBehaviour {
 
                 Vector3 AB = a2 - a1;
                 Vector3 A90 = AB.normalized;
-                Vector3 A90H = -A90.Rotate90_XZ() * Width * .5f;
+                Vector3 A90H = -KTUtils.Rotate90_XZ(A90) * Width * .5f;
 
                 // u runs by point index, so the texture advances once per edge; v is 1 on the
                 // centre line and 0 on both rims.

@@ -140,19 +140,17 @@ public class ClientRpcMethodReferenceMap : RpcReferenceMap
 			{
 						// ToObject<string> on a JSON null gives null, so string arguments may
 						// reach the manager as null.
-						var matchToken = jaParams[0].ToObject<string>();
-						var address = jaParams[1].ToObject<string>();
-						// The port arrives as a string here, while PropagateMsgcNodeInfo reads its
-						// port as an int. Each handler must keep the JSON type its sender uses.
-						var port = jaParams[2].ToObject<string>();
+						var matchId = jaParams[0].ToObject<string>();
+						var playerToken = jaParams[1].ToObject<string>();
+						var address = jaParams[2].ToObject<string>();
 						// ToObject<int> throws if the element is not convertible to an integer.
 						// The call then fails before ConnectToGame runs.
-						var transportType = jaParams[3].ToObject<int>();
-						var passThroughData = jaParams[4].ToObject<string>();
+						var port = jaParams[3].ToObject<int>();
+						var mapId = jaParams[4].ToObject<string>();
 						var gameMode = jaParams[5].ToObject<GameModeWithOptions>();
 						var gameModifiers = jaParams[6].ToObject<GameModifier[]>();
 
-						ClientMetagameNetworkManager.SubManager<ActiveMatchManager>.inst.ConnectToGame(matchToken, address, port, transportType, passThroughData, gameMode, gameModifiers);
+						ClientMetagameNetworkManager.SubManager<ActiveMatchManager>.inst.ConnectToGame(matchId, playerToken, address, port, mapId, gameMode, gameModifiers);
 
 						return null;
 			}

@@ -86,6 +86,11 @@ public class Conductor : KTSingleton<Conductor>
         {
           int itCount = 0;
           Resolver.inst.PreTick(fixedDtime);
+          // The frame's commands (the bots' just chosen, the players' received) go to the replay.
+          if (ReplayRecorder.ReplayRecording)
+          {
+            ReplayRecorder.inst.UpdateRecording();
+          }
           // No more than 20 steps run in one frame. When the cap is reached, the remaining backlog
           // is dropped so a slow frame cannot snowball into ever more steps.
           while ((dtimeAccum >= fixedDtime) && (itCount++ < 20))

@@ -1,6 +1,5 @@
 using JetBrains.Annotations;
 using PaperPlaneTools;
-using Server.Shared.Info;
 using System;
 using System.Collections.Generic;
 

@@ -1,8 +1,6 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using DataTableDefines;
-using Data.Client;
 using DeepCopy;
 
 /// <summary>

@@ -1,7 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using DataTableDefines;
-using Data.Shared;
 
 [HardcodedScriptIsPrefabName]
 public class ElementProfileIcon : PoolObject

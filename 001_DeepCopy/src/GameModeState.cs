@@ -31,8 +31,7 @@ public abstract class GameModeState
 	}
 
 	/// <summary>
-	/// The state of the mode with this id, or null for an unknown id. (BlastAndGrab joins once its
-	/// BlastAndGrabModeState builds; it waits for MatchStatsTracker.)
+	/// The state of the mode with this id, or null for an unknown id.
 	/// </summary>
 	public static GameModeState Create(string modeId)
 	{
@@ -44,6 +43,8 @@ public abstract class GameModeState
 				return new SoleSurvivorModeState();
 			case "CaptureTheFlag":
 				return new CaptureTheFlagModeState();
+			case "BlastAndGrab":
+				return new BlastAndGrabModeState();
 			case "Tutorial":
 				return new TutorialModeState();
 		}

@@ -33,6 +33,21 @@ public class GameStateManager : KTSingleton<GameStateManager>
 	public event Action GameStateUpdated;
 	public event Action GameModeStateUpdated;
 	public event Action<GameEvent> OnGameEvent;
+	public readonly KeyedEvent<CharacterState> OnCharacterChanged = new KeyedEvent<CharacterState>();
+	public event Action<ProjectileState> OnAnyProjectileStarted;
+	public event Action<ProjectileState> OnAnyProjectileChanged;
+	public event Action<ProjectileState> OnAnyProjectileFinished;
+	public readonly KeyedEvent<ProjectileState> OnProjectileChanged = new KeyedEvent<ProjectileState>();
+	public readonly KeyedEvent<ProjectileState> OnProjectileFinished = new KeyedEvent<ProjectileState>();
+	private Dictionary<int, ProjectileState> _liveProjectiles = new Dictionary<int, ProjectileState>();
+
+	/// <summary>
+	/// A match is under way: there is a state and a phase between None and Finished.
+	/// </summary>
+	public bool run
+	{
+		get { return GameState != null && CurrentGamePhase != GamePhase.None && CurrentGamePhase != GamePhase.Finished; }
+	}
 
 	public GamePhase CurrentGamePhase { get; private set; }
 	public float PhaseTime { get; private set; }
@@ -65,6 +80,7 @@ public class GameStateManager : KTSingleton<GameStateManager>
 	public void ResetGameState(GameState state)
 	{
 		GameState = state;
+		_liveProjectiles.Clear();
 		_mapHelper = null;
 		_pendingEvents.Clear();
 		CurrentGamePhase = GamePhase.None;
@@ -97,6 +113,13 @@ public class GameStateManager : KTSingleton<GameStateManager>
 			GameStateUpdated();
 		}
 
+		foreach (CharacterState character in GameState.characterStates)
+		{
+			OnCharacterChanged.Trigger(character.matchId, character);
+		}
+
+		UpdateProjectiles();
+
 		GameModeState mode = GameState.gameModeState;
 		if (mode != null && mode.hasUpdate)
 		{
@@ -106,6 +129,59 @@ public class GameStateManager : KTSingleton<GameStateManager>
 				GameModeStateUpdated();
 			}
 		}
+	}
+
+	/// <summary>
+	/// A projectile new in the state starts and every live one changes. One leaves when its
+	/// finish event has been handed out (after its impacts), or when it is gone from the state.
+	/// </summary>
+	private void UpdateProjectiles()
+	{
+		var ids = new HashSet<int>();
+		foreach (ProjectileState ps in GameState.projectiles)
+		{
+			ids.Add(ps.id);
+			if (!_liveProjectiles.ContainsKey(ps.id))
+			{
+				if (ps.HasFinished)
+				{
+					continue;
+				}
+				_liveProjectiles[ps.id] = ps;
+				if (OnAnyProjectileStarted != null)
+				{
+					OnAnyProjectileStarted(ps);
+				}
+			}
+			_liveProjectiles[ps.id] = ps;
+			if (OnAnyProjectileChanged != null)
+			{
+				OnAnyProjectileChanged(ps);
+			}
+			OnProjectileChanged.Trigger(ps.id, ps);
+		}
+		foreach (int id in new List<int>(_liveProjectiles.Keys))
+		{
+			if (!ids.Contains(id))
+			{
+				FinishProjectileViews(id);
+			}
+		}
+	}
+
+	private void FinishProjectileViews(int id)
+	{
+		ProjectileState last;
+		if (!_liveProjectiles.TryGetValue(id, out last))
+		{
+			return;
+		}
+		_liveProjectiles.Remove(id);
+		if (OnAnyProjectileFinished != null)
+		{
+			OnAnyProjectileFinished(last);
+		}
+		OnProjectileFinished.Trigger(id, last);
 	}
 
 	/// <summary>
@@ -120,6 +196,10 @@ public class GameStateManager : KTSingleton<GameStateManager>
 			if (OnGameEvent != null)
 			{
 				OnGameEvent(gameEvent);
+			}
+			if (gameEvent is GameEvent_Projectile_Finish)
+			{
+				FinishProjectileViews(((GameEvent_Projectile_Finish)gameEvent).projId);
 			}
 		}
 	}

@@ -12,6 +12,14 @@ public class GenericButton :  Preview
 
 	public ButtonKillteam button { get; protected set;}
 
+	// The button is spawned when the object wakes, as no prefab holds it ready; without a ref it is the plain ButtonKillteam.
+	protected virtual void Awake()
+	{
+		if( buttonRef == null || !buttonRef.HasValue ) buttonRef = new AssetManagerRef( typeof( ButtonKillteam ).Name );
+		button = GetComponentInChildren<ButtonKillteam>( true );
+		if( button == null ) Setup();
+	}
+
 	public void Setup(  )
 	{			
 		SpawnButton();

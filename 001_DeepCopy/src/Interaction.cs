@@ -3,9 +3,6 @@ using DG.Tweening;
 using DG.Tweening.Core;
 using System;
 using System.Text;
-using Beamable.Tutorials;
-using HeavyDutyInspector;
-using FenvaRen.FGUI;
 using JetBrains.Annotations;
 
 /// <summary>
@@ -241,10 +238,10 @@ public class Interaction : KTSingletonSpawned<Interaction>
 			OutOfGamePhase   = true,
 		};
 		AbilityState = new FSM2<AbilityControl, EAbilityState>(abilityControl, CalcAbilityState);
-		AbilityTargetTrailRelative.invalidate();
-		AbilityTargetTrailAbsolute.invalidate();
-		AbilityTargetIdealRelative.SetZero();
-		AbilityTargetIdealAbsolute.invalidate();
+		AbilityTargetTrailRelative = GameVec.invalid;
+		AbilityTargetTrailAbsolute = GameVec.invalid;
+		AbilityTargetIdealRelative = GameVec.zero;
+		AbilityTargetIdealAbsolute = GameVec.invalid;
 		MovementTouch = -2;
 	}
 	public override void OnCreate()
@@ -903,7 +900,7 @@ public class Interaction : KTSingletonSpawned<Interaction>
 								if (doesRaycastForCollision)
 								{
 									var aimedPos = targetedPos;
-									var traceResult = MathUtils.Raycast_MovingCircle_Grid(localPlayerPos, aimedPos, ability.OverlayCollisionRadius, MapHelper.inst.ConsumesProjectilesGrid);
+									var traceResult = MathUtils.Raycast_MovingCircle_Grid(localPlayerPos, aimedPos, ability.OverlayCollisionRadius, MapHelper.inst.ConsumesProjectilesGrid, false);
 									isOccluded = traceResult.collided;
 								}
 								// Blocked targets are kept apart and are used only when no clear

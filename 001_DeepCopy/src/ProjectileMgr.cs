@@ -121,7 +121,7 @@ public class ProjectileMgr : KTSingletonSpawned<ProjectileMgr>
         ProtoProjectile proj = ProtoDatabase.Get<ProtoProjectile>(ps.protoId);
         if (proj.viewPrefab.HasValue)
         {
-            ProjectileView pv = PoolsManager.Instance.Spawn<ProjectileView>(proj.viewPrefab, null, this.transform);
+            var pv = PoolsManager.Instance.Spawn<ProjectileView>(proj.viewPrefab, null, this.transform);
             pv.poolObject.Bind(ps);
         }
 
@@ -156,7 +156,7 @@ public class ProjectileMgr : KTSingletonSpawned<ProjectileMgr>
                 {
                     if (eff.Prefab.HasValue)
                     {
-                        ProjectileEffect pe = PoolsManager.Instance.Spawn<ProjectileEffect>(eff.Prefab, null, transform);
+                        var pe = PoolsManager.Instance.Spawn<ProjectileEffect>(eff.Prefab, null, transform);
                         pe.poolObject.BindPosition(eff, ps);
                     }
                     else //no prefab but we should still play the audio.
@@ -265,7 +265,7 @@ public class ProjectileMgr : KTSingletonSpawned<ProjectileMgr>
                 {
                     if (eff.Prefab.HasValue)
                     {
-                        ProjectileEffect pe = PoolsManager.Instance.Spawn<ProjectileEffect>(eff.Prefab, null, this.transform);
+                        var pe = PoolsManager.Instance.Spawn<ProjectileEffect>(eff.Prefab, null, this.transform);
                         pe.poolObject.BindTerrain(eff, state, evt.coord);
                     }
                     else //no prefab but we should still play the audio.
@@ -310,7 +310,7 @@ public class ProjectileMgr : KTSingletonSpawned<ProjectileMgr>
                         // we know it's going to come through and show.
                         if (AcquireImpactTrigger_WithCharacter(state, eff, evt.impactedId))
                         {
-                            ProjectileEffect pe = PoolsManager.Instance.Spawn<ProjectileEffect>(eff.Prefab, null, this.transform);
+                            var pe = PoolsManager.Instance.Spawn<ProjectileEffect>(eff.Prefab, null, this.transform);
                             pe.poolObject.BindCharacter(eff, state, evt.impactedId);
                         }
                     }
@@ -355,7 +355,7 @@ public class ProjectileMgr : KTSingletonSpawned<ProjectileMgr>
                     {
                         if (eff.Prefab.HasValue)
                         {
-                            ProjectileEffect pe = PoolsManager.Instance.Spawn<ProjectileEffect>(eff.Prefab, null, this.transform);
+                            var pe = PoolsManager.Instance.Spawn<ProjectileEffect>(eff.Prefab, null, this.transform);
                             pe.poolObject.BindPosition(eff, state);
                         }
                         else //no prefab but we should still play the audio.
@@ -415,7 +415,7 @@ public class ProjectileMgr : KTSingletonSpawned<ProjectileMgr>
             {
                 if (eff.Prefab.HasValue)
                 {
-                    ProjectileEffect pe = PoolsManager.Instance.Spawn<ProjectileEffect>(eff.Prefab, null, this.transform);
+                    var pe = PoolsManager.Instance.Spawn<ProjectileEffect>(eff.Prefab, null, this.transform);
                     pe.poolObject.BindPosition(eff, state);
                 }
                 else

@@ -64,6 +64,17 @@ public class ProjectileState : ICloneable
 		}
 	}
 
+	/// <summary>
+	/// At rest at the end of its flight: waiting out its fuse, or a pickup that has landed.
+	/// </summary>
+	public bool isRestitution
+	{
+		get
+		{
+			return IsPickup ? pos == B : isFuse;
+		}
+	}
+
 	public float radius
 	{
 		get

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 
 // Network actions
-[PlayerAccountData(persist: true, encodeAsObject: false)]
+[PlayerAccountData(makePartial: true, makeJsonConvertible: false)]
 public class RpcLoginResult
 {
 	public string playerId;
@@ -37,7 +37,7 @@ public class RpcLoginResult
 }
 
 // Network actions
-[PlayerAccountData(persist: false, encodeAsObject: true)]
+[PlayerAccountData(makePartial: false, makeJsonConvertible: true)]
 public class RpcDictionary
 {
     /// <summary>

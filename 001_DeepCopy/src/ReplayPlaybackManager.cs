@@ -116,7 +116,44 @@ public class ReplayPlaybackManager : MonoBehaviour
 
 	#region Processing Messages
 
+	/// <summary>
+	/// The match server of the standalone replay match is starting: every recorded hero joins at its
+	/// recorded match id, team and hero, in recorded order (the start positions' order), and the
+	/// recording drives them from the first message.
+	/// </summary>
 	void StartReplay() {
+		_running = true;
+		_currentMessage = 0;
+
+		MatchInfo match = MetagameNetworkManager.inst.ActiveMatch;
+		for (int i = 0; match != null && i < match.players.Count && i < _replay.matchInfo.players.Length; ++i)
+		{
+			ReplayPlayerInfo recorded = _replay.matchInfo.players[i];
+			match.players[i].id = recorded.matchId;
+			match.players[i].team = recorded.team;
+			match.players[i].hero = recorded.hero;
+			// Every recorded hero is seated by its own id; none is filled in as a bot.
+			match.players[i].hero.aiDifficulty = AIManager.EDifficultyLevel.Count;
+		}
+	}
+
+	/// <summary>
+	/// From the Active phase on, each frame before the match steps: the recording, not the bots,
+	/// steers every hero.
+	/// </summary>
+	void Update()
+	{
+		if (!_running || GameStateManager.inst == null || GameStateManager.inst.GameState == null
+			|| GameStateManager.inst.CurrentGamePhase < GameStateManager.GamePhase.Active)
+		{
+			return;
+		}
+
+		foreach (HeroState hero in GameStateManager.inst.GameState.heroStates)
+		{
+			hero.isAiControlled = false;
+		}
+		UpdateRecordingMessages();
 	}
 
 	/// <summary>

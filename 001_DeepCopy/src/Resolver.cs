@@ -18,6 +18,11 @@ public class Resolver : KTSingleton<Resolver>
 
 	private AIManager _ai;
 	private int _nextProjectileId;
+	private Dictionary<int, int> _killStreaks;
+	/// <summary>
+	/// Teams whose heroes are all out for good, the first out first.
+	/// </summary>
+	private List<int> _eliminatedTeams;
 
 	private GameState State
 	{
@@ -32,6 +37,8 @@ public class Resolver : KTSingleton<Resolver>
 		GameStateManager.inst.ResetGameState(new GameState());
 		_ai = new AIManager();
 		_nextProjectileId = 0;
+		_killStreaks = new Dictionary<int, int>();
+		_eliminatedTeams = new List<int>();
 		gameConcluded = false;
 		winningTeam = -1;
 	}
@@ -137,6 +144,36 @@ public class Resolver : KTSingleton<Resolver>
 		{
 			winningTeam = mode.Result();
 			gameConcluded = true;
+			RecordResult();
+		}
+	}
+
+	/// <summary>
+	/// The match statistics get the winner and each team's place: the winner first, the teams
+	/// knocked out last to first after it, the other teams second (first too in a draw).
+	/// </summary>
+	private void RecordResult()
+	{
+		MatchStatsTracker stats = KTSingleton<MatchStatsTracker>.inst;
+		if (stats == null)
+		{
+			return;
+		}
+		stats.SetResult(winningTeam);
+		List<int> teams = new List<int>();
+		foreach (HeroState hs in State.heroStates)
+		{
+			if (!teams.Contains(hs.team))
+				teams.Add(hs.team);
+		}
+		foreach (int team in teams)
+		{
+			int order = winningTeam == -1 ? 0 : 1;
+			if (team == winningTeam)
+				order = 0;
+			else if (_eliminatedTeams.Contains(team))
+				order = teams.Count - 1 - _eliminatedTeams.IndexOf(team);
+			stats.SetResultOrder(team, order);
 		}
 	}
 
@@ -519,8 +556,34 @@ public class Resolver : KTSingleton<Resolver>
 		GameModeState mode = State.gameModeState;
 		killed.respawnTimeLeft = mode.PlayerRespawnTime(killed);
 		string deathInfo = mode.OnHeroKill(killer, killed);
+		if (killed.respawnTimeLeft < 0.0f && !State.heroStates.Exists(hs => hs.team == killed.team && hs.Alive))
+			_eliminatedTeams.Add(killed.team);
+		RecordKill(killed, killer);
 		GameStateManager.inst.QueueGameEvent(new GameEvent_CharacterDeath(killed.matchId, false));
 		GameStateManager.inst.QueueGameEvent(new GameEvent_CharacterKill(killed.matchId, killer != null ? killer.matchId : -1, deathInfo));
+	}
+
+	/// <summary>
+	/// Kills, unique takedowns and the best kill streak of the killer, and the death of the killed,
+	/// go to the match statistics.
+	/// </summary>
+	private void RecordKill(HeroState killed, HeroState killer)
+	{
+		_killStreaks[killed.matchId] = 0;
+		MatchStatsTracker stats = KTSingleton<MatchStatsTracker>.inst;
+		if (stats == null)
+		{
+			return;
+		}
+		stats.IncrementStat(MatchStatType.Deaths, killed.matchId);
+		if (killer != null && killer != killed)
+		{
+			int streak;
+			_killStreaks.TryGetValue(killer.matchId, out streak);
+			_killStreaks[killer.matchId] = ++streak;
+			stats.AddKill(killer.matchId, killed.matchId);
+			stats.SetToMax(MatchStatType.BestKillStreak, killer.matchId, streak);
+		}
 	}
 
 	private void TickRespawn(HeroState hs, float dtime)

@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.Networking;
 using Newtonsoft.Json;
-using PrivetorInternal;
 
 public class ServerMetagameNetworkManager : MetagameNetworkManager
 {

@@ -120,6 +120,7 @@ public class ServerNetworkHandler : GameNetworkHandler
         base.OnManagerStarted();
 
         ReplayPlaybackManager.RunReplay();
+        ReplayRecorder.inst.StartRecording();
 
         MatchInfo match = MetagameNetworkManager.inst.ActiveMatch;
         // Only a real match (not a replay, not the tutorial, id not "None") overrides address and
@@ -344,7 +345,7 @@ public class ServerNetworkHandler : GameNetworkHandler
             player.playerId = humanPlayerInfo.hero.playerId;
             player.SetName(humanPlayerInfo.hero.playerName);
             player.IsStandalonePlayer = false;
-            if (KTNetworkManager.Mode == KTNetworkManager.ValterenMode.Client)
+            if (KTNetworkManager.Mode == KTNetworkManager.EMode.Standalone)
             {
                 player.IsStandalonePlayer = (humanPlayerInfo.hero.playerId == ClientMetagameNetworkManager.SubManager<PlayerAccountManager>.inst.Account.playerId);
             }
@@ -367,7 +368,7 @@ public class ServerNetworkHandler : GameNetworkHandler
             player.Networkid = this._aiPlayerIdCounter++;
 
             string botName = ProtoSingleton<ProtoAITuning>.inst.GetFancyName();
-            if (KTNetworkManager.Mode == KTNetworkManager.ValterenMode.Client)
+            if (KTNetworkManager.Mode == KTNetworkManager.EMode.Standalone)
             {
                 ProtoDataRef format = practiceBotNameFormat;
                 // Team and Enemy name formats apply only in the tutorial after the intro is
@@ -388,7 +389,7 @@ public class ServerNetworkHandler : GameNetworkHandler
             isHumanInfo = "No";
         }
 
-        // IsStandalonePlayer is only set true in Client mode for the local account. Every other
+        // IsStandalonePlayer is only set true in Standalone mode for the local account. Every other
         // player, humans included, starts in playersAI until a connection binds it.
         if (player.IsStandalonePlayer && !ReplayPlaybackManager.ReplayRunning)
         {
@@ -410,7 +411,7 @@ public class ServerNetworkHandler : GameNetworkHandler
         if (humanPlayerInfo != null && humanPlayerInfo.hero.aiDifficulty == AIManager.EDifficultyLevel.Count && !ReplayPlaybackManager.ReplayRunning)
         {
             if((!TutorialSequenceManager.Active && MetagameNetworkManager.inst.ActiveMatchId != "None") || 
-                (humanPlayerInfo.hero.playerId == ClientMetagameNetworkManager.SubManager<PlayerAccountManager>.inst.Account.playerId && KTNetworkManager.Mode == KTNetworkManager.ValterenMode.Client))
+                (humanPlayerInfo.hero.playerId == ClientMetagameNetworkManager.SubManager<PlayerAccountManager>.inst.Account.playerId && KTNetworkManager.Mode == KTNetworkManager.EMode.Standalone))
             {
                 this.humanPlayerMap.Add(humanPlayerInfo.hero.playerId, player);
             }
@@ -700,7 +701,7 @@ public class ServerNetworkHandler : GameNetworkHandler
             // A player can hold several connections. OnServerDisconnected returns it to AI control
             // only when the count falls to zero.
             ++player.connectionCount;
-            if (KTNetworkManager.Mode == KTNetworkManager.ValterenMode.Client)
+            if (KTNetworkManager.Mode == KTNetworkManager.EMode.PureServer)
             {
                 player.NetworkisAI = false;
                 player.ServerState.isAiControlled = false;

@@ -59,7 +59,7 @@ public class ServerRpcMethodReferenceMap : RpcReferenceMap
         string matchId = jaParams[5].ToObject<string>();
         PlayerInfo[] players = jaParams[6].ToObject<PlayerInfo[]> ();
 
-		ServerMetagameNetworkManager.inst.StartGameServerMatch(port, mapId, matchToken, mode, modifiers, matchId, players );
+		ServerMetagameNetworkManager.inst.StartGameServerMatch(port, matchToken, mapId, mode, modifiers, matchId, players );
 
         return null;
     }

@@ -36,6 +36,7 @@ public class SoleSurvivorModeState : GameModeState
 
 	public override void Tick(float dtime)
 	{
+		TickLaserFences(dtime);
 		HashSet<int> aliveTeams = new HashSet<int>();
 		foreach (HeroState hs in GameState.heroStates)
 		{
@@ -48,6 +49,42 @@ public class SoleSurvivorModeState : GameModeState
 			foreach (int team in aliveTeams)
 				_result = team;
 			hasUpdate = true;
+		}
+	}
+
+	/// <summary>
+	/// Overtime: kFenceStartTime seconds into the match the four laser fences (left, right,
+	/// bottom, top) start closing in from the board's edges at kFenceSpeed until they meet.
+	/// </summary>
+	public const float kFenceStartTime = 60.0f;
+	public const float kFenceSpeed = 0.25f;
+	public float[] laserFencePositions = new float[4];
+	public float[] laserFenceVelocities = new float[4];
+
+	public float[] GetLaserFencePositions()
+	{
+		return laserFencePositions;
+	}
+
+	public float[] GetLaserFenceVelocities()
+	{
+		return laserFenceVelocities;
+	}
+
+	void TickLaserFences(float dtime)
+	{
+		ProtoMapData map = ProtoMapData.GetMap();
+		float[] ends = { map.width * 0.5f, map.width * 0.5f, map.height * 0.5f, map.height * 0.5f };
+		bool closing = GameState.matchTime >= kFenceStartTime;
+		for (int i = 0; i < laserFencePositions.Length; i++)
+		{
+			float velocity = closing && laserFencePositions[i] < ends[i] ? kFenceSpeed : 0.0f;
+			if (velocity != laserFenceVelocities[i])
+			{
+				laserFenceVelocities[i] = velocity;
+				hasUpdate = true;
+			}
+			laserFencePositions[i] = Math.Min(ends[i], laserFencePositions[i] + velocity * dtime);
 		}
 	}
 

@@ -371,7 +371,7 @@ public class TutorialSequenceManager : ClientMetagameNetworkManager.SubManager< 
                 ElementChest chestUI = tabMain.GetChestUI( 0 );
                 if( chestUI != null )
                 {
-                    chestUI.Animate( position, shakeForce : 1.3f );
+                    chestUI.Animate( position, 1.3f );
                 }
             }  
         } ), pos );

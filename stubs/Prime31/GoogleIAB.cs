@@ -1,7 +1,7 @@
 // Stand-in for Prime31's Google in-app billing plugin (Prime31; not the real library). It answers
 // unpaid: billing is supported and the inventory lists the products asked for, but no purchase
-// completes unless a test sets GoogleIAB.paidPurchase. Answers come at the end of the frame, as the
-// plugin's events come after the call.
+// completes unless a test sets GoogleIAB.paidPurchase; a refused one is logged ("[billing] ...").
+// Answers come at the end of the frame, as the plugin's events come after the call.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -68,7 +68,11 @@ namespace Prime31
 		{
 			GooglePurchase purchase = paidPurchase;
 			if (purchase != null && purchase.productId == sku) EnginePlayer.RunOnMainThread(() => GoogleIABManager.PurchaseSucceeded(purchase));
-			else EnginePlayer.RunOnMainThread(() => GoogleIABManager.PurchaseFailed("unpaid", ResponseUserCanceled));
+			else
+			{
+				Debug.Log("[billing] purchase of " + sku + " refused: unpaid");
+				EnginePlayer.RunOnMainThread(() => GoogleIABManager.PurchaseFailed("unpaid", ResponseUserCanceled));
+			}
 		}
 
 		/// <summary>Consuming the paid purchase uses it up.</summary>

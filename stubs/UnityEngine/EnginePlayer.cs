@@ -34,6 +34,23 @@ namespace UnityEngine
 		public static void RegisterScene(string name, Action builder) { sceneBuilders[name] = builder; }
 		public static bool HasScene(string name) { return sceneBuilders.ContainsKey(name); }
 
+		/// <summary>The app leaves the screen (true) or comes back (false): each behaviour's OnApplicationPause(bool), as the device sends it.</summary>
+		public static void SetPaused(bool paused)
+		{
+			foreach (MonoBehaviour mb in behaviours.ToList())
+			{
+				if (mb.destroyed) continue;
+				for (Type t = mb.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+				{
+					MethodInfo m = t.GetMethod("OnApplicationPause", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, new[] { typeof(bool) }, null);
+					if (m == null) continue;
+					try { m.Invoke(mb, new object[] { paused }); }
+					catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e, mb); }
+					break;
+				}
+			}
+		}
+
 		/// <summary>Runs an action on the main thread at the end of the frame, after its scene loads.</summary>
 		public static void RunOnMainThread(Action action) { mainThreadQueue.Enqueue(action); }
 

@@ -291,11 +291,23 @@ namespace UnityEngine
 			{
 				if (name.Contains("/"))
 				{
-					Transform t = root.name == name.Split('/')[0] ? root.transform.Find(name.Substring(name.IndexOf('/') + 1)) : null;
-					if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
+					// A path: the first active object along it, trying each child of a repeated name.
+					GameObject match = root.name == name.Split('/')[0] ? FindPath(root.transform, name.Split('/'), 1) : null;
+					if (match != null) return match;
 					continue;
 				}
 				GameObject found = root.SelfAndDescendants().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
+				if (found != null) return found;
+			}
+			return null;
+		}
+
+		static GameObject FindPath(Transform t, string[] parts, int next)
+		{
+			if (next == parts.Length) return t.gameObject.activeInHierarchy ? t.gameObject : null;
+			foreach (Transform child in t.children.Where(c => c.name == parts[next]).ToList())
+			{
+				GameObject found = FindPath(child, parts, next + 1);
 				if (found != null) return found;
 			}
 			return null;

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine's device and Android bridge (not Unity): device facts of this
-// machine, and Android Java calls that do nothing on this platform.
+// machine, and Android Java calls that do nothing on this platform, but the activity's
+// moveTaskToBack, which sends the app to the background as a device does (OnApplicationPause(true)).
 using System;
 using System.Security.Cryptography;
 using System.Text;
@@ -25,7 +26,11 @@ namespace UnityEngine
 	/// <summary>No Java here: calls return the type's default, and a static object field a blank object.</summary>
 	public class AndroidJavaObject
 	{
-		public T Call<T>(string methodName, params object[] args) { return default(T); }
+		public T Call<T>(string methodName, params object[] args)
+		{
+			if (methodName == "moveTaskToBack") EnginePlayer.SetPaused(true);
+			return default(T);
+		}
 	}
 
 	public class AndroidJavaClass : AndroidJavaObject

@@ -24,10 +24,15 @@ namespace UnityEngine
 		public static event LogCallback logMessageReceivedThreaded;
 		public static event Action quitting;
 
+		static RuntimePlatform? platformOverride;
+		/// <summary>The device this player stands for (a phone, for the game's mobile-only paths); by default the OS's.</summary>
+		public static void SetPlatform(RuntimePlatform device) { platformOverride = device; }
+
 		public static RuntimePlatform platform
 		{
 			get
 			{
+				if (platformOverride.HasValue) return platformOverride.Value;
 				if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows)) return RuntimePlatform.WindowsPlayer;
 				if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX)) return RuntimePlatform.OSXPlayer;
 				return RuntimePlatform.LinuxPlayer;
@@ -250,12 +255,18 @@ namespace UnityEngine
 
 		public static void PressKey(KeyCode key) { lock (pressed) pressed.Add(key); }
 
+		static int fingers, fingersDown;
+		/// <summary>That many fingers touch the screen for one frame (`touch N`).</summary>
+		public static void Touch(int count) { lock (pressed) fingers = count; }
+
 		internal static void BeginFrame()
 		{
 			lock (pressed)
 			{
 				foreach (KeyCode k in pressed) { down.Add(k); held.Add(k); }
 				pressed.Clear();
+				fingersDown = fingers;
+				fingers = 0;
 			}
 			foreach (KeyCode k in released) { up.Add(k); held.Remove(k); }
 			released.Clear();
@@ -266,11 +277,12 @@ namespace UnityEngine
 			foreach (KeyCode k in down) released.Add(k);
 			down.Clear();
 			up.Clear();
+			fingersDown = 0;
 		}
 
 		public static bool GetKey(KeyCode key) { return held.Contains(key); }
 		public static bool GetKeyUp(KeyCode key) { return up.Contains(key); }
-		public static Touch[] touches { get { return new Touch[0]; } }
+		public static Touch[] touches { get { var t = new Touch[fingersDown]; for (int i = 0; i < t.Length; i++) t[i].phase = TouchPhase.Began; return t; } }
 	}
 
 	public enum KeyCode

@@ -6,9 +6,10 @@ using UnityEngine;
 /// A hero: its name, rarity, size on the board and the records for its stats, abilities, AI and view.
 /// </summary>
 [Serializable]
-public class ProtoCharacter : ProtoData
+public class ProtoCharacter : ProtoData, IProtoChestDrop
 {
 	public ProtoDataRef name;
+	public AssetManagerRef SpriteIcon;
 	public Rarity rarity;
 	public ProtoDataRef statsId;
 	public ProtoDataRef abilitySetId;
@@ -18,6 +19,8 @@ public class ProtoCharacter : ProtoData
 	public float radius;
 	public float radiusSoft;
 	public float radiusSoft2;
+
+	public AssetManagerRef chestDropIcon { get { return SpriteIcon; } }
 
 	/// <summary>
 	/// The inventory id of this hero's cards.

@@ -6,11 +6,14 @@ using UnityEngine;
 /// A skin of one hero.
 /// </summary>
 [Serializable]
-public class ProtoCharacterSkin : ProtoData
+public class ProtoCharacterSkin : ProtoData, IProtoChestDrop
 {
 	public ProtoDataRef name;
+	public AssetManagerRef iconRef;
 	public Rarity rarity;
 	public ProtoDataRef character;
+
+	public AssetManagerRef chestDropIcon { get { return iconRef; } }
 
 	public string GetCardId()
 	{

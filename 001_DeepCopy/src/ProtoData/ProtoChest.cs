@@ -37,6 +37,7 @@ public class ProtoChest : ProtoData
 	public class GuaranteedDrop
 	{
 		public DropType type;
+		public IntRange count;
 	}
 
 	public ProtoDataRef chestShared;

@@ -14,4 +14,6 @@ public class ProtoChestSharedData : ProtoData
 	public int minutesToUnlock;
 	public ProtoDataRef unlockNotification;
 	public Color glowColor;
+	public AssetManagerRef iconRef = new AssetManagerRef();
+	public AssetManagerRef storefrontEffectPrefab = new AssetManagerRef();
 }

@@ -6,8 +6,12 @@ using UnityEngine;
 /// A currency (coins, gems, xp, trophies).
 /// </summary>
 [Serializable]
-public class ProtoCurrency : ProtoData
+public class ProtoCurrency : ProtoData, IProtoChestDrop
 {
 	public ProtoDataRef name;
+	public AssetManagerRef iconRef;
+	public AssetManagerRef chestDropRef;
 	public string audioTrigger;
+
+	public AssetManagerRef chestDropIcon { get { return chestDropRef; } }
 }

@@ -27,7 +27,8 @@ public class ProtoDraw : ProtoData
 			Flush,
 			Cut,
 			Join,
-			Rounded,
+			Rounded1,
+			Rounded2,
 		}
 
 		public enum EXStrideMode
@@ -41,7 +42,7 @@ public class ProtoDraw : ProtoData
 		public EType type;
 		public ECorner corner;
 		public float strokeWidth;
-		public float dotAdjustStrokeWidth;
+		public bool dotAdjustStrokeWidth;
 		public float xStride;
 		public EXStrideMode xStrideMode;
 		public float amountSolid = 1f;
@@ -49,4 +50,6 @@ public class ProtoDraw : ProtoData
 		public Material material;
 		public Texture texture;
 	}
+
+	public List<Section> Sections = new List<Section>();
 }

@@ -17,6 +17,8 @@ public class ProtoGameMode : ProtoData
 	public ProtoDataRef name;
 	public ProtoDataRef description;
 	public ProtoDataRef gameDescription;
+	public Color descriptionColor;
+	public AssetManagerRef descriptionIcon;
 	public int numTeams;
 	public int playersPerTeam;
 	public LifetimeStatsType statsType;

@@ -8,5 +8,8 @@ using UnityEngine;
 [Serializable]
 public class ProtoGameModifier : ProtoData
 {
+	public ProtoDataRef name;
+	public ProtoDataRef description;
+	public AssetManagerRef iconRef;
 	public bool disablesTrophies;
 }

@@ -8,5 +8,7 @@ using UnityEngine;
 [Serializable]
 public class ProtoInAppPurchase : ProtoData
 {
-	public ProtoShopTransaction.ItemAmount[] grants = new ProtoShopTransaction.ItemAmount[0];
+	public IAPGrant[] grants = new IAPGrant[0];
+	public AssetManagerRef icon = new AssetManagerRef();
+	public AssetManagerRef storefrontEffectPrefab = new AssetManagerRef();
 }

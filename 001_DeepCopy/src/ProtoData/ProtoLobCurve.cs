@@ -11,6 +11,8 @@ public class ProtoLobCurve : ProtoData
 	[Serializable]
 	public class LobKey
 	{
+		public float Progress;
+		public float HeightOffsetAdjusted;
 		public float PitchOffset;
 	}
 

@@ -10,6 +10,8 @@ using UnityEngine;
 public partial class ProtoMapData : ProtoData
 {
 	public ProtoDataRef name;
+	public AssetManagerRef eventImage;
+	public AssetManagerRef eventOverlay;
 	public int width;
 	public int height;
 }

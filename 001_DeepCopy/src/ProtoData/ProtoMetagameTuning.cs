@@ -34,9 +34,96 @@ public class ProtoMetagameTuning : ProtoData
 	public int[] gemStackSizes = new int[0];
 	public ProtoDataRef[] chestCycle = new ProtoDataRef[0];
 	public ProtoDataRef[] awards = new ProtoDataRef[0];
+	public HeroRank[] heroRanks = new HeroRank[0];
 	public int guildCreationCoinCost;
 	public int guildCardRequestCooldownMinutes;
 	public int[] guildCardDonationsMaxPerLevel_Daily = new int[0];
+
+	/// <summary>
+	/// A hero's rank: the trophies it spans; reaching the top ranks the hero up.
+	/// </summary>
+	[Serializable]
+	public class HeroRank
+	{
+		public IntRange trophyRange;
+	}
+
+	/// <summary>
+	/// Ranks count from 1; null outside the table.
+	/// </summary>
+	public HeroRank GetRankData(int rank)
+	{
+		return rank >= 1 && rank <= heroRanks.Length ? heroRanks[rank - 1] : null;
+	}
+
+	public static ProtoMetagameTuning inst
+	{
+		get { return ProtoSingleton<ProtoMetagameTuning>.inst; }
+	}
+
+	/// <summary>
+	/// One drop of the chest: a drop type drawn by the chests's chances, then a stack of coins or
+	/// gems of the chest's level, or one card of that rarity: of a hero available at the player's
+	/// level, of a hero the player owns (duplicates), or of a skin of one. A card not among the
+	/// drops so far is preferred; a card type with nothing to give falls back to small coins.
+	/// </summary>
+	public PlayerAccountChestDrop GetRandomDrop(ProtoChest chest, PlayerAccount account, List<PlayerAccountChestDrop> dropsSoFar)
+	{
+		float total = 0f;
+		foreach (ProtoChest.ChestDrop d in chest.drops)
+			total += d.chance;
+		float roll = UnityEngine.Random.value * total;
+		ProtoChest.ChestDrop drop = chest.drops[chest.drops.Length - 1];
+		foreach (ProtoChest.ChestDrop d in chest.drops)
+		{
+			if (roll < d.chance)
+			{
+				drop = d;
+				break;
+			}
+			roll -= d.chance;
+		}
+		int level;
+		PlayerAccount.GetChestShared(new ProtoDataRef(chest.id), out level);
+		List<string> cards = null;
+		Rarity rarity = drop.type.GetRarity();
+		switch (drop.type)
+		{
+			case ProtoChest.DropType.CoinsSmall:
+				return StackDrop(drop, PlayerAccount.Coins.Id, smallCoinStackSizes, level);
+			case ProtoChest.DropType.CoinsMedium:
+				return StackDrop(drop, PlayerAccount.Coins.Id, mediumCoinStackSizes, level);
+			case ProtoChest.DropType.CoinsLarge:
+				return StackDrop(drop, PlayerAccount.Coins.Id, largeCoinStackSizes, level);
+			case ProtoChest.DropType.Gems:
+				return StackDrop(drop, PlayerAccount.Gems.Id, gemStackSizes, level);
+			case ProtoChest.DropType.HeroCardDuplicateCommon:
+			case ProtoChest.DropType.HeroCardDuplicateRare:
+				cards = AvailableLoadoutHelper.AllDuplicateHeroIdsWithRarity(rarity, account);
+				break;
+			case ProtoChest.DropType.SkinCardCommon:
+			case ProtoChest.DropType.SkinCardRare:
+			case ProtoChest.DropType.SkinCardEpic:
+			case ProtoChest.DropType.SkinCardLegendary:
+				cards = AvailableLoadoutHelper.AllAvailableSkinIdsWithRarity(rarity, account.accountLevel, account);
+				cards.RemoveAll(account.HasSkin);
+				break;
+			default:
+				cards = AvailableLoadoutHelper.AllAvailableHeroIdsWithRarity(rarity, account.accountLevel);
+				break;
+		}
+		if (cards.Count == 0)
+			return StackDrop(drop, PlayerAccount.Coins.Id, smallCoinStackSizes, level);
+		List<string> fresh = cards.FindAll(c => dropsSoFar == null || !dropsSoFar.Exists(d => d.reward == c + PlayerAccount.CardIdSuffix));
+		List<string> from = fresh.Count > 0 ? fresh : cards;
+		return new PlayerAccountChestDrop { reward = from[UnityEngine.Random.Range(0, from.Count)] + PlayerAccount.CardIdSuffix, amount = 1, dropData = drop };
+	}
+
+	private static PlayerAccountChestDrop StackDrop(ProtoChest.ChestDrop drop, string currency, int[] stackSizes, int level)
+	{
+		int amount = stackSizes.Length > 0 ? stackSizes[Mathf.Clamp(level, 0, stackSizes.Length - 1)] : 1;
+		return new PlayerAccountChestDrop { reward = currency, amount = amount, dropData = drop };
+	}
 
 	public int GetMaxUpgradeLevel(Rarity rarity)
 	{

@@ -8,4 +8,6 @@ using UnityEngine;
 [Serializable]
 public class ProtoPerlinCurve : ProtoData
 {
+	public Vector2 amplitude = Vector2.one;
+	public float frequency = 2f;
 }

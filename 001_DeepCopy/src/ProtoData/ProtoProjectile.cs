@@ -41,6 +41,8 @@ public class ProtoProjectile : ProtoData
 	public ProtoDataRef perlinCurve;
 	public string audioLoop;
 	public float audioLoopTTL;
+	public AssetManagerRef viewPrefab = new AssetManagerRef();
+	public List<IXTADOR.ProjectileEffectDescr> Effects = new List<IXTADOR.ProjectileEffectDescr>();
 
 	public bool HasProperty(Properties property)
 	{

@@ -16,6 +16,8 @@ public class ProtoShopTransaction : ProtoData
 	}
 
 	public ProtoDataRef name;
+	public AssetManagerRef icon = new AssetManagerRef();
+	public AssetManagerRef storefrontEffectPrefab = new AssetManagerRef();
 	public ItemAmount[] requirements = new ItemAmount[0];
 	public ItemAmount[] awards = new ItemAmount[0];
 

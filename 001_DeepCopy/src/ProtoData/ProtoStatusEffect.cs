@@ -47,6 +47,7 @@ public class ProtoStatusEffect : ProtoData
 	/// Seconds each stack lasts.
 	/// </summary>
 	public float duration;
+	public ProtoDataRef viewData;
 	public List<StatProperty> statProperties = new List<StatProperty>();
 	public List<EffectTriggerRef> triggers = new List<EffectTriggerRef>();
 }

@@ -10,4 +10,5 @@ public class ProtoStatusEffectView : ProtoData
 {
 	public string AudioLoop;
 	public bool onlyPlayAudioOnLocal;
+	public AssetManagerRef prefab = new AssetManagerRef();
 }

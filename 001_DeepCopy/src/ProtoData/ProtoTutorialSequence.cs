@@ -9,4 +9,8 @@ using UnityEngine;
 public class ProtoTutorialSequence : ProtoData
 {
 	public ProtoDataRef[] requiredSequencesToRun = new ProtoDataRef[0];
+	/// <summary>
+	/// The phase prefabs, run in this order.
+	/// </summary>
+	public AssetManagerRef[] phases = new AssetManagerRef[0];
 }

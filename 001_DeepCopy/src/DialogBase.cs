@@ -1,0 +1,53 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// A pooled dialog on the DialogManager's stack. Close despawns it if CanClose allows.
+/// CloseAction runs on each Close and is cleared when the dialog goes back to its pool.
+/// </summary>
+public class DialogBase : PoolObject
+{
+	public event Action CloseAction;
+
+	public override void OnCreate()
+	{
+		base.OnCreate();
+		SpawnStart += OnDialogSpawnStart;
+		DespawnStart += OnDialogDespawnStart;
+		DespawnDone += OnDialogDespawnDone;
+	}
+
+	public virtual bool CanClose()
+	{
+		return true;
+	}
+
+	public void Close()
+	{
+		if (!CanClose())
+		{
+			return;
+		}
+		if (CloseAction != null)
+		{
+			CloseAction();
+		}
+		Despawn();
+	}
+
+	private void OnDialogSpawnStart()
+	{
+		DialogManager.Opened(this);
+	}
+
+	private void OnDialogDespawnStart()
+	{
+		DialogManager.Closed(this);
+	}
+
+	private void OnDialogDespawnDone()
+	{
+		DialogManager.Closed(this);
+		CloseAction = null;
+	}
+}
