@@ -37,7 +37,7 @@ public static class Program
 		}
 	}
 
-	/// <summary>One line of input: dump, quit, key KeyCode, tap path, type path text, touch fingers, pause, resume (log text is taken by the input thread).</summary>
+	/// <summary>One line of input: dump, quit, key KeyCode, tap path, type path text, touch fingers, pause, resume, replay file (log text is taken by the input thread).</summary>
 	public static void Handle(string line)
 	{
 		string[] parts = line.Split(new[] { ' ' }, 2);
@@ -53,6 +53,11 @@ public static class Program
 			case "resume":
 				EnginePlayer.SetPaused(parts[0] == "pause");
 				break;
+			case "replay":
+				// A replay file that ReplayRecorder wrote (*.lsr), played back from the main menu.
+				if (parts.Length > 1) ReplayPlaybackManager.inst.LoadReplay(parts[1]);
+				else Console.WriteLine("[host] replay <file.lsr>");
+				break;
 			case "touch":
 				if (parts.Length > 1 && int.TryParse(parts[1], out int fingers)) Input.Touch(fingers);
 				else Console.WriteLine("[host] touch <fingers>");
@@ -62,20 +67,40 @@ public static class Program
 				else Console.WriteLine("[host] unknown key: " + line);
 				break;
 			case "tap":
-				GameObject over = parts.Length > 1 ? GameObject.Find(parts[1]) : null;
+				GameObject over = parts.Length > 1 ? Find(parts[1]) : null;
 				if (over == null) Console.WriteLine("[host] no active object: " + line);
 				else Tap(over);
 				break;
 			case "type":
 				string[] pathAndText = parts.Length > 1 ? parts[1].Split(new[] { ' ' }, 2) : new string[0];
-				InputField field = pathAndText.Length > 0 ? GameObject.Find(pathAndText[0])?.GetComponent<InputField>() : null;
+				InputField field = pathAndText.Length > 0 ? Find(pathAndText[0])?.GetComponent<InputField>() : null;
 				if (field == null) Console.WriteLine("[host] no active input field: " + line);
 				else Type(field, pathAndText.Length > 1 ? pathAndText[1] : string.Empty);
 				break;
 			default:
-				Console.WriteLine("[host] commands: dump, quit, key <KeyCode>, tap <path>, type <path> <text>, touch <fingers>, pause, resume, log <text>");
+				Console.WriteLine("[host] commands: dump, quit, key <KeyCode>, tap <path>, type <path> <text>, touch <fingers>, pause, resume, replay <file>, log <text>");
 				break;
 		}
+	}
+
+	/// <summary>
+	/// The active object at a path from a root (GameObject.Find); a part written name#k takes the k-th (from 0) active
+	/// object of that name among its siblings: ElementGuildTab(Clone)#1 is the second of the tabs.
+	/// </summary>
+	static GameObject Find(string path)
+	{
+		if (!path.Contains("#")) return GameObject.Find(path);
+		IEnumerable<Transform> level = EnginePlayer.RootObjects.Select(r => r.transform);
+		Transform at = null;
+		foreach (string part in path.Split('/'))
+		{
+			string[] nameAndIndex = part.Split('#');
+			int index = nameAndIndex.Length > 1 && int.TryParse(nameAndIndex[1], out int k) ? k : 0;
+			at = level.Where(t => t.name == nameAndIndex[0] && t.gameObject.activeInHierarchy).ElementAtOrDefault(index);
+			if (at == null) return null;
+			level = at.Cast<Transform>();
+		}
+		return at.gameObject;
 	}
 
 	/// <summary>

@@ -10,6 +10,8 @@ public static partial class Scenes
 {
 	static partial void BuildGameClient()
 	{
+		// A dedicated match server (-server) has no client objects.
+		if (CommandLineManager.Instance.isServer) return;
 		GameLoadingManager loading = Add<GameLoadingManager>("GameLoadingManager").GetComponent<GameLoadingManager>();
 		Add<PlayerViewManager>("PlayerViewManager");
 		Add<MapViewManager>("MapViewManager");

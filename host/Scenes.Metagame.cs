@@ -3,7 +3,10 @@
 // Scenes.Framework.cs). Registered here, built like the placeholders (a UI object's RectTransform,
 // null serialized fields of Component or GameObject type filled with blank children): the prefabs
 // loaded under another name than their class (the line variants of the guild and party chats), and
-// those whose arrays the code indexes (the leaderboard's two sub tab buttons, a chest slot's image
+// those with sections whose own fields the code uses (the chest rewards dialog; the guild chat's and
+// member list's row prefabs, sized by their LayoutElement; an event tile's time label, whose
+// container the tile hides), those whose
+// arrays the code indexes (the guild and leaderboard tabs' icons, the leaderboard's two sub tab buttons, a chest slot's image
 // and glow, a chest card's reveal effect per rarity). Only for the classes that are in the build.
 using System;
 using System.Reflection;
@@ -11,8 +14,18 @@ using UnityEngine;
 
 public static partial class Scenes
 {
+	/// <summary>
+	/// Where the main menu's tips (TipText: a locked event, a guild mate's party invitation, a
+	/// guild the player can't afford) appear: a TipTextRoot on the MainMenu canvas.
+	/// </summary>
 	static partial void BuildMainMenuMetagame()
 	{
+		GameObject canvas = GameObject.Find("MainMenuCanvas");
+		var tips = new GameObject("TipTextRoot", typeof(RectTransform));
+		tips.transform.SetParent(canvas != null ? canvas.transform : null, false);
+		TipTextRoot root = tips.AddComponent<TipTextRoot>();
+		root.tipRoot = tips.transform;
+		root.rt = (RectTransform)tips.transform;
 	}
 
 	static partial void RegisterPrefabsMetagame()
@@ -23,6 +36,12 @@ public static partial class Scenes
 		{
 			MgPrefab("ElementGuildChatNotif", "ElementGuildChatNotif" + notif);
 		}
+		MgPrefab("DialogChestRewards", "DialogChestRewards");
+		MgPrefab("ElementEvent", "ElementEvent", c => MgContainer(c, "timeLeftLabel"));
+		MgPrefab("ElementGuild", "ElementGuild", MgCellLayouts);
+		MgPrefab("DialogGuildInfo", "DialogGuildInfo", MgCellLayouts);
+		MgPrefab("TabFriends", "TabFriends", c => MgSprites(c, "tabIcons", 2));
+		MgPrefab("TabNews", "TabNews", c => MgSprites(c, "tabIcons", 2));
 		MgPrefab("ElementLeaderboard", "ElementLeaderboard", c => MgArray(c, "subTabButtons", 2));
 		MgPrefab("ElementChest", "ElementChest", c => { MgArray(c, "imageChest", 1); MgArray(c, "glowRaysImage", 1); });
 		MgPrefab("ElementChestDrop", "ElementChestDrop", c => c.GetType().GetField("revealEffects", MgFields).SetValue(c,
@@ -86,6 +105,38 @@ public static partial class Scenes
 			MgFill(component, depth);
 		}
 		return component;
+	}
+
+	/// <summary>The field's object sits in a container of its own, which the code shows and hides.</summary>
+	static void MgContainer(Component component, string field)
+	{
+		var item = (Component)component.GetType().GetField(field, MgFields).GetValue(component);
+		var container = new GameObject(field + "Container");
+		container.transform.SetParent(component.transform, false);
+		item.transform.SetParent(container.transform, false);
+	}
+
+	/// <summary>The cell prefabs a scroller's rows are sized by hold a LayoutElement.</summary>
+	static void MgCellLayouts(Component component)
+	{
+		foreach (FieldInfo f in component.GetType().GetFields(MgFields))
+		{
+			if (f.FieldType.Name == "EnhancedScrollerCellView" && f.GetValue(component) is Component cell)
+			{
+				cell.gameObject.AddComponent<UnityEngine.UI.LayoutElement>();
+			}
+		}
+	}
+
+	/// <summary>A serialized array of sprites (one blank sprite per tab of the guild and leaderboard tabs).</summary>
+	static void MgSprites(Component component, string field, int count)
+	{
+		var sprites = new Sprite[count];
+		for (int i = 0; i < count; i++)
+		{
+			sprites[i] = Resources.Load<Sprite>(component.GetType().Name + "Icon" + i);
+		}
+		component.GetType().GetField(field, MgFields).SetValue(component, sprites);
 	}
 
 	/// <summary>A serialized array of components filled with that many blank children.</summary>

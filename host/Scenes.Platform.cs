@@ -28,7 +28,10 @@ public static partial class Scenes
 
 		Persist(Add<DebugMenuSpawner>("DebugMenuSpawner"), "DebugMenuSpawner");
 		Persist(Add<AndroidBackButtonHandler>("AndroidBackButtonHandler"), "AndroidBackButtonHandler");
-		Persist(Add<LogManagerHeartbeat>("LogManagerHeartbeat"), "LogManagerHeartbeat");
+		// LogManager takes thread 1 as the main thread, as the player runs it; where frames run on
+		// another thread (a test), its heartbeat would defer each line again forever.
+		if (LogManager.IsMainThread())
+			Persist(Add<LogManagerHeartbeat>("LogManagerHeartbeat"), "LogManagerHeartbeat");
 
 		NotificationManager.Instance.Initialize();
 		SocialMgr.Instance.ConnectToSocial();

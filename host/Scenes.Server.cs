@@ -15,7 +15,12 @@ public static partial class Scenes
 	{
 		var boot = new GameObject("ServerMetagameNetworkManager");
 		boot.AddComponent<DontDestroyOnLoad>();
-		ServerAdd(boot, "LogManagerHeartbeat");
+		// The heartbeat replays other threads' lines on the main thread, which LogManager takes to be
+		// thread 1: only there (not in a test process's frames) can it run.
+		if (LogManager.IsMainThread())
+		{
+			ServerAdd(boot, "LogManagerHeartbeat");
+		}
 		ServerAdd(boot, "MetagameManager");
 		// Last: its Awake connects to the master and asks for the Empty scene.
 		ServerAdd(boot, "ServerMetagameNetworkManager");

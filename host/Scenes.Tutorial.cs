@@ -19,6 +19,13 @@ public static partial class Scenes
 			string path = file;
 			Resources.RegisterPrefab(Path.GetFileNameWithoutExtension(path), go => BuildTutorialPhase(go, File.ReadAllText(path)));
 		}
+		// In a match TutorialMessage shows under CanvasPanelRoot.Instance, which nothing else spawns:
+		// one goes on the client's canvas of each Game scene.
+		UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
+		{
+			GameObject canvas = scene.name == "Game" && PoolsManager.Instance != null ? GameObject.Find("ClientCanvas") : null;
+			if (canvas != null) PoolsManager.Instance.Spawn<CanvasPanelRoot>(null, canvas.transform);
+		};
 	}
 
 	public static void BuildTutorialPhase(GameObject phase, string json)

@@ -2,8 +2,8 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// The visual part of a CharacterView: the pooled skin prefab with its animation, materials and
-/// foot overlay. Bind hands the view to each of them; the view then drives movement, looks,
+/// The visual part of a CharacterView: the pooled skin prefab with its animation and materials,
+/// and the foot overlay it spawns. Bind hands the view to each of them; the view then drives movement, looks,
 /// animation triggers and the status effect views through this object.
 /// </summary>
 public class CharacterViewSub : PoolObject
@@ -15,10 +15,6 @@ public class CharacterViewSub : PoolObject
 	[SerializeField]
 	[PrepopulateComponentInChildren]
 	private CharacterView_Materials materials;
-
-	[SerializeField]
-	[OptionalObjectField]
-	private FootOverlay footOverlay;
 
 	[SerializeField]
 	[OptionalObjectField]
@@ -67,10 +63,8 @@ public class CharacterViewSub : PoolObject
 		{
 			materials.Bind(this, view);
 		}
-		if (footOverlay != null)
-		{
-			footOverlay.Bind(view);
-		}
+		// The ring at the hero's feet, in the colour of its relationship.
+		SpawnChild<FootOverlay>(null, foot => foot.Bind(view));
 		view.OnHPChanged += OnHPChanged;
 	}
 

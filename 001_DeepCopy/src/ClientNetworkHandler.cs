@@ -81,7 +81,8 @@ public class ClientNetworkHandler : GameNetworkHandler
 	{
 		GameLoadingManager loading = KTSingleton<GameLoadingManager>.inst;
 		if (loading != null && !loading.HasTriggered(GameLoadingManager.Event.LocalPlayerLive)
-			&& PlayerManager.inst != null && PlayerManager.inst.LocalPlayer != null && PlayerManager.inst.LocalPlayer.ServerState != null)
+			&& PlayerManager.inst != null && PlayerManager.inst.LocalPlayer != null
+			&& GameStateManager.inst != null && GameStateManager.inst.GameState != null && PlayerManager.inst.LocalPlayer.ServerState != null)
 		{
 			loading.TriggerEvent(GameLoadingManager.Event.LocalPlayerLive);
 		}
@@ -109,11 +110,11 @@ public class ClientNetworkHandler : GameNetworkHandler
 			KTNetworkManager.inst.LogShowNetworkErrorScreen();
 		}
 		ActiveMatchManager matches = ClientMetagameNetworkManager.SubManager<ActiveMatchManager>.inst;
+		matches.ReturnToLobby();
 		if (matches.ActiveMatch != null)
 		{
 			matches.TerminateMatch();
 		}
-		matches.ReturnToLobby();
 	}
 
 	/// <summary>

@@ -2,7 +2,8 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// A pooled dialog on the DialogManager's stack. Close despawns it if CanClose allows.
+/// A pooled dialog on the DialogManager's stack. Close despawns it; CanClose says whether the
+/// user may close it (DialogManager.ClickClose, the back button).
 /// CloseAction runs on each Close and is cleared when the dialog goes back to its pool.
 /// </summary>
 public class DialogBase : PoolObject
@@ -24,10 +25,6 @@ public class DialogBase : PoolObject
 
 	public void Close()
 	{
-		if (!CanClose())
-		{
-			return;
-		}
 		if (CloseAction != null)
 		{
 			CloseAction();

@@ -137,6 +137,7 @@ public class DialogChestRewardsCardsSection : DialogChestRewardsSection
             activeSeq.Kill(false);
             activeSeq = null;
         }
+        activeSeq = DOTween.Sequence();
         activeSeq.Insert(0, rewardRoot.DOFade(0, .2f));
         activeSeq.Insert(0, selected.Hide());
         activeSeq.SetAutoKill();

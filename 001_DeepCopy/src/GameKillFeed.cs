@@ -80,7 +80,7 @@ public class GameKillFeed : Spawnable
         CharacterState killerCharacter = GameStateManager.inst.GetCharacterState(geck.killerId);
         if (killerCharacter != null)
         {
-            killerName = killerCharacter.Hero.playerToken;
+            killerName = killerCharacter.Hero.playerName;
             killerTeam = killerCharacter.team;
         }
         // && binds tighter than ||, so each feed drops the kills that belong to the other feed.
@@ -91,7 +91,7 @@ public class GameKillFeed : Spawnable
         }
         GameModeDisplay.inst.SpawnKillFeedMessage(_clientUI, _killFeedPreview, gkfm =>
             {
-                gkfm.Setup(deadHero.playerToken, killerName, _localKillFeed, geck.deathInfo);
+                gkfm.Setup(deadHero.playerName, killerName, _localKillFeed, geck.deathInfo);
                 // kill all previous tweeners
                 for (int i = 0; i < _activeVerticalTweeners.Count; i++)
                 {

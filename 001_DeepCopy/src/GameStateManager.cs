@@ -133,14 +133,13 @@ public class GameStateManager : KTSingleton<GameStateManager>
 
 	/// <summary>
 	/// A projectile new in the state starts and every live one changes. One leaves when its
-	/// finish event has been handed out (after its impacts), or when it is gone from the state.
+	/// finish event has been handed out (after its impacts), or once the events are handed out
+	/// while it is gone from the state.
 	/// </summary>
 	private void UpdateProjectiles()
 	{
-		var ids = new HashSet<int>();
 		foreach (ProjectileState ps in GameState.projectiles)
 		{
-			ids.Add(ps.id);
 			if (!_liveProjectiles.ContainsKey(ps.id))
 			{
 				if (ps.HasFinished)
@@ -159,13 +158,6 @@ public class GameStateManager : KTSingleton<GameStateManager>
 				OnAnyProjectileChanged(ps);
 			}
 			OnProjectileChanged.Trigger(ps.id, ps);
-		}
-		foreach (int id in new List<int>(_liveProjectiles.Keys))
-		{
-			if (!ids.Contains(id))
-			{
-				FinishProjectileViews(id);
-			}
 		}
 	}
 
@@ -200,6 +192,13 @@ public class GameStateManager : KTSingleton<GameStateManager>
 			if (gameEvent is GameEvent_Projectile_Finish)
 			{
 				FinishProjectileViews(((GameEvent_Projectile_Finish)gameEvent).projId);
+			}
+		}
+		foreach (int id in new List<int>(_liveProjectiles.Keys))
+		{
+			if (!GameState.projectiles.Exists(ps => ps.id == id))
+			{
+				FinishProjectileViews(id);
 			}
 		}
 	}
@@ -245,10 +244,27 @@ public class GameStateManager : KTSingleton<GameStateManager>
 	}
 
 	/// <summary>
-	/// Pushes the phase time out to the players; in-process the clock is already shared.
+	/// Pushes the phase time out to the connected players (the server's ready proxies); in-process
+	/// the clock is already shared.
 	/// </summary>
 	public void UpdatePhaseTime()
 	{
+		if (ServerNetworkHandler.inst != null)
+		{
+			ServerNetworkHandler.inst.Multicast(pp => pp.UpdatePhaseTime(PhaseTime));
+		}
+	}
+
+	/// <summary>
+	/// The Conductor steps the clocks in Countdown and Active; the conclusion runs its phase time
+	/// with the frames, until the Conductor ends it.
+	/// </summary>
+	void Update()
+	{
+		if (CurrentGamePhase == GamePhase.Conclusion)
+		{
+			PhaseTime += Time.deltaTime;
+		}
 	}
 
 	public HeroState GetHeroState(int matchId)
@@ -268,6 +284,9 @@ public class GameStateManager : KTSingleton<GameStateManager>
 		return GetHeroState(matchId);
 	}
 
+	/// <summary>
+	/// A projectile of the state; one that left it this step is kept until its events are out.
+	/// </summary>
 	public ProjectileState GetProjectileState(int id)
 	{
 		foreach (ProjectileState ps in GameState.projectiles)
@@ -277,7 +296,8 @@ public class GameStateManager : KTSingleton<GameStateManager>
 				return ps;
 			}
 		}
-		return null;
+		ProjectileState last;
+		return _liveProjectiles.TryGetValue(id, out last) ? last : null;
 	}
 
 	/// <summary>

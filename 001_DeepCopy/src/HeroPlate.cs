@@ -97,7 +97,7 @@ public class HeroPlate : PoolObject
 		{
 			bool damage = hp < prev;
 			SpawnChild<HeroPlate_FlyoffText>(flyoffPreview, text =>
-				text.ExecuteFlyoff(diff, flyoffAnchor != null ? flyoffAnchor : (RectTransform)transform, Relationship == ERelationship.Local, damage, null, text.Despawn));
+				text.ExecuteFlyoff(diff, flyoffAnchor != null ? flyoffAnchor : (RectTransform)transform, Relationship == ERelationship.Local, damage, () => { }, text.Despawn));
 		}
 		UpdateShown();
 	}

@@ -262,8 +262,8 @@ public class KTNetworkManager : UnityEngine.Networking.NetworkManager
             d["MatchID"] = matchID;
 
             // DoReport passes 0 for client reports too, so those also carry the local account's
-            // lifetime stats.
-            if ( numHumans == 0 ) // a standalone AI game
+            // lifetime stats; a server's bots-only match has no account.
+            if ( numHumans == 0 && ClientMetagameNetworkManager.inst != null ) // a standalone AI game
             {
                 var acct = ClientMetagameNetworkManager.SubManager<PlayerAccountManager>.inst.Account;
                 d["NumGamePlayed"] = acct.lifetimeStats.TotalGamesPlayed;

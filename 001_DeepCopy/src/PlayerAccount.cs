@@ -384,7 +384,8 @@ public class PlayerAccount
             List<string> s = new List<string>();
             foreach(var op in costs.Keys)
             {
-                int prevVal = inventory[op];
+                int prevVal;
+                inventory.TryGetValue(op, out prevVal);
                 int cost = costs[op];
                 int newVal = prevVal - cost;
                 s.Add( $"[{prevVal} - {cost} = {newVal}]" );

@@ -105,6 +105,7 @@ public class Resolver : KTSingleton<Resolver>
 		{
 			hs.Control.ActionQueue.Clear();
 		}
+		UpdateVisibility(State);
 	}
 
 	public void MainTick(float dtime)
@@ -118,6 +119,8 @@ public class Resolver : KTSingleton<Resolver>
 				hs.ammo = Mathf.Min(hs.characterData.maxAmmo, hs.ammo + hs.characterData.ammoRegenRate * dtime);
 				hs.attackCooldownLeft = Mathf.Max(0.0f, hs.attackCooldownLeft - dtime);
 				hs.activeTime += dtime;
+				// Idle time: a hero given neither a move nor an ability counts up, any command resets it.
+				hs.afkTimer = hs.Control.MoveControl == GameVec.zero && hs.Control.ActionQueue.Count == 0 ? hs.afkTimer + dtime : 0.0f;
 				UseAbilities(hs);
 				MoveHero(hs, dtime);
 			}
@@ -127,8 +130,10 @@ public class Resolver : KTSingleton<Resolver>
 			}
 		}
 
-		foreach (ProjectileState ps in state.projectiles)
+		// By index: a hit can add projectiles (the gems a killed hero drops) while they are ticked.
+		for (int i = 0; i < state.projectiles.Count; i++)
 		{
+			ProjectileState ps = state.projectiles[i];
 			if (!ps.HasFinished)
 			{
 				TickProjectile(ps, dtime);
@@ -137,6 +142,7 @@ public class Resolver : KTSingleton<Resolver>
 		state.projectiles.RemoveAll(ps => ps.HasFinished);
 
 		TickCells(dtime);
+		UpdateVisibility(state);
 
 		GameModeState mode = state.gameModeState;
 		mode.Tick(dtime);
@@ -145,6 +151,26 @@ public class Resolver : KTSingleton<Resolver>
 			winningTeam = mode.Result();
 			gameConcluded = true;
 			RecordResult();
+		}
+	}
+
+	/// <summary>
+	/// What each team sees of each hero: a hero in stealth grass is in stealth to its own team and
+	/// hidden from the others; anywhere else every team sees it.
+	/// </summary>
+	private void UpdateVisibility(GameState state)
+	{
+		int numTeams = state.gameModeState.ProtoGameMode.numTeams;
+		foreach (HeroState hs in state.heroStates)
+		{
+			Coord2 coord = KTTransform.GameToCoord(hs.pos);
+			CellState cell = GameStateManager.inst.MapHelper.GetCellStateSafe(coord.x, coord.y);
+			bool inStealth = cell != null && cell.IsStealth;
+			for (int team = 0; team < numTeams; team++)
+			{
+				hs.visibility[team] = !inStealth ? CharacterState.Visibility.Visible
+					: team == hs.team ? CharacterState.Visibility.Stealth : CharacterState.Visibility.Invisible;
+			}
 		}
 	}
 

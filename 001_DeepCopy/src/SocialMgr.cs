@@ -100,6 +100,8 @@ public class SocialMgr : MonoBehaviour {
     }
 
     private IEnumerator ConnectToSocialCoroutine( bool force ) {
+        // One frame first, so ConnectToSocial has stored connectRoutine before the end clears it.
+        yield return 0;
 
         if( Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer ) {
 

@@ -14,7 +14,7 @@ public class UIGameElement : Spawnable {
     private const string NO_TARGET = "NoTarget";
 
     [RequiredProtoDataType( typeof( ProtoUIGameElement ) )][SerializeField] [OptionalProtoDataField]
-    private ProtoDataRef _idRef;
+    private ProtoDataRef _idRef = new ProtoDataRef( string.Empty );
 
     [SerializeField]
     private bool autoStart = true;

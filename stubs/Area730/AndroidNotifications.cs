@@ -1,6 +1,8 @@
 // Stand-in for Area730's Android local notifications plugin (Area730.Notifications; not the real
-// library): scheduled notifications are kept until cleared; none is shown.
+// library): scheduled notifications are kept until cleared and logged ("[notifications] ..."); none is shown.
+using System;
 using System.Collections.Generic;
+using UnityEngine;
 
 namespace Area730.Notifications
 {
@@ -35,8 +37,16 @@ namespace Area730.Notifications
 	{
 		public static readonly List<Notification> Scheduled = new List<Notification>();
 
-		public static void scheduleNotification(Notification notification) { Scheduled.Add(notification); }
+		public static void scheduleNotification(Notification notification)
+		{
+			Scheduled.Add(notification);
+			Debug.Log("[notifications] in " + TimeSpan.FromMilliseconds(notification.delay) + ": " + notification.body);
+		}
 
-		public static void clearAll() { Scheduled.Clear(); }
+		public static void clearAll()
+		{
+			if (Scheduled.Count > 0) Debug.Log("[notifications] cleared " + Scheduled.Count);
+			Scheduled.Clear();
+		}
 	}
 }

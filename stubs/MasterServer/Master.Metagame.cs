@@ -194,9 +194,10 @@ public partial class Master
 	}
 
 	/// <summary>
-	/// Puts the account into the guild as a member and tells the others.
+	/// Puts the account into the guild as a member and tells the others; the chat notice names the
+	/// newcomer (Joined), the newcomer and who accepted them (JoinAccept), or the creator (Created).
 	/// </summary>
-	void AddMember(GuildInfoFull guild, PlayerAccount account, GuildRole role, string acceptedBy)
+	void AddMember(GuildInfoFull guild, PlayerAccount account, GuildRole role, GuildChatType notice, string acceptedBy)
 	{
 		guild.guildMembers[account.playerId] = MemberInfo(account, role);
 		guildOfPlayer[account.playerId] = guild.guildId;
@@ -211,7 +212,10 @@ public partial class Master
 		account.guildIcon = guild.iconIndex;
 		Recount(guild);
 		NotifyGuild(guild, account.playerId, "NotifyPlayerNewGuildMemberJoined", guild.guildId, guild.guildMembers[account.playerId]);
-		GuildChatNotice(guild, acceptedBy != null ? GuildChatType.JoinAccept : GuildChatType.Joined, account.playerId, acceptedBy);
+		if (notice == GuildChatType.Created)
+			GuildChatNotice(guild, notice, null, account.playerId);
+		else
+			GuildChatNotice(guild, notice, account.playerId, acceptedBy);
 	}
 
 	void RemoveMember(GuildInfoFull guild, string playerId, bool kicked)
@@ -389,8 +393,7 @@ public partial class Master
 		guild.countryCode = creationData.countryCode;
 		guild.lastWeeklyDonationResetTime = DateTime.UtcNow.ToString();
 		guilds[guild.guildId] = guild;
-		AddMember(guild, account, GuildRole.Leader, null);
-		GuildChatNotice(guild, GuildChatType.Created, account.playerId, null);
+		AddMember(guild, account, GuildRole.Leader, GuildChatType.Created, null);
 		Console.WriteLine("[master] " + account.playerId + " created guild " + guild.guildId + " \"" + name + "\"");
 		return GuildResult(guild);
 	}
@@ -430,7 +433,7 @@ public partial class Master
 			throw new RpcException(ServerErrorCode.GuildJoinFullAlready);
 		if (account.GetTotalTrophies() < guild.requiredTrophies)
 			throw new RpcException(ServerErrorCode.GuildJoinNotEnoughTrophies);
-		AddMember(guild, account, GuildRole.Member, null);
+		AddMember(guild, account, GuildRole.Member, GuildChatType.Joined, null);
 		Console.WriteLine("[master] " + account.playerId + " joined guild " + guild.guildId);
 		return GuildResult(guild);
 	}
@@ -501,7 +504,7 @@ public partial class Master
 		NotifyGuild(guild, null, "NotifyGuildMembersRemoveJoinRequest", applicantId);
 		if (accept)
 		{
-			AddMember(guild, applicant, GuildRole.Member, me);
+			AddMember(guild, applicant, GuildRole.Member, GuildChatType.JoinAccept, me);
 			Send(applicantId, "NotifyPlayerGuildInfo", guild, new HashSet<string>());
 		}
 		else
@@ -562,6 +565,7 @@ public partial class Master
 			message = message.Substring(0, InputFieldConstraints.maxCharactersChatMessage);
 		GuildPlayerInfo sender = guild.guildMembers[me];
 		AddGuildChat(guild, GuildChatMessageNormal.CreateMessage(message, me, sender.playerName, sender.role));
+		Console.WriteLine("[master] " + me + " to guild " + guild.guildId + ": " + message);
 		return true;
 	}
 

@@ -150,6 +150,11 @@ public partial class Master
 		account.selectedHeroId = PlayerAccount.StartingHero.Id;
 		account.AddToInventory(PlayerAccount.Coins, 0);
 		account.AddToInventory(PlayerAccount.Gems, 0);
+		foreach (string g in options.grant)
+		{
+			string[] p = g.Split(':');
+			account.AddToInventory(p[0], p.Length > 1 ? int.Parse(p[1]) : 1);
+		}
 		return new StoredAccount { account = account, privateId = Guid.NewGuid().ToString("N") };
 	}
 

@@ -50,6 +50,8 @@ public partial class Master
 		try
 		{
 			listener = new TcpListener(IPAddress.Loopback, options.port);
+			// A master started again at once finds its port in TIME_WAIT from the last run's links.
+			listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
 			listener.Start();
 		}
 		catch (SocketException e)

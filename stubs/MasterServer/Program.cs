@@ -4,7 +4,8 @@
 // starts on a match server that announces itself (none without -mode=): -mode=, -options= (the mode's numbers, comma
 // separated), -map=, -matchPort=, -players= (the tokens of the humans expected, comma separated;
 // none: bots only), -rounds= (matches to run one after another on that server, then quit; 0: keep
-// running). A line "quit" on standard input stops it.
+// running), -grant= (what every new account starts with, Id:n comma separated: a stand-in
+// setting for trying the metagame; no purchase). A line "quit" on standard input stops it.
 using System;
 using System.Threading;
 
@@ -42,6 +43,7 @@ public class MasterOptions
 	public int matchPort = GeneratedBuildData.MinServerPort;
 	public string[] players = new string[0];
 	public int rounds;
+	public string[] grant = new string[0];
 
 	public MasterOptions(params string[] args)
 	{
@@ -62,6 +64,7 @@ public class MasterOptions
 				case "matchPort": matchPort = int.Parse(value); break;
 				case "players": players = Split(value); break;
 				case "rounds": rounds = int.Parse(value); break;
+				case "grant": grant = Split(value); break;
 				default: throw new ArgumentException("unknown option: " + arg);
 			}
 		}

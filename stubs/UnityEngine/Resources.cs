@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.Resources and ScriptableObject (not Unity). A ScriptableObject asset is
 // read from Resources/<name>.json (of the class its "m_Script" names, if any) into its public and [SerializeField] fields; a field that holds
 // another asset names it. A GameObject is the prefab the start registered under that name, else a
-// blank placeholder holding the component class of that name. Other assets are blank placeholders.
+// blank placeholder holding the component class of that name (with a RectTransform, as the game's
+// pooled prefabs are UI objects that set their rect). Other assets are blank placeholders.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -105,6 +106,7 @@ namespace UnityEngine
 			Type componentType = FindType(name, typeof(Component));
 			if (componentType != null && !componentType.IsAbstract && !componentType.ContainsGenericParameters)
 			{
+				prefab.AddComponent(typeof(RectTransform));
 				FillPlaceholderFields(prefab.AddComponent(componentType));
 			}
 			return prefab;

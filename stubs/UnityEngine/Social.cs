@@ -13,7 +13,8 @@ namespace UnityEngine
 		{
 			public string id { get { return ""; } }
 
-			public void Authenticate(Action<bool, string> callback) { callback(false, "No social platform on this machine"); }
+			/// <summary>Answers on a later frame, as a sign-in service does.</summary>
+			public void Authenticate(Action<bool, string> callback) { EnginePlayer.RunOnMainThread(() => callback(false, "No social platform on this machine")); }
 		}
 	}
 }

@@ -7,8 +7,6 @@ using Xunit;
 
 public class LoggingTests
 {
-	const string WaitsForLogManager = "LogManager.cs waits for KTNetworkManager, MetagameNetworkManager and SharedMath (networking)";
-
 	class Filter : Debug.iDebugController
 	{
 		public bool print;
@@ -54,18 +52,18 @@ public class LoggingTests
 		Assert.Equal(Enum.GetValues<LogFilterType>(), LogFilterCollection.filtersDict.Keys.OrderBy(k => k));
 	}
 
-	[Fact(Skip = WaitsForLogManager)]
+	[Fact]
 	public void BootLinesAndAnInputThreadLineReachTheLogFile()
 	{
 		string folder = Directory.CreateTempSubdirectory("host").FullName;
-		string output = HostRun.RunIn(folder, "-server", "", "log from the input thread", "", "quit");
+		string output = HostRun.RunIn(folder, "-server", "", "", "log from the input thread", "", "quit");
 		Assert.Contains("[host] scene ServerBoot loaded", output);
 		string text = File.ReadAllText(Directory.GetFiles(Path.Combine(folder, "Logs"), "log_000#*.txt").Single());
 		Assert.Contains("[white] [host] scene ServerBoot loaded", text);
 		Assert.Contains("[white] from the input thread", text);
 	}
 
-	[Fact(Skip = WaitsForLogManager)]
+	[Fact]
 	public void NextLogFileFollowsTheHighestAndTheOldestBeyondAThousandGo()
 	{
 		string folder = Directory.CreateTempSubdirectory("host").FullName;

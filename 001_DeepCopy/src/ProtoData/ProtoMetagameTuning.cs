@@ -49,11 +49,11 @@ public class ProtoMetagameTuning : ProtoData
 	}
 
 	/// <summary>
-	/// Ranks count from 1; null outside the table.
+	/// Ranks count from 0, as a new account hero starts (PlayerAccountHero); null outside the table.
 	/// </summary>
 	public HeroRank GetRankData(int rank)
 	{
-		return rank >= 1 && rank <= heroRanks.Length ? heroRanks[rank - 1] : null;
+		return rank >= 0 && rank < heroRanks.Length ? heroRanks[rank] : null;
 	}
 
 	public static ProtoMetagameTuning inst

@@ -1,0 +1,160 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The client session: the start's ClientBoot logs in to the master stand-in on 127.0.0.1 and
+/// carries the account's calls; and the account arithmetic that the session's screens rest on.
+/// </summary>
+[Collection("Engine")]
+public class SessionTests
+{
+	static readonly int Port = 17400 + Environment.ProcessId % 500;
+
+	/// <summary>Starts the client's ClientBoot against the master on Port, its PlayerPrefs in the folder.</summary>
+	static void StartClient(string prefsFolder)
+	{
+		EnginePlayer.Reset();
+		Application.SetPersistentDataPath(prefsFolder);
+		Resources.Load<BuildSettingsData>("BuildSettingsData").serverPort = Port;
+		Scenes.Register();
+		// The main menu's screens are other tests'; here the session alone goes through the scenes.
+		EnginePlayer.RegisterScene("MainMenu", () => { });
+		EnginePlayer.Start("ClientBoot");
+	}
+
+	static bool FrameUntil(Func<bool> condition, int seconds = 20)
+	{
+		DateTime end = DateTime.UtcNow.AddSeconds(seconds);
+		while (!condition())
+		{
+			if (DateTime.UtcNow > end) return false;
+			EnginePlayer.Frame();
+			Thread.Sleep(16);
+		}
+		return true;
+	}
+
+	static PlayerAccount Account { get { return PlayerAccountManager.inst != null ? PlayerAccountManager.inst.Account : null; } }
+
+	/// <summary>
+	/// Frames until the login took the game out of Boot, loaded the account and entered the main menu.
+	/// </summary>
+	static void LogIn()
+	{
+		bool mainMenu = false;
+		MetagameManager.inst.StateEntered[MetagameManager.State.MainMenu] += () => mainMenu = true;
+		Assert.True(FrameUntil(() => mainMenu && Account != null));
+	}
+
+	/// <summary>
+	/// A new device gets a new account and leaves Boot; a name set through the queue is kept by
+	/// the master, and the next start logs in to the same account.
+	/// </summary>
+	[Fact]
+	public void LoginLoadsANewAccountAndTheMasterKeepsItsChanges()
+	{
+		using (MasterRun master = MasterRun.Master("-port=" + Port))
+		{
+			string prefs = Directory.CreateTempSubdirectory("session").FullName;
+			StartClient(prefs);
+			LogIn();
+			string playerId = ClientMetagameNetworkManager.inst.playerId;
+			Assert.Contains("new account " + playerId, master.Output);
+			Assert.Equal(playerId, Account.playerId);
+			Assert.Equal(4, Account.chests.chestSlots.Count);
+			Assert.NotNull(Account.GetHero(PlayerAccount.StartingHero.Id));
+
+			PlayerAccountManager.inst.SetPlayerName("Ann");
+			Assert.True(FrameUntil(() => master.Output.Contains("is now named Ann")));
+
+			StartClient(prefs);
+			LogIn();
+			Assert.Equal(playerId, ClientMetagameNetworkManager.inst.playerId);
+			Assert.Equal("Ann", Account.playerName);
+			EnginePlayer.Reset();
+		}
+	}
+
+	static PlayerAccount NewAccount()
+	{
+		var account = new PlayerAccount
+		{
+			inventory = new Dictionary<string, int>(),
+			heroes = new List<PlayerAccountHero>(),
+			items = new List<PlayerAccountItem>(),
+			accountLevel = 1,
+		};
+		return account;
+	}
+
+	/// <summary>
+	/// Cards of a new hero unlock it for one card; cards over the hero's cap become coins; costs
+	/// are paid all or nothing.
+	/// </summary>
+	[Fact]
+	public void InventoryUnlocksHeroesConvertsOverflowAndPaysAllOrNothing()
+	{
+		PlayerAccount account = NewAccount();
+		account.AddToInventory("Commando_Card", 5);
+		Assert.NotNull(account.GetHero("Commando"));
+		Assert.Equal(4, account.inventory["Commando_Card"]);
+
+		int cap = account.GetInventoryMax("Commando_Card");
+		var tuning = ProtoSingleton<ProtoMetagameTuning>.inst;
+		account.AddToInventory("Commando_Card", cap);
+		Assert.Equal(cap, account.inventory["Commando_Card"]);
+		Assert.Equal(4 * tuning.coinsPerExtraCard[(int)Rarity.Common], account.inventory[PlayerAccount.Coins.Id]);
+
+		int coins = account.inventory[PlayerAccount.Coins.Id];
+		var costs = new Dictionary<string, int> { { PlayerAccount.Coins.Id, 1 }, { PlayerAccount.Gems.Id, 1 } };
+		Assert.False(account.CanAffordCosts(costs));
+		Assert.False(account.RemoveFromInventory(costs));
+		Assert.Equal(coins, account.inventory[PlayerAccount.Coins.Id]);
+		Assert.True(account.RemoveFromInventory(PlayerAccount.Coins.Id, coins));
+		Assert.Equal(0, account.inventory[PlayerAccount.Coins.Id]);
+	}
+
+	/// <summary>
+	/// The XP needed for a level adds the tuning's caps up to it; past the last level it is the XP held.
+	/// </summary>
+	[Fact]
+	public void XpCapsAddUpToTheLevelAndStopAtTheLastLevel()
+	{
+		var tuning = ProtoSingleton<ProtoMetagameTuning>.inst;
+		PlayerAccount account = NewAccount();
+		Assert.Equal(tuning.accountLevelXpCaps[0] + tuning.accountLevelXpCaps[1] + tuning.accountLevelXpCaps[2], account.XpCap);
+		account.accountXp = 12345;
+		Assert.Equal(12345, account.CalculateXpCap(tuning.maxAccountLevel + 1));
+	}
+
+	/// <summary>
+	/// An upgrade needs its cards and coins, raises the hero's level, and the next one costs more;
+	/// a maxed category can't be upgraded.
+	/// </summary>
+	[Fact]
+	public void AnUpgradeIsPaidInCardsAndCoinsUntilTheCategoryIsMaxed()
+	{
+		PlayerAccount account = NewAccount();
+		account.AddToInventory("Commando_Card", 1);
+		PlayerAccountHero hero = account.GetHero("Commando");
+		var category = PlayerAccountHero.UpgradeCategory.Health;
+		Assert.False(account.CanUpgradeHero("Commando", category));
+
+		account.AddToInventory("Commando_Card", 100);
+		account.AddToInventory(PlayerAccount.Coins, 50000);
+		Assert.True(account.CanUpgradeHero("Commando", category));
+		var costs = new Dictionary<string, int>(hero.GetUpgradeCosts(category));
+		int cards = account.inventory["Commando_Card"];
+		Assert.True(account.RemoveFromInventory(costs));
+		account.UpgradeHero("Commando", category);
+		Assert.Equal(2, hero.GetHeroLevel());
+		Assert.Equal(cards - costs["Commando_Card"], account.inventory["Commando_Card"]);
+
+		while (hero.upgrades[category] < hero.maxUpgradeLevel) hero.Upgrade(category);
+		Assert.False(account.CanUpgradeHero("Commando", category));
+	}
+}
