@@ -44,6 +44,9 @@ namespace DG.Tweening
 
 		internal static void Remove(Tween tween) { running.Remove(tween); }
 
+		/// <summary>A new engine player (EnginePlayer.Reset) starts with no tween running.</summary>
+		internal static void Clear() { running.Clear(); }
+
 		static void Update()
 		{
 			foreach (Tween tween in running.ToList()) tween.Advance(Time.deltaTime);

@@ -162,6 +162,7 @@ namespace UnityEngine
 			coroutines.Clear();
 			destroyQueue.Clear();
 			SceneManagement.SceneManager.Reset();
+			DG.Tweening.DOTween.Clear();
 			quitRequested = false;
 		}
 

@@ -12,7 +12,17 @@ using Xunit;
 [Collection("Engine")]
 public class SessionTests
 {
-	static readonly int Port = 17400 + Environment.ProcessId % 500;
+	static readonly int Port = FreePort();
+
+	/// <summary>A port free on 127.0.0.1 now (other runs of these tests may be going on beside).</summary>
+	static int FreePort()
+	{
+		var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+		listener.Start();
+		int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+		listener.Stop();
+		return port;
+	}
 
 	/// <summary>Starts the client's ClientBoot against the master on Port, its PlayerPrefs in the folder.</summary>
 	static void StartClient(string prefsFolder)
@@ -76,6 +86,42 @@ public class SessionTests
 			Assert.Equal(playerId, ClientMetagameNetworkManager.inst.playerId);
 			Assert.Equal("Ann", Account.playerName);
 			EnginePlayer.Reset();
+		}
+	}
+
+	/// <summary>
+	/// A refused call hands on its error's localized message and changes nothing; a client of
+	/// another version than the master's is told so in a one-button dialog and goes offline.
+	/// </summary>
+	[Fact]
+	public void ARefusedCallGivesItsLocalizedMessageAndAnOldClientAOneButtonDialog()
+	{
+		using (MasterRun master = MasterRun.Master("-port=" + Port))
+		{
+			StartClient(Directory.CreateTempSubdirectory("session").FullName);
+			LogIn();
+			string name = Account.playerName, error = null;
+			ClientMetagameNetworkManager.inst.QueueRpc<bool>(ClientRpcMethods.SetPlayerName(new string('a', InputFieldConstraints.maxCharactersUserName + 1)), false, null, e => error = e);
+			Assert.True(FrameUntil(() => error != null));
+			Assert.Equal(ProtoDatabase.Get<ProtoLocalizedString>("ErrorMsg_NameEnterTooLong").GetValue(), error);
+			Assert.Equal(name, Account.playerName);
+
+			var build = Resources.Load<GeneratedBuildData>("GeneratedBuildData");
+			string buildNumber = GeneratedBuildData.BuildNumber;
+			Newtonsoft.Json.JsonConvert.PopulateObject("{\"buildNumber\":\"old\"}", build, Resources.Settings);
+			try
+			{
+				StartClient(Directory.CreateTempSubdirectory("session").FullName);
+				string info = ProtoDatabase.Get<ProtoLocalizedString>("UI_VersionMismatch").GetValue();
+				Assert.True(FrameUntil(() => DialogManager.currentDialogs.Exists(d => d is DialogButtonOne && Array.Exists(d.GetComponentsInChildren<UnityEngine.UI.Text>(), l => l.text == info))));
+				Assert.False(ClientMetagameNetworkManager.inst.Online);
+			}
+			finally
+			{
+				Newtonsoft.Json.JsonConvert.PopulateObject("{\"buildNumber\":\"" + buildNumber + "\"}", build, Resources.Settings);
+				EnginePlayer.Reset();
+				DialogManager.currentDialogs.Clear();
+			}
 		}
 	}
 
