@@ -32,6 +32,11 @@ public static partial class Scenes
 		GameObject catcher = Child(canvas, "InputCatcher", Screen.width, Screen.height);
 		catcher.AddComponent<Image>();
 		catcher.AddComponent<InputCatcher>();
+		// In-match tips (an uncharged super, no ammo) show under a TipTextRoot.
+		GameObject tips = Child(canvas, "TipTextRoot", Screen.width, Screen.height);
+		TipTextRoot tipRoot = tips.AddComponent<TipTextRoot>();
+		tipRoot.tipRoot = tips.transform;
+		tipRoot.rt = (RectTransform)tips.transform;
 
 		loading.Sequence(loading, () => PoolsManager.Instance.Spawn<ClientUI>(null, canvas.transform), GameLoadingManager.Event.LocalPlayerLive);
 	}
@@ -65,6 +70,7 @@ public static partial class Scenes
 		superButton.imgChargeRing = Child(super, "ChargeRing", 160, 160).AddComponent<Image>();
 		superButton.imgMain = Child(super, "Main", 160, 160).AddComponent<Image>();
 		superButton.imgCharged1 = Child(super, "Charged", 160, 160).AddComponent<Image>();
+		superButton.imgCharged2 = Child(super, "Charged2", 160, 160).AddComponent<Image>();
 		superButton.imgEngaged = Child(super, "Engaged", 160, 160).AddComponent<Image>();
 		GameObject abilityJoystick = Child(ui.bottomRightRoot, "AbilityJoystick", 200, 200);
 		AbilityJoystick aimJoystick = abilityJoystick.AddComponent<AbilityJoystick>();

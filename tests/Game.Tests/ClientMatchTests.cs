@@ -70,7 +70,7 @@ public class ClientMatchTests
 
 	/// <summary>
 	/// The practice event's Play starts a standalone match with bots on the event's map; the W key
-	/// steers the local hero through Interaction and its Player.
+	/// steers the local hero through Interaction and its Player, and the super button aims a charged super.
 	/// </summary>
 	[Fact]
 	public void APracticeMatchFillsWithBotsAndTheKeysMoveTheHero()
@@ -89,6 +89,16 @@ public class ClientMatchTests
 			float y = LocalHero.pos.y;
 			HoldW(10);
 			Assert.True(LocalHero.pos.y > y);
+
+			// The super button's tap shows a tip until the super is charged, then aims the super.
+			var superButton = UnityEngine.Object.FindObjectOfType<AbilityButtonUlt_Simple>();
+			superButton.OnPointerClick(null);
+			Assert.NotNull(UnityEngine.Object.FindObjectOfType<TipText>());
+			LocalHero.superCharge = 100f;
+			EnginePlayer.Frame(0.02f);
+			superButton.OnPointerClick(null);
+			Assert.Equal(Interaction.EAbilityState.SuperPrepped, KTSingletonSpawned<Interaction>.inst.AbilityState.State);
+			Assert.Equal(AbilityButtonUlt_Simple.EState.Engaged, superButton.State.State);
 			Stop();
 		}
 	}
