@@ -156,6 +156,7 @@ namespace UnityEngine
 		/// <summary>Destroys every object of the loaded scenes, DontDestroyOnLoad ones too, and forgets pending work.</summary>
 		public static void Reset()
 		{
+			Networking.NetworkManager.Shutdown();
 			foreach (GameObject go in roots.ToList()) go.DestroyNow();
 			roots.Clear();
 			behaviours.Clear();

@@ -247,7 +247,7 @@ namespace UnityEngine
 		public TouchPhase phase { get; set; }
 	}
 
-	/// <summary>Keys are pressed by the start's input (`key KeyCode`): down for one frame, up the next.</summary>
+	/// <summary>Keys are pressed by the start's input (`key KeyCode`): down for one frame, up the next unless pressed again.</summary>
 	public static class Input
 	{
 		static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
@@ -263,7 +263,7 @@ namespace UnityEngine
 		{
 			lock (pressed)
 			{
-				foreach (KeyCode k in pressed) { down.Add(k); held.Add(k); }
+				foreach (KeyCode k in pressed) { down.Add(k); held.Add(k); released.Remove(k); }
 				pressed.Clear();
 				fingersDown = fingers;
 				fingers = 0;

@@ -109,7 +109,7 @@ public class ClientMatchTests
 	/// server's state (its hero among the bots), and its input moves the hero on the server. When
 	/// the match server goes away mid-match, the client leaves for the main menu.
 	/// </summary>
-	[Fact(Skip = "the hero does not move on the match server within 30 s of the client's input (under investigation)")]
+	[Fact]
 	public void AServerMatchIsJoinedItsStateReceivedAndALostServerReturnsToTheLobby()
 	{
 		using (MasterRun master = MasterRun.Master("-port=" + Port + " -matchPort=" + MatchPort))

@@ -30,9 +30,8 @@ namespace UnityEngine.Networking
 		/// <summary>Connects in the background; the Connect (or Error and Disconnect) handler runs in a later frame.</summary>
 		public void Connect(string serverIp, int serverPort)
 		{
-			var tcp = new TcpClient();
-			connection = new NetworkConnection(0, handlers, tcp);
-			connection.connecting = tcp.ConnectAsync(serverIp == "localhost" ? "127.0.0.1" : serverIp, serverPort);
+			connection = new NetworkConnection(0, handlers, new TcpClient());
+			connection.connecting = connection.Connect(serverIp == "localhost" ? "127.0.0.1" : serverIp, serverPort);
 		}
 
 		internal void ConnectLocal()

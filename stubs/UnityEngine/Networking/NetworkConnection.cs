@@ -36,6 +36,17 @@ namespace UnityEngine.Networking
 			this.tcp = tcp;
 		}
 
+		/// <summary>Connects as UNET does: a refused attempt is tried again, up to 10 attempts 1 s apart.</summary>
+		internal async Task Connect(string host, int port)
+		{
+			for (int attempt = 1; ; attempt++)
+			{
+				try { await tcp.ConnectAsync(host, port); return; }
+				catch (SocketException) when (attempt < 10 && !closed) { tcp.Close(); tcp = new TcpClient(); }
+				await Task.Delay(1000);
+			}
+		}
+
 		public bool Send(short msgType, MessageBase msg)
 		{
 			var writer = new NetworkWriter();
