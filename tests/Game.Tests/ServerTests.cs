@@ -38,7 +38,7 @@ public class ServerTests
 		string mode = "Deathmatch", map = "Map1", stat = "Kills 1";
 		string folder = Directory.CreateTempSubdirectory("server").FullName;
 		int port = FreePort();
-		using (MasterRun master = MasterRun.Master("-port=" + port + " -mode=Deathmatch -options=20,1 -map=Map1 -matchPort=" + FreePort() + " -rounds=1"))
+		using (MasterRun master = MasterRun.Master("-port=" + port + " -mode=Deathmatch -options=45,1 -map=Map1 -matchPort=" + FreePort() + " -rounds=1"))
 		{
 			string output = Server(folder, port);
 
