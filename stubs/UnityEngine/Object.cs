@@ -227,6 +227,20 @@ namespace UnityEngine
 		Component AddComponentInternal(Type type)
 		{
 			Component c = (Component)Activator.CreateInstance(type, true);
+			// As the engine's serializer does: a serialized field (public or [SerializeField]) of the
+			// game's own [Serializable] class type that is left null holds a new instance.
+			for (Type t = type; t != null && t != typeof(Component); t = t.BaseType)
+			{
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					Type ft = f.FieldType;
+					if ((f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && !f.IsNotSerialized && ft.IsClass && ft.IsSerializable && ft.Assembly != typeof(object).Assembly
+						&& !typeof(Object).IsAssignableFrom(ft) && !typeof(Delegate).IsAssignableFrom(ft) && !ft.IsArray && !ft.IsAbstract && ft.GetConstructor(Type.EmptyTypes) != null && f.GetValue(c) == null)
+					{
+						f.SetValue(c, Activator.CreateInstance(ft));
+					}
+				}
+			}
 			c.gameObject = this;
 			components.Add(c);
 			return c;
@@ -368,7 +382,29 @@ namespace UnityEngine
 		{
 			var c = (Component)MemberwiseClone();
 			c.destroyed = false;
+			// As the engine copies only what it serializes: a reference field it does not serialize
+			// (private, [NonSerialized], a delegate, a generic class other than List<T>) holds what the
+			// constructor gives a new instance, not the original's object.
+			Component fresh = null;
+			for (Type t = GetType(); t != null && t != typeof(Component); t = t.BaseType)
+			{
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (f.FieldType.IsValueType || typeof(Object).IsAssignableFrom(f.FieldType) || f.IsDefined(typeof(System.Runtime.CompilerServices.CompilerGeneratedAttribute), false)) continue;
+					if ((f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && !f.IsNotSerialized && Serialized(f.FieldType)) continue;
+					fresh = fresh ?? (Component)Activator.CreateInstance(GetType(), true);
+					f.SetValue(c, f.GetValue(fresh));
+				}
+			}
 			return c;
+		}
+
+		static bool Serialized(Type t)
+		{
+			if (t == typeof(string) || t.IsPrimitive || t.IsEnum || typeof(Object).IsAssignableFrom(t)) return true;
+			if (t.IsArray) return Serialized(t.GetElementType());
+			if (t.IsGenericType) return t.GetGenericTypeDefinition() == typeof(List<>) && Serialized(t.GetGenericArguments()[0]);
+			return t.IsSerializable && !typeof(Delegate).IsAssignableFrom(t);
 		}
 
 		public T GetComponent<T>() { return gameObject.GetComponent<T>(); }

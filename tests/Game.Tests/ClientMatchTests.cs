@@ -35,7 +35,7 @@ public class ClientMatchTests
 		EnginePlayer.Reset();
 	}
 
-	static bool FrameUntil(Func<bool> condition, int seconds = 30)
+	internal static bool FrameUntil(Func<bool> condition, int seconds = 30)
 	{
 		DateTime end = DateTime.UtcNow.AddSeconds(seconds);
 		while (!condition())

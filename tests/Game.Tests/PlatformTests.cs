@@ -67,12 +67,15 @@ public class PlatformTests
 	{
 		using (MasterRun master = MasterRun.Master("-port=" + Port))
 		{
+			// The tutorial off (a fresh player account), so the menu stays: an event's button, tapped.
+			typeof(CommandLineManager).GetProperty("isFreshPlayerAccount").SetValue(CommandLineManager.Instance, true);
 			StartClient(NewFolder());
 			Assert.True(FrameUntil(() => MetagameManager.inst.MetagameState == MetagameManager.State.MainMenu && WasLogged("[FMOD] play event:/Music_MainMenu on bus:/Master/Music")));
-			// A new account's name dialog: its confirm button, tapped with no name.
-			Assert.True(FrameUntil(() => GameObject.Find("DialogCanvas/Dialogs/DialogNameEnter(Clone)/buttonConfirm") != null));
-			Program.Handle("tap DialogCanvas/Dialogs/DialogNameEnter(Clone)/buttonConfirm");
+			const string button = "MainMenuCanvas/PanelMaster/Pages/Content/Page2/TabMain(Clone)/listRoot/ElementEvent(Clone)/buttonEvent";
+			Assert.True(FrameUntil(() => GameObject.Find(button) != null));
+			Program.Handle("tap " + button);
 			Assert.True(WasLogged("[FMOD] play event:/UI_Menu_Simple_Click_01 on bus:/Master/SFX"));
+			typeof(CommandLineManager).GetProperty("isFreshPlayerAccount").SetValue(CommandLineManager.Instance, false);
 			Stop();
 		}
 	}

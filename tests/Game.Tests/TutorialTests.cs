@@ -1,8 +1,6 @@
 using System;
-using System.Diagnostics;
 using System.IO;
-using System.Text;
-using System.Threading;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -35,66 +33,93 @@ public class TutorialTests
 		UnityEngine.Object.DestroyImmediate(go);
 	}
 
+	/// <summary>The step of the running sequence's phases (finished phases stay, inactive, until the sequence ends).</summary>
+	static T Step<T>() where T : TutorialStep
+	{
+		return ClientMetagameNetworkManager.inst.GetComponentsInChildren<T>(true).FirstOrDefault();
+	}
+
+	static bool Finished<T>() where T : TutorialStep
+	{
+		return Step<T>() != null && Step<T>().Finished;
+	}
+
+	static void StartClient(int port, string folder)
+	{
+		EnginePlayer.Reset();
+		Application.SetPersistentDataPath(folder);
+		Resources.Load<BuildSettingsData>("BuildSettingsData").serverPort = port;
+		Scenes.Register();
+		EnginePlayer.Start("ClientBoot");
+	}
+
+	/// <summary>Presses the key, a frame at a time, until the local hero has arrived (at most 300 frames).</summary>
+	static void Walk(KeyCode key, Func<HeroState, bool> arrived)
+	{
+		for (int i = 0; i < 300 && !arrived(GameStateManager.inst.GetHeroState(0)); i++)
+		{
+			Program.Handle("key " + key);
+			EnginePlayer.Frame(0.02f);
+		}
+	}
+
 	/// <summary>
-	/// A new account starts the first sequence whose prerequisites are met (IntroTutorial, though
-	/// listed second): its name dialog refuses an empty name and closes on a name. The finished
-	/// sequence is saved on the master, so the next start goes on with the next sequence.
+	/// A new account plays the intro tutorial as a user does: its Tutorial-mode match starts at
+	/// once; the keys walk the hero into the movement ring; the spawned enemy is shot with a tap on
+	/// it; the super, charged by the tutorial, is aimed from its button; the match finishes and the
+	/// tutorial chest is awarded. The name dialog refuses an empty name and keeps a name on the
+	/// master. The next start goes on with the sequence that required the finished one.
 	/// </summary>
 	[Fact]
-	public void ANewAccountEntersItsNameAndTheNextStartResumesAfterTheFinishedSequence()
+	public void ANewAccountPlaysTheTutorialMatchGetsTheTutorialChestEntersItsNameAndResumesAfterIt()
 	{
 		const string dialog = "DialogCanvas/Dialogs/DialogNameEnter(Clone)";
-		using (MasterRun master = MasterRun.Master())
+		int port = 18900 + Environment.ProcessId % 500;
+		string folder = Directory.CreateTempSubdirectory("tutorial").FullName;
+		using (MasterRun master = MasterRun.Master("-port=" + port))
 		{
-			string folder = Directory.CreateTempSubdirectory("tutorial").FullName;
-			string first = RunClient(folder, "type " + dialog + "/inputFieldName", "tap " + dialog + "/buttonConfirm", "", "dump",
-				"type " + dialog + "/inputFieldName Ann", "tap " + dialog + "/buttonConfirm", "", "", "dump");
-			string[] dumps = first.Split("[host] scene MainMenu\n");
-			Assert.Contains("TutorialPhase_EnterName [TutorialPhase, TSEnterPlayerName]", dumps[1]);
-			Assert.Contains("DialogNameEnter(Clone)", dumps[1]);
-			Assert.DoesNotContain("DialogNameEnter(Clone)", dumps[2]);
-			Assert.Contains("TutorialPhase_MatchIntro", dumps[2]);
+			StartClient(port, folder);
+			Assert.True(ClientMatchTests.FrameUntil(() => Finished<TSStartTutorialMatch>(), 60));
+			Assert.Equal("Tutorial", MetagameNetworkManager.inst.ActiveMatch.mode.modeId);
+			Assert.Single(GameStateManager.inst.GameState.heroStates);
 
-			string next = RunClient(folder, "dump");
-			Assert.DoesNotContain("DialogNameEnter(Clone)", next);
-			Assert.Contains("TutorialPhase_MatchIntro [TutorialPhase, TSHandleTutorialMatchIntro]", next);
+			Walk(KeyCode.W, hero => Finished<TSWaitForMovement>());
+			Assert.True(Finished<TSWaitForMovement>());
+
+			Assert.True(ClientMatchTests.FrameUntil(() => Finished<TSSpawnEnemy>()));
+			Walk(KeyCode.D, hero => hero.pos.x >= 2f);
+			Walk(KeyCode.W, hero => (GameStateManager.inst.GetHeroState(10).pos - hero.pos).magnitude <= 2f);
+			Camera camera = KTSingleton<GameCamera>.inst.Camera;
+			var tap = new UnityEngine.EventSystems.PointerEventData { pointerId = 1, position = camera.WorldToScreenPoint(KTTransform.GameToWorld(GameStateManager.inst.GetHeroState(10).pos)) };
+			InputCatcher.inst.OnPointerDown(tap);
+			EnginePlayer.Frame(0.02f);
+			InputCatcher.inst.OnPointerUp(tap);
+			Assert.True(ClientMatchTests.FrameUntil(() => Finished<TSWaitForEnemyDeath>(), 5));
+
+			Assert.True(ClientMatchTests.FrameUntil(() => Step<TSWaitForInputState>() != null && Step<TSWaitForInputState>().Started));
+			UnityEngine.Object.FindObjectOfType<AbilityButtonUlt_Simple>().OnPointerClick(null);
+			Assert.True(ClientMatchTests.FrameUntil(() => Finished<TSAwardTutorialChest>()));
+			Assert.Equal(GameStateManager.GamePhase.Conclusion, GameStateManager.inst.CurrentGamePhase);
+			Assert.Equal("Chest_Tutorial_1", PlayerAccountManager.inst.Account.chests.chestSlots[0].chestId);
+
+			Assert.True(ClientMatchTests.FrameUntil(() => UnityEngine.Object.FindObjectOfType<DialogNameEnter>() != null));
+			Program.Handle("type " + dialog + "/inputFieldName");
+			Program.Handle("tap " + dialog + "/buttonConfirm");
+			ClientMatchTests.FrameUntil(() => false, 1);
+			Assert.NotNull(UnityEngine.Object.FindObjectOfType<DialogNameEnter>());
+			Program.Handle("type " + dialog + "/inputFieldName Ann");
+			Program.Handle("tap " + dialog + "/buttonConfirm");
+			Assert.True(ClientMatchTests.FrameUntil(() => MetagameManager.inst.MetagameState == MetagameManager.State.MainMenu && TutorialSequenceManager.inst.IsSequenceFinished(TutorialState.IntroTutorial)));
+			ClientMatchTests.FrameUntil(() => false, 1);
+
+			StartClient(port, folder);
+			Assert.True(ClientMatchTests.FrameUntil(() => Step<TSHandleTutorialMatchIntro>() != null && PanelMaster.Instance?.GetTab<TabMain>()?.TutorialEventUI != null));
+			PlayerAccount account = PlayerAccountManager.inst.Account;
+			Assert.Equal("Ann", account.playerName);
+			Assert.Equal("Chest_Tutorial_1", account.chests.chestSlots[0].chestId);
+			Assert.Contains("IntroTutorial", account.tutorialState.finishedSequences);
+			Assert.Equal("MetagameTutorial_2", account.tutorialState.currentSequence);
+			EnginePlayer.Reset();
 		}
-	}
-
-	/// <summary>
-	/// Runs a client in the folder (so with the account its earlier runs made there): once its main
-	/// menu is up, sends the lines (a blank one waits a second), then quits; returns what it printed.
-	/// </summary>
-	static string RunClient(string folder, params string[] lines)
-	{
-		var info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\"")
-		{
-			WorkingDirectory = folder,
-			RedirectStandardInput = true,
-			RedirectStandardOutput = true,
-		};
-		var output = new StringBuilder();
-		using (Process client = Process.Start(info))
-		{
-			client.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
-			client.BeginOutputReadLine();
-			for (int i = 0; i < 600 && !Printed(output).Contains("[host] scene MainMenu loaded"); i++) Thread.Sleep(100);
-			Thread.Sleep(1000);
-			foreach (string line in lines)
-			{
-				if (line.Length == 0) Thread.Sleep(1000);
-				else client.StandardInput.WriteLine(line);
-			}
-			Thread.Sleep(1000);
-			client.StandardInput.WriteLine("quit");
-			if (!client.WaitForExit(30000)) client.Kill(true);
-			client.WaitForExit();
-		}
-		return Printed(output);
-	}
-
-	static string Printed(StringBuilder output)
-	{
-		lock (output) return output.ToString();
 	}
 }
