@@ -68,10 +68,11 @@ public class TutorialTests
 	/// once; the keys walk the hero into the movement ring; the spawned enemy is shot with a tap on
 	/// it; the super, charged by the tutorial, is aimed from its button; the match finishes and the
 	/// tutorial chest is awarded. The name dialog refuses an empty name and keeps a name on the
-	/// master. The next start goes on with the sequence that required the finished one.
+	/// master. The next start goes on with the sequence that required the finished one: the tutorial
+	/// event's match, whose camera tour goes on at each tap until the match plays.
 	/// </summary>
 	[Fact]
-	public void ANewAccountPlaysTheTutorialMatchGetsTheTutorialChestEntersItsNameAndResumesAfterIt()
+	public void ANewAccountPlaysTheTutorialMatchGetsTheTutorialChestEntersItsNameAndResumesWithTheTutorialEvent()
 	{
 		const string dialog = "DialogCanvas/Dialogs/DialogNameEnter(Clone)";
 		int port = 18900 + Environment.ProcessId % 500;
@@ -119,6 +120,18 @@ public class TutorialTests
 			Assert.Equal("Chest_Tutorial_1", account.chests.chestSlots[0].chestId);
 			Assert.Contains("IntroTutorial", account.tutorialState.finishedSequences);
 			Assert.Equal("MetagameTutorial_2", account.tutorialState.currentSequence);
+
+			// The tutorial event's match: the countdown holds while the camera tour goes on at each tap, then the match plays.
+			ClientMetagameNetworkManager.SubManager<ActiveMatchManager>.inst.StartStandaloneMatch(ElementTutorialEvent.TutorialEvent);
+			Assert.True(ClientMatchTests.FrameUntil(() => TutorialEventCatcher.eventCatcherEnabled, 60));
+			Assert.Equal(GameStateManager.GamePhase.Countdown, GameStateManager.inst.CurrentGamePhase);
+			for (int i = 0; i < 60 && GameStateManager.inst.CurrentGamePhase == GameStateManager.GamePhase.Countdown; i++)
+			{
+				Program.Handle("tap UICanvas/TutorialEventCatcher");
+				ClientMatchTests.FrameUntil(() => GameStateManager.inst.CurrentGamePhase != GameStateManager.GamePhase.Countdown, 1);
+			}
+			Assert.Equal(GameStateManager.GamePhase.Active, GameStateManager.inst.CurrentGamePhase);
+			Assert.True(ClientMatchTests.FrameUntil(() => TutorialSequenceManager.inst.IsSequenceFinished("MetagameTutorial_2")));
 			EnginePlayer.Reset();
 		}
 	}
