@@ -67,9 +67,10 @@ public class TutorialTests
 	/// A new account plays the intro tutorial as a user does: its Tutorial-mode match starts at
 	/// once; the keys walk the hero into the movement ring; the spawned enemy is shot with a tap on
 	/// it; the super, charged by the tutorial, is aimed from its button; the match finishes and the
-	/// tutorial chest is awarded. The name dialog refuses an empty name and keeps a name on the
-	/// master. The next start goes on with the sequence that required the finished one: the tutorial
-	/// event's match, whose camera tour goes on at each tap until the match plays.
+	/// tutorial chest is awarded. The name dialog refuses an empty name; a start then resumes at the
+	/// name, which the master keeps. The next start goes on with the sequence that required the
+	/// finished one: the tutorial event's match, whose camera tour goes on at each tap until the
+	/// match plays.
 	/// </summary>
 	[Fact]
 	public void ANewAccountPlaysTheTutorialMatchGetsTheTutorialChestEntersItsNameAndResumesWithTheTutorialEvent()
@@ -108,6 +109,11 @@ public class TutorialTests
 			Program.Handle("tap " + dialog + "/buttonConfirm");
 			ClientMatchTests.FrameUntil(() => false, 1);
 			Assert.NotNull(UnityEngine.Object.FindObjectOfType<DialogNameEnter>());
+
+			// A start part-way through the sequence resumes at its saved phase: the name, in the menu.
+			StartClient(port, folder);
+			Assert.True(ClientMatchTests.FrameUntil(() => MetagameManager.inst.MetagameState == MetagameManager.State.MainMenu && UnityEngine.Object.FindObjectOfType<DialogNameEnter>() != null));
+			Assert.Null(MetagameNetworkManager.inst.ActiveMatch);
 			Program.Handle("type " + dialog + "/inputFieldName Ann");
 			Program.Handle("tap " + dialog + "/buttonConfirm");
 			Assert.True(ClientMatchTests.FrameUntil(() => MetagameManager.inst.MetagameState == MetagameManager.State.MainMenu && TutorialSequenceManager.inst.IsSequenceFinished(TutorialState.IntroTutorial)));
