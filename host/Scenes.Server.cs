@@ -37,6 +37,7 @@ public static partial class Scenes
 		if (manager != null)
 		{
 			manager.playerPrefab = Resources.Load<GameObject>("Player");
+			manager.spawnPrefabs.Add(Resources.Load<GameObject>("MasterObject"));
 		}
 	}
 

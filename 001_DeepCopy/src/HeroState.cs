@@ -35,6 +35,22 @@ public class HeroState : CharacterState
 		}
 	}
 
+	/// <summary>
+	/// The hero's character data (not sent with the state): its character with the account hero's
+	/// upgrades.
+	/// </summary>
+	public void SetCharacterData()
+	{
+		characterData = new GameCharacterData(ProtoDatabase.Get<ProtoCharacter>(heroData.heroId));
+		foreach (PlayerAccountHero.UpgradeCategory category in System.Enum.GetValues(typeof(PlayerAccountHero.UpgradeCategory)))
+		{
+			if (heroData.upgrades.ContainsKey(category))
+			{
+				ApplyUpgrade(category, heroData.upgrades[category]);
+			}
+		}
+	}
+
 	public override bool ChargesSuperOnHit
 	{
 		get

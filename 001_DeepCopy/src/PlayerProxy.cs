@@ -166,7 +166,15 @@ public class PlayerProxy : NetworkBehaviour
 		NetworkClient client = KTNetworkManager.inst.client;
 		client.RegisterHandler(GameStateMsgId, msg =>
 		{
-			GameStateManager.inst.GameState = Read<GameState>(msg);
+			GameState state = Read<GameState>(msg);
+			// The character data is not sent: a hero keeps the one it had, a new one gets its own.
+			foreach (HeroState hero in state.heroStates)
+			{
+				HeroState known = GameStateManager.inst.GameState != null ? GameStateManager.inst.GameState.heroStates.Find(h => h.matchId == hero.matchId) : null;
+				if (known != null) hero.characterData = known.characterData;
+				else hero.SetCharacterData();
+			}
+			GameStateManager.inst.GameState = state;
 			GameStateManager.inst.UpdateGameState();
 		});
 		client.RegisterHandler(GamePhaseMsgId, msg => GameStateManager.inst.UpdateGamePhase((GameStateManager.GamePhase)Read<int>(msg)));

@@ -62,14 +62,7 @@ public class Resolver : KTSingleton<Resolver>
 		hs.heroData = heroData;
 		hs.isAiControlled = isAI;
 		hs.difficultyLevel = difficulty;
-		hs.characterData = new GameCharacterData(ProtoDatabase.Get<ProtoCharacter>(heroData.heroId));
-		foreach (PlayerAccountHero.UpgradeCategory category in System.Enum.GetValues(typeof(PlayerAccountHero.UpgradeCategory)))
-		{
-			if (heroData.upgrades.ContainsKey(category))
-			{
-				hs.ApplyUpgrade(category, heroData.upgrades[category]);
-			}
-		}
+		hs.SetCharacterData();
 		hs.InitializeHPAndAmmo();
 		hs.spawnCoord = coord;
 		hs.pos = KTTransform.CoordToGame(coord);

@@ -106,7 +106,8 @@ public class ClientMatchTests
 	/// <summary>
 	/// Matchmaking asks the master, which starts a match on its match server and sends
 	/// ConnectToGame: the client connects to that address and port, binds its player, receives the
-	/// server's state (its hero among the bots), and its input moves the hero on the server. When
+	/// server's state (its hero among the bots, viewed with its character's data, which the state
+	/// does not carry), and its input moves the hero on the server. When
 	/// the match server goes away mid-match, the client leaves for the main menu.
 	/// </summary>
 	[Fact]
@@ -128,6 +129,7 @@ public class ClientMatchTests
 			Assert.Equal(ProtoGameMode.GetDataForMode("Deathmatch").totalPlayers, GameStateManager.inst.GameState.heroStates.Count);
 
 			Assert.True(FrameUntil(() => InPhase(GameStateManager.GamePhase.Active), 60));
+			Assert.Equal(LocalHero.characterData.maxHP.ValI, KTSingleton<PlayerViewManager>.inst.LocalPlayerView.HP.ValI);
 			float y = LocalHero.pos.y;
 			HoldW(30);
 			Assert.True(FrameUntil(() => LocalHero.pos.y > y));

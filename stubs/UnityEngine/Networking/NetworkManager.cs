@@ -12,6 +12,7 @@ namespace UnityEngine.Networking
 		public string networkAddress = "localhost";
 		public int networkPort = 7777;
 		public GameObject playerPrefab;
+		public System.Collections.Generic.List<GameObject> spawnPrefabs = new System.Collections.Generic.List<GameObject>();
 		public NetworkClient client;
 
 		public bool StartServer()
@@ -48,6 +49,7 @@ namespace UnityEngine.Networking
 			client.RegisterHandler(MsgType.Disconnect, msg => OnClientDisconnect(msg.conn));
 			client.RegisterHandler(MsgType.Error, msg => OnClientError(msg.conn, msg.ReadMessage<ErrorMessage>().errorCode));
 			if (playerPrefab != null) ClientScene.RegisterPrefab(playerPrefab);
+			foreach (GameObject prefab in spawnPrefabs) ClientScene.RegisterPrefab(prefab);
 			OnStartClient(client);
 		}
 
