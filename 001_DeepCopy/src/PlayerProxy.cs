@@ -170,7 +170,7 @@ public class PlayerProxy : NetworkBehaviour
 			// The character data is not sent: a hero keeps the one it had, a new one gets its own.
 			foreach (HeroState hero in state.heroStates)
 			{
-				HeroState known = GameStateManager.inst.GameState != null ? GameStateManager.inst.GameState.heroStates.Find(h => h.matchId == hero.matchId) : null;
+				HeroState known = GameStateManager.inst.GameState != null ? GameStateManager.inst.GetHeroState(hero.matchId) : null;
 				if (known != null) hero.characterData = known.characterData;
 				else hero.SetCharacterData();
 			}

@@ -87,34 +87,31 @@ namespace UnityEngine
 
 		static void RemapFields(Component c, Dictionary<Object, Object> map)
 		{
-			for (Type t = c.GetType(); t != null && t != typeof(Component); t = t.BaseType)
+			foreach (FieldInfo f in Component.InstanceFields(c.GetType()))
 			{
-				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				object value = f.GetValue(c);
+				if (value is Object o)
 				{
-					object value = f.GetValue(c);
-					if (value is Object o)
+					if (map.TryGetValue(o, out Object mapped)) f.SetValue(c, mapped);
+				}
+				else if (value is Events.UnityEventBase)
+				{
+					f.SetValue(c, Activator.CreateInstance(value.GetType(), true));
+				}
+				else if (value is Array array)
+				{
+					Array copyArray = (Array)array.Clone();
+					for (int i = 0; i < copyArray.Length; i++)
 					{
-						if (map.TryGetValue(o, out Object mapped)) f.SetValue(c, mapped);
+						if (copyArray.GetValue(i) is Object e && map.TryGetValue(e, out Object m)) copyArray.SetValue(m, i);
 					}
-					else if (value is Events.UnityEventBase)
-					{
-						f.SetValue(c, Activator.CreateInstance(value.GetType(), true));
-					}
-					else if (value is Array array)
-					{
-						Array copyArray = (Array)array.Clone();
-						for (int i = 0; i < copyArray.Length; i++)
-						{
-							if (copyArray.GetValue(i) is Object e && map.TryGetValue(e, out Object m)) copyArray.SetValue(m, i);
-						}
-						f.SetValue(c, copyArray);
-					}
-					else if (value is IList list && value.GetType().IsGenericType)
-					{
-						IList copyList = (IList)Activator.CreateInstance(value.GetType());
-						foreach (object e in list) copyList.Add(e is Object eo && map.TryGetValue(eo, out Object m) ? m : e);
-						f.SetValue(c, copyList);
-					}
+					f.SetValue(c, copyArray);
+				}
+				else if (value is IList list && value.GetType().IsGenericType)
+				{
+					IList copyList = (IList)Activator.CreateInstance(value.GetType());
+					foreach (object e in list) copyList.Add(e is Object eo && map.TryGetValue(eo, out Object m) ? m : e);
+					f.SetValue(c, copyList);
 				}
 			}
 		}
@@ -229,16 +226,13 @@ namespace UnityEngine
 			Component c = (Component)Activator.CreateInstance(type, true);
 			// As the engine's serializer does: a serialized field (public or [SerializeField]) of the
 			// game's own [Serializable] class type that is left null holds a new instance.
-			for (Type t = type; t != null && t != typeof(Component); t = t.BaseType)
+			foreach (FieldInfo f in Component.InstanceFields(type))
 			{
-				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				Type ft = f.FieldType;
+				if (Component.SerializedField(f) && ft.IsClass && ft.IsSerializable && ft.Assembly != typeof(object).Assembly
+					&& !typeof(Object).IsAssignableFrom(ft) && !typeof(Delegate).IsAssignableFrom(ft) && !ft.IsArray && !ft.IsAbstract && ft.GetConstructor(Type.EmptyTypes) != null && f.GetValue(c) == null)
 				{
-					Type ft = f.FieldType;
-					if ((f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && !f.IsNotSerialized && ft.IsClass && ft.IsSerializable && ft.Assembly != typeof(object).Assembly
-						&& !typeof(Object).IsAssignableFrom(ft) && !typeof(Delegate).IsAssignableFrom(ft) && !ft.IsArray && !ft.IsAbstract && ft.GetConstructor(Type.EmptyTypes) != null && f.GetValue(c) == null)
-					{
-						f.SetValue(c, Activator.CreateInstance(ft));
-					}
+					f.SetValue(c, Activator.CreateInstance(ft));
 				}
 			}
 			c.gameObject = this;
@@ -386,17 +380,29 @@ namespace UnityEngine
 			// (private, [NonSerialized], a delegate, a generic class other than List<T>) holds what the
 			// constructor gives a new instance, not the original's object.
 			Component fresh = null;
-			for (Type t = GetType(); t != null && t != typeof(Component); t = t.BaseType)
+			foreach (FieldInfo f in InstanceFields(GetType()))
 			{
-				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-				{
-					if (f.FieldType.IsValueType || typeof(Object).IsAssignableFrom(f.FieldType) || f.IsDefined(typeof(System.Runtime.CompilerServices.CompilerGeneratedAttribute), false)) continue;
-					if ((f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && !f.IsNotSerialized && Serialized(f.FieldType)) continue;
-					fresh = fresh ?? (Component)Activator.CreateInstance(GetType(), true);
-					f.SetValue(c, f.GetValue(fresh));
-				}
+				if (f.FieldType.IsValueType || typeof(Object).IsAssignableFrom(f.FieldType) || f.IsDefined(typeof(System.Runtime.CompilerServices.CompilerGeneratedAttribute), false)) continue;
+				if (SerializedField(f) && Serialized(f.FieldType)) continue;
+				fresh = fresh ?? (Component)Activator.CreateInstance(GetType(), true);
+				f.SetValue(c, f.GetValue(fresh));
 			}
 			return c;
+		}
+
+		/// <summary>The instance fields a component type declares, its own and its bases' up to Component.</summary>
+		internal static IEnumerable<FieldInfo> InstanceFields(Type type)
+		{
+			for (Type t = type; t != null && t != typeof(Component); t = t.BaseType)
+			{
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) yield return f;
+			}
+		}
+
+		/// <summary>A field the engine's serializer looks at: public or [SerializeField], and not [NonSerialized].</summary>
+		internal static bool SerializedField(FieldInfo f)
+		{
+			return (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && !f.IsNotSerialized;
 		}
 
 		static bool Serialized(Type t)
