@@ -3,8 +3,8 @@ using UnityEngine.Networking;
 
 /// <summary>
 /// Spawned by the server for every match: keeps the clients in sync with the server's match. Each
-/// published state goes to every ready player's proxy as its team sees it, and each phase change
-/// with its phase time.
+/// published state goes to every ready player's proxy as its team sees it, then each game event
+/// that is sent to clients, and each phase change with its phase time.
 /// </summary>
 public class MasterObject : NetworkBehaviour
 {
@@ -15,6 +15,7 @@ public class MasterObject : NetworkBehaviour
 		_gameStateManager = GameStateManager.inst;
 		_gameStateManager.GameStateUpdated += OnGameStateUpdated;
 		_gameStateManager.GamePhaseChanged += OnGamePhaseChanged;
+		_gameStateManager.OnGameEvent += OnGameEvent;
 	}
 
 	void OnDestroy()
@@ -23,6 +24,7 @@ public class MasterObject : NetworkBehaviour
 		{
 			_gameStateManager.GameStateUpdated -= OnGameStateUpdated;
 			_gameStateManager.GamePhaseChanged -= OnGamePhaseChanged;
+			_gameStateManager.OnGameEvent -= OnGameEvent;
 		}
 	}
 
@@ -41,6 +43,20 @@ public class MasterObject : NetworkBehaviour
 			GameState state = GameStateManager.GetTeamGameState(team);
 			handler.TeamMulticast(team, pp => pp.Transmit(state, false));
 		}
+	}
+
+	void OnGameEvent(GameEvent gameEvent)
+	{
+		if (!gameEvent.DoTransmit || ServerNetworkHandler.inst == null)
+		{
+			return;
+		}
+
+		if (KTNetworkManager.inst != null)
+		{
+			KTNetworkManager.inst.LogGameEvent(gameEvent.type);
+		}
+		ServerNetworkHandler.inst.Multicast(pp => pp.TransmitEvent(gameEvent));
 	}
 
 	void OnGamePhaseChanged()

@@ -4,7 +4,7 @@ using UnityEngine.Networking;
 
 /// <summary>
 /// The link between a player's object on the server and the client that owns it. The server sends
-/// the client its team's game state, the phase, the phase time and a disconnect; the client sends
+/// the client its team's game state, the game events, the phase, the phase time and a disconnect; the client sends
 /// the server its move and ability input, that it is ready to receive state, and that it has loaded.
 /// Calls on the server go to the player's connection only once the client is ready.
 /// </summary>
@@ -18,6 +18,7 @@ public class PlayerProxy : NetworkBehaviour
 	public const short ActionMsgId = 153;
 	public const short ReadyMsgId = 154;
 	public const short LoadedMsgId = 155;
+	public const short GameEventMsgId = 156;
 
 	/// <summary>
 	/// Set by ServerNetworkHandler.ProxyReady; cleared when the player's last connection goes.
@@ -73,12 +74,20 @@ public class PlayerProxy : NetworkBehaviour
 
 	void SendToClient(short msgId, object value, KTNetworkManager.ETransmissionCat category)
 	{
+		if (ready && connectionToClient != null)
+		{
+			SendToClient(msgId, Write(value), category);
+		}
+	}
+
+	void SendToClient(short msgId, byte[] data, KTNetworkManager.ETransmissionCat category)
+	{
 		if (!ready || connectionToClient == null)
 		{
 			return;
 		}
 
-		var msg = new PayloadMessage { data = Write(value) };
+		var msg = new PayloadMessage { data = data };
 		connectionToClient.Send(msgId, msg);
 		if (KTNetworkManager.inst != null)
 		{
@@ -105,6 +114,16 @@ public class PlayerProxy : NetworkBehaviour
 	public void Transmit(GameState state, bool full)
 	{
 		SendToClient(GameStateMsgId, state, full ? KTNetworkManager.ETransmissionCat.Transmit_FullGameState : KTNetworkManager.ETransmissionCat.Transmit_CharactersContinuous);
+	}
+
+	/// <summary>
+	/// A game event as its own Write puts it (its type tag first, read back by GameEvent.ReadFactory).
+	/// </summary>
+	public void TransmitEvent(GameEvent gameEvent)
+	{
+		var stream = new MemoryStream();
+		gameEvent.Write(new BinaryWriter(stream));
+		SendToClient(GameEventMsgId, stream.ToArray(), KTNetworkManager.ETransmissionCat.Transmit_GameEvents);
 	}
 
 	public void UpdateGamePhase(GameStateManager.GamePhase phase)
@@ -176,6 +195,16 @@ public class PlayerProxy : NetworkBehaviour
 			}
 			GameStateManager.inst.GameState = state;
 			GameStateManager.inst.UpdateGameState();
+		});
+		// A step's events follow its state and are handed out as the server handed them out.
+		client.RegisterHandler(GameEventMsgId, msg =>
+		{
+			GameEvent gameEvent = GameEvent.ReadFactory(new BinaryReader(new MemoryStream(msg.ReadMessage<PayloadMessage>().data)));
+			if (gameEvent != null)
+			{
+				GameStateManager.inst.QueueGameEvent(gameEvent);
+				GameStateManager.inst.ConsumeGameEvents();
+			}
 		});
 		client.RegisterHandler(GamePhaseMsgId, msg => GameStateManager.inst.UpdateGamePhase((GameStateManager.GamePhase)Read<int>(msg)));
 		client.RegisterHandler(PhaseTimeMsgId, msg => GameStateManager.inst.UpdatePhaseTime(Read<float>(msg)));

@@ -107,7 +107,7 @@ public class ClientMatchTests
 	/// Matchmaking asks the master, which starts a match on its match server and sends
 	/// ConnectToGame: the client connects to that address and port, binds its player, receives the
 	/// server's state (its hero among the bots, viewed with its character's data, which the state
-	/// does not carry), and its input moves the hero on the server. When
+	/// does not carry) and its game events, and its input moves the hero on the server. When
 	/// the match server goes away mid-match, the client leaves for the main menu.
 	/// </summary>
 	[Fact]
@@ -133,6 +133,13 @@ public class ClientMatchTests
 			float y = LocalHero.pos.y;
 			HoldW(30);
 			Assert.True(FrameUntil(() => LocalHero.pos.y > y));
+
+			// The server's game events follow its state: a shot's start, then its finish ends its view.
+			var events = new System.Collections.Generic.List<GameEvent.EType>();
+			GameStateManager.inst.OnGameEvent += e => events.Add(e.type);
+			int finished = 0;
+			GameStateManager.inst.OnAnyProjectileFinished += ps => finished++;
+			Assert.True(FrameUntil(() => events.Contains(GameEvent.EType.ProjectileStart) && finished > 0));
 
 			server.Kill(true);
 			Assert.True(FrameUntil(() => MetagameManager.inst.MetagameState == MetagameManager.State.MainMenu));
