@@ -208,7 +208,12 @@ public class PlayerProxy : NetworkBehaviour
 		});
 		client.RegisterHandler(GamePhaseMsgId, msg => GameStateManager.inst.UpdateGamePhase((GameStateManager.GamePhase)Read<int>(msg)));
 		client.RegisterHandler(PhaseTimeMsgId, msg => GameStateManager.inst.UpdatePhaseTime(Read<float>(msg)));
-		client.RegisterHandler(DisconnectMsgId, msg => KTNetworkManager.inst.StopClient());
+		// The server kicks an idle player: the match is no longer the player's to go back to.
+		client.RegisterHandler(DisconnectMsgId, msg =>
+		{
+			ClientMetagameNetworkManager.SubManager<ActiveMatchManager>.inst.OnAfkDisconnect();
+			KTNetworkManager.inst.StopClient();
+		});
 		SendToServer(ReadyMsgId, true, KTNetworkManager.ETransmissionCat._NUM);
 	}
 
