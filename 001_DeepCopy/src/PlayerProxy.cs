@@ -4,8 +4,9 @@ using UnityEngine.Networking;
 
 /// <summary>
 /// The link between a player's object on the server and the client that owns it. The server sends
-/// the client its team's game state, the game events, the phase, the phase time and a disconnect; the client sends
-/// the server its move and ability input, that it is ready to receive state, and that it has loaded.
+/// the client its team's game state, the game events, the phase, the phase time and a disconnect;
+/// the client sends the server its move and ability input, that it is ready to receive state, and
+/// that it has loaded.
 /// Calls on the server go to the player's connection only once the client is ready.
 /// </summary>
 public class PlayerProxy : NetworkBehaviour
@@ -74,10 +75,7 @@ public class PlayerProxy : NetworkBehaviour
 
 	void SendToClient(short msgId, object value, KTNetworkManager.ETransmissionCat category)
 	{
-		if (ready && connectionToClient != null)
-		{
-			SendToClient(msgId, Write(value), category);
-		}
+		SendToClient(msgId, Write(value), category);
 	}
 
 	void SendToClient(short msgId, byte[] data, KTNetworkManager.ETransmissionCat category)
