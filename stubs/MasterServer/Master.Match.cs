@@ -1,8 +1,9 @@
 // Part of the master server stand-in: the client's match. A client entering matchmaking is seated
 // in a running match that expects its player, or else the master starts a match for it on an idle
 // match server (the caller plus bots); either way it tells the client ConnectToGame with the match
-// server's address and port. When the match server reports the result, the master keeps the stats
-// for GetMatchStats and tells each human's client NotifyMatchFinished.
+// server's address and port. When the match server reports the result, the master gives each
+// rewarded human's account its coins and chest, keeps the stats for GetMatchStats and tells each
+// human's client NotifyMatchFinished.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -100,6 +101,7 @@ public partial class Master
 
 	partial void OnMatchFinished(Peer server, MatchStats stats)
 	{
+		AwardMatch(stats);
 		RunningMatch match = runningMatches.FirstOrDefault(m => m.server == server);
 		finishedMatches[match != null ? match.id : stats.matchId] = stats;
 		if (match == null)
@@ -111,6 +113,38 @@ public partial class Master
 			client.Call("NotifyMatchFinished", match.id);
 		}
 		match.clients.Clear();
+	}
+
+	/// <summary>
+	/// Each human that the match server marks earnedRewards gets the game's coins for the match
+	/// (PlayerAccount.CalculateCoinsForMatch; coinsEarned from the coins before to those after, as
+	/// TutorialSequenceManager.ModifyMatchStats fills it) and, for a winner with an empty chest slot,
+	/// the next chest of the cycle (AdvanceChestCycle) at the account's level; both are kept in the
+	/// stored account. The code holds no rule for trophies: trophiesEarned stays empty.
+	/// </summary>
+	void AwardMatch(MatchStats stats)
+	{
+		foreach (MatchPlayer player in stats.players ?? new MatchPlayer[0])
+		{
+			StoredAccount stored;
+			if (!player.humanControlled || !player.earnedRewards || player.playerId == null || !accounts.TryGetValue(player.playerId, out stored))
+			{
+				continue;
+			}
+			PlayerAccount account = stored.account;
+			int coins = account.inventory[PlayerAccount.Coins.Id];
+			account.AddToInventory(PlayerAccount.Coins, account.CalculateCoinsForMatch(account.GetHero(player.hero.heroId), player, stats));
+			player.coinsEarned = new IntRange { min = coins, max = account.inventory[PlayerAccount.Coins.Id] };
+			PlayerAccountChest slot = account.chests.FirstEmpty();
+			if (player.IsWinnerInMatch(stats) && slot != null)
+			{
+				ProtoChestSharedData chest = account.chests.AdvanceChestCycle().Data<ProtoChestSharedData>();
+				player.chestReward = slot.chestId = ProtoSingleton<ProtoAvailableChestList>.inst.GetChestWithLevel(chest, account.accountLevel).id;
+				slot.timestamp = default(DateTime);
+				slot.newCrate = true;
+			}
+			Console.WriteLine("[master] " + account.playerId + " earned " + player.coinsEarned.total + " coins" + (player.chestReward != null ? " and " + player.chestReward : ""));
+		}
 	}
 
 	partial void OnMatchTerminated(Peer server)

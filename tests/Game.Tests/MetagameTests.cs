@@ -41,7 +41,7 @@ public class MetagameTests : IClassFixture<MetagameTests.Master>
 	/// A player at the master stand-in, speaking as the game client does (MasterClient,
 	/// ClientRpcMethods): its calls' answers, and the master's calls to it as they arrive.
 	/// </summary>
-	sealed class Player : IDisposable
+	internal sealed class Player : IDisposable
 	{
 		class Heard : RpcReferenceMap
 		{
@@ -94,16 +94,16 @@ public class MetagameTests : IClassFixture<MetagameTests.Master>
 		}
 
 		/// <summary>The parameters of the master's last call of that method to this player (that match), once it came.</summary>
-		public JArray Hears(string method, Func<JArray, bool> match = null)
+		public JArray Hears(string method, Func<JArray, bool> match = null, int seconds = 10)
 		{
 			Predicate<KeyValuePair<string, JArray>> heardIt = c => c.Key == method && (match == null || match(c.Value));
-			Tick(() => heard.calls.Exists(heardIt));
+			Tick(() => heard.calls.Exists(heardIt), seconds);
 			return heard.calls.FindLast(heardIt).Value;
 		}
 
-		void Tick(Func<bool> done)
+		void Tick(Func<bool> done, int seconds = 10)
 		{
-			DateTime end = DateTime.UtcNow.AddSeconds(10);
+			DateTime end = DateTime.UtcNow.AddSeconds(seconds);
 			while (!done())
 			{
 				Assert.True(DateTime.UtcNow < end, "timed out");

@@ -18,7 +18,7 @@ using Xunit;
 public class ServerTests
 {
 	/// <summary>A port free on 127.0.0.1 now (other runs of these tests may be going on beside).</summary>
-	static int FreePort()
+	internal static int FreePort()
 	{
 		var listener = new TcpListener(System.Net.IPAddress.Loopback, 0);
 		listener.Start();
