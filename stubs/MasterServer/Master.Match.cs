@@ -82,7 +82,7 @@ public partial class Master
 		string matchId = "ClientMatch" + (++clientMatchCounter);
 		var players = new[]
 		{
-			new PlayerInfo { team = 0, hero = new PlayerAccountMatchHero(heroId) { playerId = playerId, playerName = playerId } },
+			new PlayerInfo { team = 0, hero = new PlayerAccountMatchHero(heroId) { playerId = playerId, playerName = NameOf(playerId) } },
 		};
 		var mode = new GameModeWithOptions(options.mode ?? MatchInfo.DefaultMode, options.modeOptions);
 		Console.WriteLine("[master] starting " + matchId + " (" + mode + " on " + options.map + ", port " + options.matchPort + ") for " + playerId + " on " + server);

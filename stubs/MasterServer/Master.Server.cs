@@ -34,7 +34,7 @@ public partial class Master
 		var players = options.players.Select((token, i) => new PlayerInfo
 		{
 			team = i % 2,
-			hero = new PlayerAccountMatchHero("Sniper") { playerId = token, playerName = token },
+			hero = new PlayerAccountMatchHero("Sniper") { playerId = token, playerName = NameOf(token) },
 		}).ToArray();
 		var mode = new GameModeWithOptions(options.mode, options.modeOptions);
 		Console.WriteLine("[master] starting " + matchId + " (" + mode + " on " + options.map + ", port " + options.matchPort + ", " + (players.Length == 0 ? "bots only" : "players " + string.Join(",", options.players)) + ") on " + server);

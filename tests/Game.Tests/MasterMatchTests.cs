@@ -101,4 +101,17 @@ public class MasterMatchTests
 			}
 		}
 	}
+
+	/// <summary>The master starts a player's match under the account's name, which the match's stats carry back.</summary>
+	[Fact]
+	public void AMatchNamesItsPlayerByTheAccountsName()
+	{
+		using (var run = new Run("-options=45,1"))
+		{
+			run.player.Ok<bool>(ClientRpcMethods.SetPlayerName("Zed"));
+			MatchStats stats = run.Play(1, run.FirstEvent.eventId);
+			Assert.Equal("Zed", stats.GetPlayer(run.player.id).playerName);
+			Assert.Contains(" Zed (" + PlayerAccount.StartingHero.Id + ", human)", run.master.Output);
+		}
+	}
 }
