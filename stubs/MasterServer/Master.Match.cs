@@ -20,6 +20,7 @@ public partial class Master
 		public int port;
 		public string map;
 		public GameModeWithOptions mode;
+		public GameModifier[] modifiers;
 		public PlayerInfo[] players;
 		public readonly List<Peer> clients = new List<Peer>();
 	}
@@ -55,7 +56,7 @@ public partial class Master
 		match.clients.Add(client);
 		client.Call("NotifyLeftMatchMaking");
 		Console.WriteLine("[master] " + playerId + " joins " + match.id + " at 127.0.0.1:" + match.port);
-		client.Call("ConnectToGame", match.id, playerId, "127.0.0.1", match.port, match.map, match.mode, new GameModifier[0]);
+		client.Call("ConnectToGame", match.id, playerId, "127.0.0.1", match.port, match.map, match.mode, match.modifiers);
 		return true;
 	}
 
@@ -75,7 +76,8 @@ public partial class Master
 	}
 
 	/// <summary>
-	/// The player's hero on the given map and mode, the rest of the match filled with bots.
+	/// The player's hero on the given map and mode, with the event's modifiers (the command line's
+	/// for a match of no event of the master), the rest of the match filled with bots.
 	/// </summary>
 	RunningMatch StartClientMatch(Peer server, string playerId, string heroId, string eventId)
 	{
@@ -84,19 +86,21 @@ public partial class Master
 		{
 			new PlayerInfo { team = 0, hero = new PlayerAccountMatchHero(heroId) { playerId = playerId, playerName = NameOf(playerId) } },
 		};
+		MetaEvent metaEvent = GetMetaEvents().Find(e => e.eventId == eventId);
+		GameModifier[] modifiers = metaEvent != null ? metaEvent.modifiers : options.modifiers;
 		var mode = new GameModeWithOptions(options.mode ?? MatchInfo.DefaultMode, options.modeOptions);
 		Console.WriteLine("[master] starting " + matchId + " (" + mode + " on " + options.map + ", port " + options.matchPort + ") for " + playerId + " on " + server);
 		server.MatchId = matchId;
-		server.Call("StartGameServerMatch", options.matchPort, options.map, matchId, mode, new GameModifier[0], eventId, players);
+		server.Call("StartGameServerMatch", options.matchPort, options.map, matchId, mode, modifiers, eventId, players);
 		Heartbeat(server, matchId);
-		OnMatchStarted(server, matchId, options.matchPort, options.map, mode, players);
+		OnMatchStarted(server, matchId, options.matchPort, options.map, mode, modifiers, players);
 		return runningMatches.Last();
 	}
 
-	partial void OnMatchStarted(Peer server, string matchId, int port, string map, GameModeWithOptions mode, PlayerInfo[] players)
+	partial void OnMatchStarted(Peer server, string matchId, int port, string map, GameModeWithOptions mode, GameModifier[] modifiers, PlayerInfo[] players)
 	{
 		runningMatches.RemoveAll(m => m.server == server);
-		runningMatches.Add(new RunningMatch { server = server, id = matchId, port = port, map = map, mode = mode, players = players });
+		runningMatches.Add(new RunningMatch { server = server, id = matchId, port = port, map = map, mode = mode, modifiers = modifiers, players = players });
 	}
 
 	partial void OnMatchFinished(Peer server, MatchStats stats)

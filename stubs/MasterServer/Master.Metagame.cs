@@ -253,7 +253,8 @@ public partial class Master
 	#region Events
 
 	/// <summary>
-	/// One running event per order, each a game mode the data holds on its map, for a day.
+	/// One running event per order, each a game mode the data holds on its map, for a day, with the
+	/// command line's modifiers.
 	/// </summary>
 	public List<MetaEvent> GetMetaEvents()
 	{
@@ -275,7 +276,7 @@ public partial class Master
 					eventId = "Event_" + order + "_" + modesAndMaps[order][0],
 					mapIds = new[] { modesAndMaps[order][1] },
 					mode = new GameModeWithOptions(modesAndMaps[order][0]),
-					modifiers = new GameModifier[0],
+					modifiers = options.modifiers,
 					order = order,
 					maxCoins = 100,
 					startTime = start.ToString("yyyy-MM-dd HH:mm:ss"),

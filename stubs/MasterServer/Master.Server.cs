@@ -39,13 +39,13 @@ public partial class Master
 		var mode = new GameModeWithOptions(options.mode, options.modeOptions);
 		Console.WriteLine("[master] starting " + matchId + " (" + mode + " on " + options.map + ", port " + options.matchPort + ", " + (players.Length == 0 ? "bots only" : "players " + string.Join(",", options.players)) + ") on " + server);
 		server.MatchId = matchId;
-		server.Call("StartGameServerMatch", options.matchPort, options.map, matchId, mode, new GameModifier[0], string.Empty, players);
+		server.Call("StartGameServerMatch", options.matchPort, options.map, matchId, mode, options.modifiers, string.Empty, players);
 		Heartbeat(server, matchId);
-		OnMatchStarted(server, matchId, options.matchPort, options.map, mode, players);
+		OnMatchStarted(server, matchId, options.matchPort, options.map, mode, options.modifiers, players);
 	}
 
 	// The client's matches (Master.Match.cs) follow the match servers through these.
-	partial void OnMatchStarted(Peer server, string matchId, int port, string map, GameModeWithOptions mode, PlayerInfo[] players);
+	partial void OnMatchStarted(Peer server, string matchId, int port, string map, GameModeWithOptions mode, GameModifier[] modifiers, PlayerInfo[] players);
 	partial void OnMatchFinished(Peer server, MatchStats stats);
 	partial void OnMatchTerminated(Peer server);
 

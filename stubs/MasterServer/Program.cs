@@ -5,7 +5,9 @@
 // separated), -map=, -matchPort=, -players= (the tokens of the humans expected, comma separated;
 // none: bots only), -rounds= (matches to run one after another on that server, then quit; 0: keep
 // running), -grant= (what every new account starts with, Id:n comma separated: a stand-in
-// setting for trying the metagame; no purchase). A line "quit" on standard input stops it.
+// setting for trying the metagame; no purchase), -modifiers= (the game modifiers of the matches it
+// starts and of its events, Id or Id:param comma separated, e.g. Mod_Mirror:Sniper). A line "quit"
+// on standard input stops it.
 using System;
 using System.Threading;
 
@@ -44,6 +46,7 @@ public class MasterOptions
 	public string[] players = new string[0];
 	public int rounds;
 	public string[] grant = new string[0];
+	public GameModifier[] modifiers = new GameModifier[0];
 
 	public MasterOptions(params string[] args)
 	{
@@ -65,6 +68,7 @@ public class MasterOptions
 				case "players": players = Split(value); break;
 				case "rounds": rounds = int.Parse(value); break;
 				case "grant": grant = Split(value); break;
+				case "modifiers": modifiers = Array.ConvertAll(Split(value), s => new GameModifier { id = s.Split(':')[0], param = s.Contains(':') ? s.Substring(s.IndexOf(':') + 1) : string.Empty }); break;
 				default: throw new ArgumentException("unknown option: " + arg);
 			}
 		}

@@ -114,4 +114,23 @@ public class MasterMatchTests
 			Assert.Contains(" Zed (" + PlayerAccount.StartingHero.Id + ", human)", run.master.Output);
 		}
 	}
+
+	/// <summary>
+	/// -modifiers= gives the master's events and matches their modifiers: Mod_Mirror's hero is the
+	/// event's only choice (MetaEvent.FilterAllowedCharacterSelection), and the event's match, which
+	/// matchmaking hands the modifier, puts every player on it (ServerNetworkHandler.LockHeroId).
+	/// </summary>
+	[Fact]
+	public void AnEventsModifierReachesItsMatch()
+	{
+		using (var run = new Run("-options=45,1 -modifiers=Mod_Mirror:Sniper"))
+		{
+			MetaEvent metaEvent = run.FirstEvent;
+			Assert.Equal("[Mod_Mirror:Sniper]", metaEvent.modifiers.Single().ToString());
+			Assert.Equal(new[] { "Sniper" }, metaEvent.FilterAllowedCharacters(run.player.Account));
+			MatchStats stats = run.Play(1, metaEvent.eventId);
+			Assert.Equal("Mod_Mirror", stats.gameModifiers.Single().id);
+			Assert.All(stats.players, p => Assert.Equal("Sniper", p.hero.heroId));
+		}
+	}
 }
