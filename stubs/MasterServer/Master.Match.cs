@@ -145,7 +145,6 @@ public partial class Master
 				ProtoChestSharedData chest = account.chests.AdvanceChestCycle().Data<ProtoChestSharedData>();
 				player.chestReward = slot.chestId = ProtoSingleton<ProtoAvailableChestList>.inst.GetChestWithLevel(chest, account.accountLevel).id;
 				slot.timestamp = default(DateTime);
-				slot.newCrate = true;
 			}
 			Console.WriteLine("[master] " + account.playerId + " earned " + player.coinsEarned.total + " coins" + (player.chestReward != null ? " and " + player.chestReward : ""));
 		}
