@@ -1,7 +1,7 @@
 // Stand-in for the Unity player's frame loop (not Unity): runs the [RuntimeInitializeOnLoadMethod]
 // methods, loads the first scene with the builder the start registered for it, then runs frames at
-// Application.targetFrameRate until Application.Quit(): Start, Update, coroutines, LateUpdate,
-// end-of-frame coroutines, destroys and scene loads.
+// Application.targetFrameRate until Application.Quit(): Start, Update, coroutines, network messages,
+// LateUpdate, end-of-frame coroutines, destroys and scene loads.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -24,6 +24,9 @@ namespace UnityEngine
 
 		/// <summary>Called at the start of every frame, before the behaviours update (the start's input).</summary>
 		public static event Action FrameStarted;
+
+		/// <summary>Called every frame after Update and its coroutines, before LateUpdate: where the engine hands on network messages.</summary>
+		internal static event Action NetworkUpdate;
 
 		/// <summary>The root objects of the loaded scenes and of DontDestroyOnLoad.</summary>
 		public static IReadOnlyList<GameObject> RootObjects { get { return roots.Where(r => !r.destroyed).ToList(); } }
@@ -114,20 +117,15 @@ namespace UnityEngine
 		{
 			Time.Advance(deltaTime);
 			FrameStarted?.Invoke();
-			foreach (MonoBehaviour mb in behaviours.ToList())
-			{
-				if (!mb.started && mb.isActiveAndEnabled && !mb.destroyed)
-				{
-					mb.started = true;
-					mb.SendEngineMessage("Start");
-				}
-			}
+			StartPending();
 			Input.BeginFrame();
 			foreach (MonoBehaviour mb in behaviours.ToList())
 			{
 				if (mb.started && mb.isActiveAndEnabled && !mb.destroyed) mb.SendEngineMessage("Update");
 			}
 			StepCoroutines(false);
+			StartPending();
+			NetworkUpdate?.Invoke();
 			foreach (MonoBehaviour mb in behaviours.ToList())
 			{
 				if (mb.started && mb.isActiveAndEnabled && !mb.destroyed) mb.SendEngineMessage("LateUpdate");
@@ -142,6 +140,19 @@ namespace UnityEngine
 			SceneManagement.SceneManager.ProcessPendingLoads();
 			coroutines.RemoveAll(c => c.finished);
 			while (mainThreadQueue.TryDequeue(out Action action)) action();
+		}
+
+		/// <summary>Start for the behaviours not started yet: before the Update calls, and before network messages are handed on.</summary>
+		static void StartPending()
+		{
+			foreach (MonoBehaviour mb in behaviours.ToList())
+			{
+				if (!mb.started && mb.isActiveAndEnabled && !mb.destroyed)
+				{
+					mb.started = true;
+					mb.SendEngineMessage("Start");
+				}
+			}
 		}
 
 		static void StepCoroutines(bool endOfFrame)

@@ -105,7 +105,8 @@ public class ClientMatchTests
 
 	/// <summary>
 	/// Matchmaking asks the master, which starts a match on its match server and sends
-	/// ConnectToGame: the client connects to that address and port, binds its player, receives the
+	/// ConnectToGame: the client connects to that address and port, binds its player (a human in
+	/// the server's heartbeat, though it joins a fresh server at its match's start), receives the
 	/// server's state (its hero among the bots, viewed with its character's data, which the state
 	/// does not carry) and its game events, and its input moves the hero on the server. When
 	/// the match server goes away mid-match, the client leaves for the main menu.
@@ -127,6 +128,7 @@ public class ClientMatchTests
 			Assert.Equal(MatchPort, MetagameNetworkManager.inst.ActiveMatch.networkPort);
 			Assert.Equal(account.playerId, LocalHero.heroData.playerId);
 			Assert.Equal(ProtoGameMode.GetDataForMode("Deathmatch").totalPlayers, GameStateManager.inst.GameState.heroStates.Count);
+			Assert.True(FrameUntil(() => master.Output.Contains("\"NumHumanPlayers\":1")));
 
 			Assert.True(FrameUntil(() => InPhase(GameStateManager.GamePhase.Active), 60));
 			Assert.Equal(LocalHero.characterData.maxHP.ValI, KTSingleton<PlayerViewManager>.inst.LocalPlayerView.HP.ValI);

@@ -146,7 +146,7 @@ namespace UnityEngine.Networking
 		}
 	}
 
-	/// <summary>Polls the server and the clients at the start of every frame.</summary>
+	/// <summary>Polls the server and the clients every frame after its Start and Update calls, as the engine does.</summary>
 	static class NetworkLoop
 	{
 		static bool hooked;
@@ -155,7 +155,7 @@ namespace UnityEngine.Networking
 		{
 			if (hooked) return;
 			hooked = true;
-			EnginePlayer.FrameStarted += () =>
+			EnginePlayer.NetworkUpdate += () =>
 			{
 				if (NetworkServer.active) NetworkServer.Poll();
 				NetworkClient.PollAll();
