@@ -144,7 +144,7 @@ public class ClientMatchTests
 			Assert.True(FrameUntil(() => events.Contains(GameEvent.EType.ProjectileStart) && finished > 0));
 
 			server.Kill(true);
-			Assert.True(FrameUntil(() => MetagameManager.inst.MetagameState == MetagameManager.State.MainMenu));
+			Assert.True(FrameUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "MainMenu"));
 			Assert.Null(MetagameNetworkManager.inst.ActiveMatch);
 			Stop();
 		}

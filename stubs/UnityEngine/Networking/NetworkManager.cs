@@ -67,13 +67,12 @@ namespace UnityEngine.Networking
 			stopped.Shutdown();
 		}
 
-		/// <summary>Stops the client and the server and destroys the manager's object.</summary>
+		/// <summary>Stops the client and the server and forgets the manager; its object stays, as the engine's does.</summary>
 		public static void Shutdown()
 		{
 			if (singleton == null) return;
 			singleton.StopClient();
 			singleton.StopServer();
-			Destroy(singleton.gameObject);
 			singleton = null;
 		}
 
