@@ -705,6 +705,7 @@ public class ServerNetworkHandler : GameNetworkHandler
             {
                 player.NetworkisAI = false;
                 player.ServerState.isAiControlled = false;
+                player.ServerState.Control.MoveControl = GameVec.zero;
             }
 
             NetworkServer.AddPlayerForConnection(nm.conn, player.gameObject, 0);

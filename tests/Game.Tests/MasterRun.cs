@@ -14,7 +14,7 @@ public sealed class MasterRun : IDisposable
 	readonly Process process;
 	readonly StringBuilder output = new StringBuilder();
 
-	MasterRun(string dll, string arguments)
+	internal MasterRun(string dll, string arguments)
 	{
 		var info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, dll) + "\" " + arguments)
 		{

@@ -80,11 +80,11 @@ public class ServerTests
 		return tcp;
 	}
 
-	/// <summary>Reads the server's frames until one says the connection owns its player (true) or the server closes it (false).</summary>
-	static bool ReadUntilOwner(TcpClient tcp)
+	/// <summary>Reads the server's frames until one has the message id given (true; Owner: the connection owns its player) or the server closes it (false).</summary>
+	static bool ReadUntil(TcpClient tcp, short wanted)
 	{
 		var reader = new BinaryReader(tcp.GetStream());
-		tcp.ReceiveTimeout = 20000;
+		tcp.ReceiveTimeout = 30000;
 		try
 		{
 			while (true)
@@ -92,7 +92,7 @@ public class ServerTests
 				int length = reader.ReadInt32();
 				short msgType = reader.ReadInt16();
 				reader.ReadBytes(length - 2);
-				if (msgType == 4) return true;
+				if (msgType == wanted) return true;
 			}
 		}
 		catch (EndOfStreamException)
@@ -113,11 +113,11 @@ public class ServerTests
 
 			using (TcpClient intruder = Bind(matchPort, "nobody"))
 			{
-				Assert.False(ReadUntilOwner(intruder));
+				Assert.False(ReadUntil(intruder, MsgType.Owner));
 			}
 			using (TcpClient p1 = Bind(matchPort, "p1"))
 			{
-				Assert.True(ReadUntilOwner(p1));
+				Assert.True(ReadUntil(p1, MsgType.Owner));
 			}
 			Assert.True(master.WaitFor("[master] player p1 left the match on match server 1"));
 
@@ -127,6 +127,36 @@ public class ServerTests
 			Assert.Contains("ghost (Sniper, human): place ", master.Output);
 			Assert.Contains("[master] terminating the match", master.Output);
 			Assert.Contains("[host] scene Empty loaded", output.Substring(output.IndexOf("[host] scene Game loaded")));
+		}
+	}
+
+	/// <summary>
+	/// A player who binds in the countdown, when a bot already steers its hero, and sends nothing is
+	/// kicked as idle (PlayerProxy's disconnect message) after the tuning's DisconnectTime, here
+	/// lowered in the data of a copy of the build: the bot's last move does not carry on.
+	/// </summary>
+	[Fact]
+	public void AnIdlePlayerWhoTakesItsHeroFromABotIsKicked()
+	{
+		string build = Directory.CreateTempSubdirectory("build").FullName;
+		foreach (string file in Directory.GetFiles(AppContext.BaseDirectory, "*", SearchOption.AllDirectories))
+		{
+			string copy = Path.Combine(build, Path.GetRelativePath(AppContext.BaseDirectory, file));
+			Directory.CreateDirectory(Path.GetDirectoryName(copy));
+			File.Copy(file, copy);
+		}
+		string tuning = Path.Combine(build, "Resources", "ProtoGameTuningLibrary.json");
+		File.WriteAllText(tuning, File.ReadAllText(tuning).Replace("\"DisconnectTime\": 120", "\"DisconnectTime\": 1"));
+		int port = FreePort(), matchPort = FreePort();
+		using (MasterRun master = MasterRun.Master("-port=" + port + " -mode=Deathmatch -options=20,100 -map=Map1 -matchPort=" + matchPort + " -players=p1 -rounds=1"))
+		using (var server = new MasterRun(Path.Combine(build, "Host.dll"), "-server -masterAddr=127.0.0.1 -masterPort=" + port))
+		{
+			Assert.True(master.WaitFor("[master] starting Match1"));
+			Thread.Sleep(1500);
+			using (TcpClient p1 = Bind(matchPort, "p1"))
+			{
+				Assert.True(ReadUntil(p1, PlayerProxy.DisconnectMsgId));
+			}
 		}
 	}
 
