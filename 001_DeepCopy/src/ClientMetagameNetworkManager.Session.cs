@@ -19,8 +19,9 @@ public partial class ClientMetagameNetworkManager
 
 	/// <summary>
 	/// Hands the login's party, guild and place to their managers. The first login takes the game
-	/// out of Boot: Prepare loads the account behind the load screen, then the main menu opens.
-	/// A later login (a reconnect) refreshes the account.
+	/// out of Boot: Prepare loads the account behind the load screen, then the main menu opens;
+	/// so does the login of a Reload, which starts the session over. A later login (a reconnect)
+	/// refreshes the account.
 	/// </summary>
 	partial void OnLoggedIn( RpcLoginResult result )
 	{
@@ -29,8 +30,9 @@ public partial class ClientMetagameNetworkManager
 		SubManager<PartyManager>.inst.SetLoginParty( result.partyData );
 
 		MetagameManager metagame = MetagameManager.inst;
-		if( metagame.MetagameState == MetagameManager.State.Boot )
+		if( metagame.MetagameState == MetagameManager.State.Boot || reloading )
 		{
+			reloading = false;
 			metagame.StateEntered[ MetagameManager.State.Prepare ] += Prepare;
 			metagame.TransitionToPrepare();
 		}
@@ -46,8 +48,11 @@ public partial class ClientMetagameNetworkManager
 		SubManager<PlayerAccountManager>.inst.RefreshPlayerAccount( ( PlayerAccount account ) => MetagameManager.inst.TransitionToMainMenu() );
 	}
 
+	private bool reloading;
+
 	partial void OnReload()
 	{
+		reloading = true;
 		SubManager<MetaEventManager>.inst.RefreshEvents();
 	}
 

@@ -90,6 +90,31 @@ public class SessionTests
 	}
 
 	/// <summary>
+	/// The back key's leave dialog reloads: the session starts over, its login goes through
+	/// Prepare to the main menu again, as the first login did.
+	/// </summary>
+	[Fact]
+	public void AReloadFromTheBackKeysDialogGoesThroughPrepareToTheMainMenu()
+	{
+		using (MasterRun master = MasterRun.Master("-port=" + Port))
+		{
+			// The tutorial (its match at once) is off, as with -isFreshPlayerAccount.
+			typeof(CommandLineManager).GetProperty("isFreshPlayerAccount").SetValue(CommandLineManager.Instance, true);
+			StartClient(Directory.CreateTempSubdirectory("session").FullName);
+			LogIn();
+			typeof(CommandLineManager).GetProperty("isFreshPlayerAccount").SetValue(CommandLineManager.Instance, false);
+			Program.Handle("key Escape");
+			Assert.True(FrameUntil(() => DialogManager.currentDialogs.Exists(d => d is DialogButtonTwo)));
+			bool prepared = false;
+			MetagameManager.inst.StateEntered[MetagameManager.State.Prepare] += () => prepared = true;
+			Program.Handle("tap DialogCanvas/Dialogs/DialogButtonTwo(Clone)/buttonTwo");
+			LogIn();
+			Assert.True(prepared);
+			EnginePlayer.Reset();
+		}
+	}
+
+	/// <summary>
 	/// A refused call hands on its error's localized message and changes nothing; a client of
 	/// another version than the master's is told so in a one-button dialog and goes offline.
 	/// </summary>
