@@ -5,7 +5,8 @@ using UnityEngine.UI;
 /// <summary>
 /// The main menu's tabbed panel: it spawns one tab (a TabBase prefab) per page of its
 /// ScrollSnapRect, and a button per tab in its tab bar, named after the tab, that scrolls to it.
-/// The tab shown is told OnTabSelected, the one left OnTabDeselected.
+/// The tab shown is told OnTabSelected, the one left OnTabDeselected. Each tick it releases the
+/// doobers queued for the main menu (DooberFactory.ReleaseQueued).
 /// </summary>
 public class PanelMaster : PoolObject
 {
@@ -117,6 +118,8 @@ public class PanelMaster : PoolObject
 
 	private void OnTick(float time)
 	{
+		MainMenuStateManager menu = KTSingleton<MainMenuStateManager>.inst;
+		DooberFactory.ReleaseQueued(MetagameManager.inst.MetagameState == MetagameManager.State.MainMenu, menu != null && menu.MainMenuState == EMainMenuState.Main);
 		for (int i = 0; i < tabButtons.Count; i++)
 		{
 			TabBase tab = GetTab(i);
