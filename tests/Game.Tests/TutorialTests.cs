@@ -67,8 +67,9 @@ public class TutorialTests
 	/// A new account plays the intro tutorial as a user does: its Tutorial-mode match starts at
 	/// once; the keys walk the hero into the movement ring; the spawned enemy is shot with a tap on
 	/// it; the super, charged by the tutorial, is aimed from its button; the match finishes and the
-	/// tutorial chest is awarded. The name dialog refuses an empty name; a start then resumes at the
-	/// name, which the master keeps. The next start goes on with the sequence that required the
+	/// tutorial chest is awarded. Back in the main menu after the results, the chest flies into its
+	/// slot and the name dialog refuses an empty name; a start then resumes at the name, which the
+	/// master keeps. The next start goes on with the sequence that required the
 	/// finished one: the tutorial event's match, whose camera tour goes on at each tap until the
 	/// match plays.
 	/// </summary>
@@ -100,11 +101,12 @@ public class TutorialTests
 
 			Assert.True(ClientMatchTests.FrameUntil(() => Step<TSWaitForInputState>() != null && Step<TSWaitForInputState>().Started));
 			UnityEngine.Object.FindObjectOfType<AbilityButtonUlt_Simple>().OnPointerClick(null);
-			Assert.True(ClientMatchTests.FrameUntil(() => Finished<TSAwardTutorialChest>()));
+			Assert.True(ClientMatchTests.FrameUntil(() => PlayerAccountManager.inst.Account.chests.chestSlots[0].chestId == "Chest_Tutorial_1"));
 			Assert.Equal(GameStateManager.GamePhase.Conclusion, GameStateManager.inst.CurrentGamePhase);
-			Assert.Equal("Chest_Tutorial_1", PlayerAccountManager.inst.Account.chests.chestSlots[0].chestId);
 
-			Assert.True(ClientMatchTests.FrameUntil(() => UnityEngine.Object.FindObjectOfType<DialogNameEnter>() != null));
+			// The results time out into the main menu: there the chest flies into its slot, and the name is asked.
+			Assert.True(ClientMatchTests.FrameUntil(() => UnityEngine.Object.FindObjectOfType<DialogNameEnter>() != null && !PlayerAccountManager.inst.Account.chests.chestSlots[0].newCrate, 60));
+			Assert.Equal(MetagameManager.State.MainMenu, MetagameManager.inst.MetagameState);
 			Program.Handle("type " + dialog + "/inputFieldName");
 			Program.Handle("tap " + dialog + "/buttonConfirm");
 			ClientMatchTests.FrameUntil(() => false, 1);
