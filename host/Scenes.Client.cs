@@ -77,6 +77,11 @@ public static partial class Scenes
 		Wire(aimJoystick, "bg", Child(abilityJoystick, "Bg", 200, 200).AddComponent<Image>());
 		Wire(aimJoystick, "perimeter", Child(abilityJoystick, "Perimeter", 200, 200).AddComponent<Image>());
 		Wire(aimJoystick, "doinker", Child(abilityJoystick, "Doinker", 60, 60).AddComponent<Image>());
+		// The screen's border pulse of a charged or engaged super, and its full flash.
+		GameObject highlight = Child(go, "ScreenHighlight", Screen.width, Screen.height);
+		ScreenHighlight screenHighlight = highlight.AddComponent<ScreenHighlight>();
+		Wire(screenHighlight, "BorderImage", Child(highlight, "Border", Screen.width, Screen.height).AddComponent<Image>());
+		Wire(screenHighlight, "FullImage", Child(highlight, "Full", Screen.width, Screen.height).AddComponent<Image>());
 
 		GameObject interaction = Child(go, "Interaction", Screen.width, Screen.height);
 		InteractionOverlays overlays = interaction.AddComponent<InteractionOverlays>();

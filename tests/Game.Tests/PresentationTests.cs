@@ -125,6 +125,24 @@ public class PresentationTests
 		Assert.Equal("1:59", labels["_timeLeftLabel"].text);
 	}
 
+	/// <summary>
+	/// The HUD's screen highlight: when the local hero's super becomes charged the screen's border
+	/// pulses and the "blast ready" hint shows.
+	/// </summary>
+	[Fact]
+	public void AChargedSuperPulsesTheScreensBorderAndShowsTheBlastReadyHint()
+	{
+		StartMatch("Deathmatch", "Map1");
+		ClientUI hud = SpawnHud();
+		KTSingleton<GameLoadingManager>.inst.TriggerEvent(GameLoadingManager.Event.LocalPlayerLive);
+		Frames(0.1f, 2);
+		GameStateManager.inst.GetHeroState(0).superCharge = 100f;
+		Frames(0.1f, 2);
+		Assert.True(hud.GetComponentInChildren<ScreenHighlight>().Layers[ScreenHighlight.Border_UltButton].isActive);
+		Assert.True(hud.transform.Find("ScreenHighlight/Border").GetComponent<UnityEngine.UI.Image>().enabled);
+		Assert.True(KTSingletonSpawned<BlastReadyHint>.inst.IsShowing);
+	}
+
 	[Fact]
 	public void TheKillFeedPutsTheNewestKillOnTopAndFadesEachAfterItsTime()
 	{
