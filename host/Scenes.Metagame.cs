@@ -2,7 +2,8 @@
 // (blank placeholders holding that class; TabHeroes is one of the MainMenu PanelMaster's tabs,
 // Scenes.Framework.cs). Registered here, built like the placeholders (a UI object's RectTransform,
 // null serialized fields of Component or GameObject type filled with blank children): the prefabs
-// loaded under another name than their class (the line variants of the guild and party chats), and
+// loaded under another name than their class (the line variants of the guild and party chats, their
+// message label inside the row's root), and
 // those with sections whose own fields the code uses (the chest rewards dialog; the guild chat's and
 // member list's row prefabs, sized by their LayoutElement; an event tile's time label, whose
 // container the tile hides), those whose
@@ -30,8 +31,8 @@ public static partial class Scenes
 
 	static partial void RegisterPrefabsMetagame()
 	{
-		MgPrefab("ElementPartyChat", "ElementPartyChatYou");
-		MgPrefab("ElementPartyChat", "ElementPartyChatThem");
+		MgPrefab("ElementPartyChat", "ElementPartyChatYou", MgChatRow);
+		MgPrefab("ElementPartyChat", "ElementPartyChatThem", MgChatRow);
 		foreach (string notif in new[] { "Promotion", "Demotion", "Kicked", "Joined", "Left", "JoinAccept", "JoinReject", "Created" })
 		{
 			MgPrefab("ElementGuildChatNotif", "ElementGuildChatNotif" + notif);
@@ -114,6 +115,22 @@ public static partial class Scenes
 		var container = new GameObject(field + "Container");
 		container.transform.SetParent(component.transform, false);
 		item.transform.SetParent(container.transform, false);
+	}
+
+	/// <summary>
+	/// A chat row: its message label fills the row's root below a name line 30 high, so that the root stays that
+	/// much higher than the message (ElementPartyChat.GetPreferredHeightForMessage).
+	/// </summary>
+	static void MgChatRow(Component row)
+	{
+		var root = (RectTransform)row.GetType().GetField("chatRootTransform", MgFields).GetValue(row);
+		var message = (RectTransform)((Component)row.GetType().GetField("textPartyMsg", MgFields).GetValue(row)).transform;
+		root.sizeDelta = new Vector2(600f, 44f);
+		message.SetParent(root, false);
+		message.anchorMin = Vector2.zero;
+		message.anchorMax = Vector2.one;
+		message.sizeDelta = new Vector2(0f, -30f);
+		message.anchoredPosition = new Vector2(0f, -15f);
 	}
 
 	/// <summary>The cell prefabs a scroller's rows are sized by hold a LayoutElement.</summary>

@@ -55,4 +55,22 @@ public class UiInputTests
 		Assert.Equal("GuildNam", ended);
 		Object.DestroyImmediate(field.gameObject);
 	}
+
+	/// <summary>
+	/// A chat row is measured by the guild's sample row (ElementGuild's, told its own message first): a short
+	/// line still gets a row at least one line (14) high, so the scroller keeps it and the later rows in view.
+	/// </summary>
+	[Fact]
+	public void AShortChatLineGetsARowAtLeastOneLineHigh()
+	{
+		EnginePlayer.Reset();
+		Scenes.Register();
+		EnginePlayer.Start("Empty");
+		Scenes.Add<PoolsManager>("PoolsManager");
+		ElementPartyChat sample = PoolsManager.Instance.Spawn<ElementPartyChat>(ElementPartyChat.PartyChatYou,
+			p => ElementPartyChat.Init(p, "Robin", SharedMath.Now, "message text", GuildRole.Member, true)).poolObject;
+
+		Assert.True(sample.GetPreferredHeightForMessage("hi there") >= 14f);
+		EnginePlayer.Reset();
+	}
 }
