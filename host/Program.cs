@@ -37,7 +37,7 @@ public static class Program
 		}
 	}
 
-	/// <summary>One line of input: dump, quit, key KeyCode, tap path, type path text, touch fingers, pause, resume, replay file (log text is taken by the input thread).</summary>
+	/// <summary>One line of input: dump, quit, key KeyCode, tap path, type path text (or text on the open keyboard), touch fingers, pause, resume, replay file (log text is taken by the input thread).</summary>
 	public static void Handle(string line)
 	{
 		string[] parts = line.Split(new[] { ' ' }, 2);
@@ -74,11 +74,13 @@ public static class Program
 			case "type":
 				string[] pathAndText = parts.Length > 1 ? parts[1].Split(new[] { ' ' }, 2) : new string[0];
 				InputField field = pathAndText.Length > 0 ? Find(pathAndText[0])?.GetComponent<InputField>() : null;
-				if (field == null) Console.WriteLine("[host] no active input field: " + line);
+				// type <text> with the phone's keyboard open (TouchScreenKeyboard.Open): typed on it, then Done.
+				if (field == null && TouchScreenKeyboard.shown != null) TouchScreenKeyboard.shown.Finish(parts.Length > 1 ? parts[1] : string.Empty);
+				else if (field == null) Console.WriteLine("[host] no active input field: " + line);
 				else Type(field, pathAndText.Length > 1 ? pathAndText[1] : string.Empty);
 				break;
 			default:
-				Console.WriteLine("[host] commands: dump, quit, key <KeyCode>, tap <path>, type <path> <text>, touch <fingers>, pause, resume, replay <file>, log <text>");
+				Console.WriteLine("[host] commands: dump, quit, key <KeyCode>, tap <path>, type [<path>] <text>, touch <fingers>, pause, resume, replay <file>, log <text>");
 				break;
 		}
 	}

@@ -56,6 +56,55 @@ public class UiInputTests
 		Object.DestroyImmediate(field.gameObject);
 	}
 
+	/// <summary>A client of the master on the port (a new account, the tutorial off), on the device given, in its main menu.</summary>
+	static void StartClient(int port, RuntimePlatform device, bool tutorial = false)
+	{
+		EnginePlayer.Reset();
+		Application.SetPersistentDataPath(System.IO.Directory.CreateTempSubdirectory("input").FullName);
+		Application.SetPlatform(device);
+		Resources.Load<BuildSettingsData>("BuildSettingsData").serverPort = port;
+		typeof(CommandLineManager).GetProperty("isFreshPlayerAccount").SetValue(CommandLineManager.Instance, !tutorial);
+		Scenes.Register();
+		EnginePlayer.Start("ClientBoot");
+	}
+
+	static void Stop()
+	{
+		typeof(CommandLineManager).GetProperty("isFreshPlayerAccount").SetValue(CommandLineManager.Instance, false);
+		Application.SetPlatform(RuntimePlatform.LinuxPlayer);
+		EnginePlayer.Reset();
+	}
+
+	/// <summary>
+	/// On a phone the guild's chat button opens the on-screen keyboard; a `type` line types on it and
+	/// presses Done, and the line goes to the guild (the master prints it).
+	/// </summary>
+	[Fact]
+	public void OnAPhoneAGuildChatLineIsTypedOnTheKeyboardAndSent()
+	{
+		const string friends = "MainMenuCanvas/PanelMaster/Pages/Content/Page3/TabFriends(Clone)";
+		const string settings = friends + "/previewContents/ElementGuildSettings(Clone)";
+		int port = 18300 + System.Environment.ProcessId % 500;
+		using (MasterRun master = MasterRun.Master("-port=" + port + " -grant=Coins:3000"))
+		{
+			StartClient(port, RuntimePlatform.IPhonePlayer);
+			Assert.True(ClientMatchTests.FrameUntil(() => GameObject.Find("MainMenuCanvas/PanelMaster/TabBar/TabFriends") != null));
+			Program.Handle("tap MainMenuCanvas/PanelMaster/TabBar/TabFriends");
+			ClientMatchTests.FrameUntil(() => false, 1);
+			Program.Handle("tap " + friends + "/previewTabs/ElementGuildTab(Clone)#1/tabButton");
+			ClientMatchTests.FrameUntil(() => false, 1);
+			Program.Handle("type " + settings + "/inputFieldGuildName Squad");
+			Program.Handle("tap " + settings + "/buttonAction");
+			Assert.True(ClientMatchTests.FrameUntil(() => GameObject.Find(friends + "/previewContents/ElementGuild(Clone)") != null));
+
+			Program.Handle("tap " + friends + "/previewContents/ElementGuild(Clone)/buttonChat");
+			Program.Handle("type hello squad");
+
+			Assert.True(ClientMatchTests.FrameUntil(() => master.Output.Contains(": hello squad"), 10));
+			Stop();
+		}
+	}
+
 	/// <summary>
 	/// A chat row is measured by the guild's sample row (ElementGuild's, told its own message first): a short
 	/// line still gets a row at least one line (14) high, so the scroller keeps it and the later rows in view.

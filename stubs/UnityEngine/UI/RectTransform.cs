@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.RectTransform, RectTransformUtility, Canvas, CanvasGroup and TouchScreenKeyboard
 // (not Unity): a UI object's rectangle from its anchors, size and pivot inside its parent's rectangle
 // (a root canvas fills the screen). No layout pass runs and cameras have no projection: world space is
-// screen space. There is no on-screen keyboard.
+// screen space. The on-screen keyboard is filled and finished by the start's input (`type`).
 using System;
 
 namespace UnityEngine
@@ -142,13 +142,23 @@ namespace UnityEngine
 
 	public class TouchScreenKeyboard
 	{
+		/// <summary>The keyboard on the screen: the last one opened, until it is done.</summary>
+		public static TouchScreenKeyboard shown { get; private set; }
+
 		public string text { get; set; }
-		/// <summary>No one types on it here, so it never closes.</summary>
-		public bool done { get { return false; } }
+		public bool done { get; private set; }
 
 		public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType keyboardType = TouchScreenKeyboardType.Default)
 		{
-			return new TouchScreenKeyboard { text = text };
+			return shown = new TouchScreenKeyboard { text = text };
+		}
+
+		/// <summary>The user types the text and presses Done: the keyboard closes.</summary>
+		public void Finish(string typed)
+		{
+			text = typed;
+			done = true;
+			shown = null;
 		}
 	}
 }
