@@ -3,6 +3,7 @@
 // own options (-server, -masterAddr=, …) are read by CommandLineManager from the process arguments.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -37,7 +38,7 @@ public static class Program
 		}
 	}
 
-	/// <summary>One line of input: dump, quit, key KeyCode, tap path, type path text (or text on the open keyboard), touch fingers, pause, resume, replay file (log text is taken by the input thread).</summary>
+	/// <summary>One line of input: dump, quit, key KeyCode, tap path [x y], type path text (or text on the open keyboard), touch fingers, pause, resume, replay file (log text is taken by the input thread).</summary>
 	public static void Handle(string line)
 	{
 		string[] parts = line.Split(new[] { ' ' }, 2);
@@ -67,9 +68,13 @@ public static class Program
 				else Console.WriteLine("[host] unknown key: " + line);
 				break;
 			case "tap":
-				GameObject over = parts.Length > 1 ? Find(parts[1]) : null;
+				// tap <path> <x> <y>: the touch lands at that screen point.
+				string[] pathAndPoint = parts.Length > 1 ? parts[1].Split(' ') : new string[0];
+				float[] point = pathAndPoint.Skip(pathAndPoint.Length - 2).Select(n => float.TryParse(n, NumberStyles.Float, CultureInfo.InvariantCulture, out float v) ? v : float.NaN).ToArray();
+				bool atPoint = pathAndPoint.Length > 2 && !point.Any(float.IsNaN);
+				GameObject over = parts.Length > 1 ? Find(atPoint ? string.Join(" ", pathAndPoint.Take(pathAndPoint.Length - 2)) : parts[1]) : null;
 				if (over == null) Console.WriteLine("[host] no active object: " + line);
-				else Tap(over);
+				else Tap(over, atPoint ? new Vector2(point[0], point[1]) : (Vector2)over.transform.position);
 				break;
 			case "type":
 				string[] pathAndText = parts.Length > 1 ? parts[1].Split(new[] { ' ' }, 2) : new string[0];
@@ -80,7 +85,7 @@ public static class Program
 				else Type(field, pathAndText.Length > 1 ? pathAndText[1] : string.Empty);
 				break;
 			default:
-				Console.WriteLine("[host] commands: dump, quit, key <KeyCode>, tap <path>, type [<path>] <text>, touch <fingers>, pause, resume, replay <file>, log <text>");
+				Console.WriteLine("[host] commands: dump, quit, key <KeyCode>, tap <path> [<x> <y>], type [<path>] <text>, touch <fingers>, pause, resume, replay <file>, log <text>");
 				break;
 		}
 	}
@@ -106,12 +111,12 @@ public static class Program
 	}
 
 	/// <summary>
-	/// A touch on the object: the canvas raycasters see it, then the press, the release and the click go
+	/// A touch on the object at a screen point: the canvas raycasters see it, then the press, the release and the click go
 	/// to the handlers on the object hit or its nearest parent having them (a Button, an EventTrigger, …).
 	/// </summary>
-	static void Tap(GameObject over)
+	static void Tap(GameObject over, Vector2 point)
 	{
-		var data = new PointerEventData { button = PointerEventData.InputButton.Left, position = over.transform.position, pointerCurrentRaycast = new RaycastResult { gameObject = over } };
+		var data = new PointerEventData { button = PointerEventData.InputButton.Left, position = point, pointerCurrentRaycast = new RaycastResult { gameObject = over } };
 		var hits = new List<RaycastResult>();
 		foreach (GraphicRaycaster raycaster in UnityEngine.Object.FindObjectsOfType<GraphicRaycaster>()) raycaster.Raycast(data, hits);
 		if (hits.Count > 0) data.pointerCurrentRaycast = hits[0];
@@ -140,7 +145,7 @@ public static class Program
 		field.onEndEdit.Invoke(field.text);
 	}
 
-	/// <summary>Prints the active objects, their components and the text they show.</summary>
+	/// <summary>Prints the active objects, their components, the text they show and where a match's character views are on the screen.</summary>
 	public static void Dump(TextWriter output)
 	{
 		output.WriteLine("[host] scene " + UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
@@ -154,7 +159,8 @@ public static class Program
 		{
 			var text = c is Text ? null : c.GetType().GetProperty("text", typeof(string));
 			string shown = c is Text label ? label.text : text != null ? (string)text.GetValue(c) : null;
-			return c.GetType().Name + (shown != null ? " \"" + shown + "\"" : "");
+			Vector3? screen = c is CharacterView && GameCamera.inst != null ? GameCamera.inst.Camera.WorldToScreenPoint(c.transform.position) : (Vector3?)null;
+			return c.GetType().Name + (shown != null ? " \"" + shown + "\"" : "") + (screen is Vector3 at ? string.Format(CultureInfo.InvariantCulture, " at {0:F0} {1:F0}", at.x, at.y) : "");
 		});
 		output.WriteLine(new string(' ', depth * 2) + go.name + " [" + string.Join(", ", components) + "]");
 		foreach (Transform child in go.transform) Dump(output, child.gameObject, depth + 1);

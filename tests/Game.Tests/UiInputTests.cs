@@ -3,7 +3,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>The start's touch screen: `tap` and `type` lines on objects of a scene built here.</summary>
+/// <summary>The start's touch screen: `tap`, `type` and `dump` lines, on objects of a scene built here and on the game's screens.</summary>
 [Collection("Engine")]
 public class UiInputTests
 {
@@ -73,6 +73,40 @@ public class UiInputTests
 		typeof(CommandLineManager).GetProperty("isFreshPlayerAccount").SetValue(CommandLineManager.Instance, false);
 		Application.SetPlatform(RuntimePlatform.LinuxPlayer);
 		EnginePlayer.Reset();
+	}
+
+	/// <summary>
+	/// The tutorial's enemy is shot by a touch on the match screen at the point `dump` shows for its view
+	/// (the hero first stepped right, out of the wall's way).
+	/// </summary>
+	[Fact]
+	public void ATapAtTheScreenPointThatDumpShowsShootsTheTutorialsEnemy()
+	{
+		int port = 18300 + System.Environment.ProcessId % 500;
+		using (MasterRun master = MasterRun.Master("-port=" + port))
+		{
+			StartClient(port, RuntimePlatform.LinuxPlayer, true);
+			Assert.True(ClientMatchTests.FrameUntil(() => GameObject.Find("TutorialMovementRing(Clone)") != null, 60));
+			for (int i = 0; i < 300 && GameStateManager.inst.GameState.heroStates.Count < 2; i++)
+			{
+				Program.Handle("key W");
+				EnginePlayer.Frame(0.02f);
+			}
+			for (int i = 0; i < 300 && GameStateManager.inst.GetHeroState(0).pos.x < 2f; i++)
+			{
+				Program.Handle("key D");
+				EnginePlayer.Frame(0.02f);
+			}
+			ClientMatchTests.FrameUntil(() => false, 1);
+			var dump = new System.IO.StringWriter();
+			Program.Dump(dump);
+			string at = System.Text.RegularExpressions.Regex.Match(dump.ToString(), @"PlayerView 10 \[PlayerView at (\d+ \d+)\]").Groups[1].Value;
+
+			Program.Handle("tap ClientCanvas/InputCatcher " + at);
+
+			Assert.True(ClientMatchTests.FrameUntil(() => !GameStateManager.inst.GetHeroState(10).Alive, 5));
+			Stop();
+		}
 	}
 
 	/// <summary>
