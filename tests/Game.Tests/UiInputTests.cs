@@ -3,7 +3,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>The start's touch screen: `tap` and `type` lines on objects of a scene built here.</summary>
+/// <summary>The start's touch screen: `tap`, `type` and `dump` lines, on objects of a scene built here and on the game's screens.</summary>
 [Collection("Engine")]
 public class UiInputTests
 {
@@ -54,5 +54,106 @@ public class UiInputTests
 		Assert.Equal("GuildNam", field.text);
 		Assert.Equal("GuildNam", ended);
 		Object.DestroyImmediate(field.gameObject);
+	}
+
+	/// <summary>A client of the master on the port (a new account, the tutorial off), on the device given, in its main menu.</summary>
+	static void StartClient(int port, RuntimePlatform device, bool tutorial = false)
+	{
+		EnginePlayer.Reset();
+		Application.SetPersistentDataPath(System.IO.Directory.CreateTempSubdirectory("input").FullName);
+		Application.SetPlatform(device);
+		Resources.Load<BuildSettingsData>("BuildSettingsData").serverPort = port;
+		typeof(CommandLineManager).GetProperty("isFreshPlayerAccount").SetValue(CommandLineManager.Instance, !tutorial);
+		Scenes.Register();
+		EnginePlayer.Start("ClientBoot");
+	}
+
+	static void Stop()
+	{
+		typeof(CommandLineManager).GetProperty("isFreshPlayerAccount").SetValue(CommandLineManager.Instance, false);
+		Application.SetPlatform(RuntimePlatform.LinuxPlayer);
+		EnginePlayer.Reset();
+	}
+
+	/// <summary>
+	/// The tutorial's enemy is shot by a touch on the match screen at the point `dump` shows for its view
+	/// (the hero first stepped right, out of the wall's way).
+	/// </summary>
+	[Fact]
+	public void ATapAtTheScreenPointThatDumpShowsShootsTheTutorialsEnemy()
+	{
+		int port = 18300 + System.Environment.ProcessId % 500;
+		using (MasterRun master = MasterRun.Master("-port=" + port))
+		{
+			StartClient(port, RuntimePlatform.LinuxPlayer, true);
+			Assert.True(ClientMatchTests.FrameUntil(() => GameObject.Find("TutorialMovementRing(Clone)") != null, 60));
+			for (int i = 0; i < 300 && GameStateManager.inst.GameState.heroStates.Count < 2; i++)
+			{
+				Program.Handle("key W");
+				EnginePlayer.Frame(0.02f);
+			}
+			for (int i = 0; i < 300 && GameStateManager.inst.GetHeroState(0).pos.x < 2f; i++)
+			{
+				Program.Handle("key D");
+				EnginePlayer.Frame(0.02f);
+			}
+			ClientMatchTests.FrameUntil(() => false, 1);
+			var dump = new System.IO.StringWriter();
+			Program.Dump(dump);
+			string at = System.Text.RegularExpressions.Regex.Match(dump.ToString(), @"PlayerView 10 \[PlayerView at (\d+ \d+)\]").Groups[1].Value;
+
+			Program.Handle("tap ClientCanvas/InputCatcher " + at);
+
+			Assert.True(ClientMatchTests.FrameUntil(() => !GameStateManager.inst.GetHeroState(10).Alive, 5));
+			Stop();
+		}
+	}
+
+	/// <summary>
+	/// On a phone the guild's chat button opens the on-screen keyboard; a `type` line types on it and
+	/// presses Done, and the line goes to the guild (the master prints it).
+	/// </summary>
+	[Fact]
+	public void OnAPhoneAGuildChatLineIsTypedOnTheKeyboardAndSent()
+	{
+		const string friends = "MainMenuCanvas/PanelMaster/Pages/Content/Page3/TabFriends(Clone)";
+		const string settings = friends + "/previewContents/ElementGuildSettings(Clone)";
+		int port = 18300 + System.Environment.ProcessId % 500;
+		using (MasterRun master = MasterRun.Master("-port=" + port + " -grant=Coins:3000"))
+		{
+			StartClient(port, RuntimePlatform.IPhonePlayer);
+			Assert.True(ClientMatchTests.FrameUntil(() => GameObject.Find("MainMenuCanvas/PanelMaster/TabBar/TabFriends") != null));
+			Program.Handle("tap MainMenuCanvas/PanelMaster/TabBar/TabFriends");
+			ClientMatchTests.FrameUntil(() => false, 1);
+			Program.Handle("tap " + friends + "/previewTabs/ElementGuildTab(Clone)#1/tabButton");
+			ClientMatchTests.FrameUntil(() => false, 1);
+			Program.Handle("type " + settings + "/inputFieldGuildName Squad");
+			Program.Handle("tap " + settings + "/buttonAction");
+			Assert.True(ClientMatchTests.FrameUntil(() => GameObject.Find(friends + "/previewContents/ElementGuild(Clone)") != null));
+
+			Program.Handle("tap " + friends + "/previewContents/ElementGuild(Clone)/buttonChat");
+			Program.Handle("type hello squad");
+
+			Assert.True(ClientMatchTests.FrameUntil(() => master.Output.Contains(": hello squad"), 10));
+			Stop();
+		}
+	}
+
+	/// <summary>
+	/// A chat row is measured by the guild's sample row (ElementGuild's, told its own message first): a short
+	/// line still gets a row at least one line (14) high, so the scroller keeps it and the later rows in view.
+	/// </summary>
+	[Fact]
+	public void AShortChatLineGetsARowAtLeastOneLineHigh()
+	{
+		EnginePlayer.Reset();
+		Scenes.Register();
+		EnginePlayer.Start("Empty");
+		Scenes.Add<PoolsManager>("PoolsManager");
+		ElementPartyChat sample = PoolsManager.Instance.Spawn<ElementPartyChat>(ElementPartyChat.PartyChatYou,
+			p => ElementPartyChat.Init(p, "Robin", SharedMath.Now, "message text", GuildRole.Member, true)).poolObject;
+
+		Assert.True(sample.GetPreferredHeightForMessage("hi there") >= 14f);
+		EnginePlayer.Reset();
 	}
 }
