@@ -145,7 +145,7 @@ public static class Program
 		field.onEndEdit.Invoke(field.text);
 	}
 
-	/// <summary>Prints the active objects, their components, the text they show and where a match's character views are on the screen.</summary>
+	/// <summary>Prints the active objects, their components (a disabled one marked off), the text they show and where a match's character views are on the screen.</summary>
 	public static void Dump(TextWriter output)
 	{
 		output.WriteLine("[host] scene " + UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
@@ -160,7 +160,7 @@ public static class Program
 			var text = c is Text ? null : c.GetType().GetProperty("text", typeof(string));
 			string shown = c is Text label ? label.text : text != null ? (string)text.GetValue(c) : null;
 			Vector3? screen = c is CharacterView && GameCamera.inst != null ? GameCamera.inst.Camera.WorldToScreenPoint(c.transform.position) : (Vector3?)null;
-			return c.GetType().Name + (shown != null ? " \"" + shown + "\"" : "") + (screen is Vector3 at ? string.Format(CultureInfo.InvariantCulture, " at {0:F0} {1:F0}", at.x, at.y) : "");
+			return c.GetType().Name + (c is Behaviour b && !b.enabled ? " (off)" : "") + (shown != null ? " \"" + shown + "\"" : "") + (screen is Vector3 at ? string.Format(CultureInfo.InvariantCulture, " at {0:F0} {1:F0}", at.x, at.y) : "");
 		});
 		output.WriteLine(new string(' ', depth * 2) + go.name + " [" + string.Join(", ", components) + "]");
 		foreach (Transform child in go.transform) Dump(output, child.gameObject, depth + 1);

@@ -133,14 +133,14 @@ public static partial class Scenes
 		message.anchoredPosition = new Vector2(0f, -15f);
 	}
 
-	/// <summary>The cell prefabs a scroller's rows are sized by hold a LayoutElement.</summary>
+	/// <summary>The cell prefabs a scroller's rows are sized by hold a LayoutElement, a chat row high (MgChatRow).</summary>
 	static void MgCellLayouts(Component component)
 	{
 		foreach (FieldInfo f in component.GetType().GetFields(MgFields))
 		{
 			if (f.FieldType.Name == "EnhancedScrollerCellView" && f.GetValue(component) is Component cell)
 			{
-				cell.gameObject.AddComponent<UnityEngine.UI.LayoutElement>();
+				cell.gameObject.AddComponent<UnityEngine.UI.LayoutElement>().preferredHeight = 44f;
 			}
 		}
 	}
