@@ -45,8 +45,8 @@ public static partial class Scenes
 		MgPrefab("ElementLeaderboard", "ElementLeaderboard", c => MgArray(c, "subTabButtons", 2));
 		MgPrefab("ElementChest", "ElementChest", c => { MgArray(c, "imageChest", 1); MgArray(c, "glowRaysImage", 1); });
 		MgPrefab("ElementChestDrop", "ElementChestDrop", c => c.GetType().GetField("revealEffects", MgFields).SetValue(c,
-			new[] { new AssetManagerRef("ChestDropRevealNone"), new AssetManagerRef("ChestDropRevealCommon"), new AssetManagerRef("ChestDropRevealRare"),
-				new AssetManagerRef("ChestDropRevealEpic"), new AssetManagerRef("ChestDropRevealLegendary") }));
+			new[] { new AssetManagerRef("ChestDropRevealCommon"), new AssetManagerRef("ChestDropRevealRare"), new AssetManagerRef("ChestDropRevealEpic"),
+				new AssetManagerRef("ChestDropRevealLegendary"), new AssetManagerRef("ChestDropRevealNone") }));
 	}
 
 	const BindingFlags MgFields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;

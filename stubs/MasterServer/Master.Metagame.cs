@@ -11,9 +11,9 @@ using System.Linq;
 public partial class Master
 {
 	/// <summary>
-	/// Cards a member may ask the guild for at once, by the hero's Rarity (None, Common, Rare, Epic, Legendary).
+	/// Cards a member may ask the guild for at once, by the hero's Rarity (Common, Rare, Epic, Legendary, None).
 	/// </summary>
-	static readonly int[] CardsRequestedByRarity = { 0, 10, 5, 2, 1 };
+	static readonly int[] CardsRequestedByRarity = { 10, 5, 2, 1, 0 };
 	static readonly TimeSpan PartyLifetime = TimeSpan.FromHours(1);
 
 	readonly Dictionary<string, GuildInfoFull> guilds = new Dictionary<string, GuildInfoFull>();

@@ -83,6 +83,21 @@ public class DataTests
 		Assert.Equal(tuning.cardUpgradeCosts[2], tuning.CardCostForUpgrade(2, Rarity.Epic));
 	}
 
+	/// <summary>
+	/// Tables indexed by rarity hold Common, Rare, Epic, Legendary, then no rarity: a common card is
+	/// labelled Common, and no rarity has no upgrade levels.
+	/// </summary>
+	[Fact]
+	public void RarityTablesRunFromCommonToLegendaryThenNone()
+	{
+		ProtoMetagameTuning tuning = ProtoSingleton<ProtoMetagameTuning>.inst;
+
+		Assert.Equal("Common", LabelHelper.GetRarityString(ProtoChest.DropType.HeroCardCommon.GetRarity()).Data<ProtoLocalizedString>().GetValue());
+		Assert.Equal("Legendary", LabelHelper.GetRarityString(ProtoDatabase.Get<ProtoCharacter>("Titan").rarity).Data<ProtoLocalizedString>().GetValue());
+		Assert.Equal(0, tuning.GetMaxUpgradeLevel(Rarity.None));
+		Assert.True(tuning.GetMaxUpgradeLevel(Rarity.Common) > tuning.GetMaxUpgradeLevel(Rarity.Legendary));
+	}
+
 	[Fact]
 	public void ShopTransactionAddsUpAmountsOfTheSameId()
 	{

@@ -1,11 +1,11 @@
 /// <summary>
-/// Card rarity. Metagame tables indexed by rarity hold one entry per value, None first.
+/// Card rarity. Tables indexed by rarity hold one entry per value, in this order: None last.
 /// </summary>
 public enum Rarity
 {
-	None,
 	Common,
 	Rare,
 	Epic,
 	Legendary,
+	None,
 }
