@@ -49,6 +49,15 @@ public class DataTests
 		Assert.Equal("Bot {num}", botName.GetValue("fr"));
 	}
 
+	/// <summary>A string id given as a replacement is replaced by its text (a party invite's game mode).</summary>
+	[Fact]
+	public void AStringIdReplacementGivesItsText()
+	{
+		ProtoLocalizedString invite = new ProtoDataRef("UI_Guilds_PartyInvite_Title").Data<ProtoLocalizedString>();
+
+		Assert.Equal("Party invite: Deathmatch", invite.GetValueWithReplacements(new Dictionary<string, object> { { "gameMode", ProtoGameMode.GetDataForMode("Deathmatch").name } }));
+	}
+
 	[Fact]
 	public void DeathmatchAndMap1GiveAMatchItsTeamsAndBoard()
 	{

@@ -44,14 +44,16 @@ public class ProtoLocalizedString : ProtoData
 	}
 
 	/// <summary>
-	/// Each "{key}" in the text is replaced by its value.
+	/// Each "{key}" in the text is replaced by its value; a ProtoDataRef value by the text of the
+	/// string it names.
 	/// </summary>
 	public string GetValueWithReplacements(string locale, Dictionary<string, object> replacements)
 	{
 		string value = GetValue(locale);
 		foreach (KeyValuePair<string, object> replacement in replacements)
 		{
-			value = value.Replace("{" + replacement.Key + "}", Convert.ToString(replacement.Value));
+			object text = replacement.Value is ProtoDataRef ? ((ProtoDataRef)replacement.Value).Data<ProtoLocalizedString>().GetValue(locale) : replacement.Value;
+			value = value.Replace("{" + replacement.Key + "}", Convert.ToString(text));
 		}
 		return value;
 	}
