@@ -107,7 +107,7 @@ public static class LabelHelper
                                   PanelMaster.Instance.scrollSnapRect.LerpToPage(0);
                                   PanelMaster.Instance.GetTab<TabShop>().ScrollToGemOption(gemsNeeded);
                               },
-                              buttonOneLabel: buyMoreGemsButtonFormat);
+                              buttonTwoLabel: buyMoreGemsButtonFormat);
     }
 
     /// <summary>

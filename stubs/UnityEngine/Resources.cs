@@ -112,7 +112,7 @@ namespace UnityEngine
 			return prefab;
 		}
 
-		/// <summary>A placeholder's null serialized fields of Component type get blank child objects holding that component.</summary>
+		/// <summary>A placeholder's null serialized fields of Component type get blank child objects holding that component (UI objects, with a RectTransform as their parent).</summary>
 		static void FillPlaceholderFields(Component component)
 		{
 			for (Type t = component.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
@@ -126,6 +126,7 @@ namespace UnityEngine
 						var child = new GameObject(f.Name, true);
 						child.isAsset = false;
 						child.transform.SetParent(component.transform, false);
+						if (component.transform is RectTransform) child.AddComponent(typeof(RectTransform));
 						f.SetValue(component, ft == typeof(GameObject) ? (object)child : child.AddComponent(ft));
 					}
 				}

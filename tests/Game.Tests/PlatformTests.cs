@@ -145,6 +145,33 @@ public class PlatformTests
 	}
 
 	/// <summary>
+	/// A shop offer the account lacks the gems for opens the not-enough-gems dialog; its labelled buy
+	/// button scrolls the shop to the gem offers.
+	/// </summary>
+	[Fact]
+	public void TheNotEnoughGemsBuyButtonScrollsTheShopToTheGemOffers()
+	{
+		using (MasterRun master = MasterRun.Master("-port=" + Port))
+		{
+			typeof(CommandLineManager).GetProperty("isFreshPlayerAccount").SetValue(CommandLineManager.Instance, true);
+			StartClient(NewFolder());
+			const string shop = "MainMenuCanvas/PanelMaster/Pages/Content/Page0/TabShop(Clone)";
+			Assert.True(FrameUntil(() => MetagameManager.inst.MetagameState == MetagameManager.State.MainMenu && GameObject.Find("MainMenuCanvas/PanelMaster/TabBar/TabShop") != null));
+			Program.Handle("tap MainMenuCanvas/PanelMaster/TabBar/TabShop");
+			Assert.True(FrameUntil(() => GameObject.Find(shop) != null));
+			Program.Handle("tap " + shop + "/rootList/ElementShopGroup(Clone)#3/rootList/ElementShopTransaction(Clone)#0/buttonTransaction/ButtonKillteam(Clone)");
+			Assert.Equal(ProtoDatabase.Get<ProtoLocalizedString>("UI_NotEnoughGems_BuyButton").GetValue(), GameObject.Find("DialogCanvas/Dialogs/DialogButtonTwo(Clone)/buttonTwoText").GetComponent<UnityEngine.UI.Text>().text);
+
+			Program.Handle("tap DialogCanvas/Dialogs/DialogButtonTwo(Clone)/buttonTwo");
+			UnityEngine.UI.ScrollRect scroll = GameObject.Find(shop + "/scrollView").GetComponent<UnityEngine.UI.ScrollRect>();
+			Assert.True(FrameUntil(() => scroll.horizontalNormalizedPosition > 0f));
+			Assert.Equal(0, PanelMaster.Instance.scrollSnapRect.CurrentPage);
+			typeof(CommandLineManager).GetProperty("isFreshPlayerAccount").SetValue(CommandLineManager.Instance, false);
+			Stop();
+		}
+	}
+
+	/// <summary>
 	/// On a phone the start tries the automatic sign-in: it fails, the account stays unbound and the
 	/// failure is remembered. On an iPhone a forced attempt from the settings tells the player.
 	/// </summary>
