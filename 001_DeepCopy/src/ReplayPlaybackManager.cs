@@ -119,11 +119,14 @@ public class ReplayPlaybackManager : MonoBehaviour
 	/// <summary>
 	/// The match server of the standalone replay match is starting: every recorded hero joins at its
 	/// recorded match id, team and hero, in recorded order (the start positions' order), and the
-	/// recording drives them from the first message.
+	/// recording drives them from the first message. The Active phase starts from the recorded
+	/// random state, as ReplayRecorder took it then.
 	/// </summary>
 	void StartReplay() {
 		_running = true;
 		_currentMessage = 0;
+		ReplayMatchInfo recordedMatch = _replay.matchInfo;
+		GameStateManager.inst.PhaseStarted[GameStateManager.GamePhase.Active] += () => Random.state = recordedMatch.randomState;
 
 		MatchInfo match = MetagameNetworkManager.inst.ActiveMatch;
 		for (int i = 0; match != null && i < match.players.Count && i < _replay.matchInfo.players.Length; ++i)

@@ -143,11 +143,11 @@ namespace UnityEngine
 		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f) { }
 	}
 
-	/// <summary>xorshift128, seeded the way the engine seeds it, with its state readable and settable.</summary>
+	/// <summary>xorshift128, seeded the way the engine seeds it, with its state readable and settable (and kept in JSON, as a replay stores it).</summary>
 	public static class Random
 	{
 		[Serializable]
-		public struct State { [SerializeField] internal uint s0, s1, s2, s3; }
+		public struct State { [SerializeField, JsonProperty] internal uint s0, s1, s2, s3; }
 
 		static State s = Seeded(Environment.TickCount);
 

@@ -241,4 +241,37 @@ public class ClientMatchTests
 			Stop();
 		}
 	}
+
+	/// <summary>
+	/// A replay's match starts its Active phase from the random state recorded in the replay file,
+	/// so its recorded moves play out as they did.
+	/// </summary>
+	[Fact]
+	public void AReplayStartsFromItsRecordedRandomState()
+	{
+		using (MasterRun master = MasterRun.Master("-port=" + Port))
+		{
+			StartClient();
+			var replay = new ReplayData { matchInfo = new ReplayMatchInfo { map = "TDMOLD_M1" } };
+			UnityEngine.Random.State recorded = replay.matchInfo.randomState;
+			UnityEngine.Random.Range(0, 10); // the generator moves on after the recording
+			string[] heroes = { "Sniper", "Commando", "Brawler", "Grenadier", "Sniper", "Commando" };
+			replay.matchInfo.players = new ReplayPlayerInfo[heroes.Length];
+			for (int i = 0; i < heroes.Length; i++)
+			{
+				var hero = new PlayerAccountMatchHero(heroes[i]) { playerId = i == 0 ? PlayerAccountManager.inst.Account.playerId : "bot" + i };
+				replay.matchInfo.players[i] = new ReplayPlayerInfo { matchId = i, team = i % 2, hero = hero };
+			}
+			string path = Path.Combine(Application.persistentDataPath, "random.lsr");
+			File.WriteAllText(path, JsonConvert.SerializeObject(replay, new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore }));
+
+			ReplayPlaybackManager.inst.LoadReplay(path);
+			Assert.True(FrameUntil(() => InPhase(GameStateManager.GamePhase.Countdown)));
+			UnityEngine.Random.State atStart = default(UnityEngine.Random.State);
+			GameStateManager.inst.PhaseStarted[GameStateManager.GamePhase.Active] += () => atStart = UnityEngine.Random.state;
+			Assert.True(FrameUntil(() => InPhase(GameStateManager.GamePhase.Active)));
+			Assert.Equal(recorded, atStart);
+			Stop();
+		}
+	}
 }
