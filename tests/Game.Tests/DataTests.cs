@@ -49,6 +49,15 @@ public class DataTests
 		Assert.Equal("Bot {num}", botName.GetValue("fr"));
 	}
 
+	/// <summary>A string id given as a replacement is replaced by its text (a party invite's game mode).</summary>
+	[Fact]
+	public void AStringIdReplacementGivesItsText()
+	{
+		ProtoLocalizedString invite = new ProtoDataRef("UI_Guilds_PartyInvite_Title").Data<ProtoLocalizedString>();
+
+		Assert.Equal("Party invite: Deathmatch", invite.GetValueWithReplacements(new Dictionary<string, object> { { "gameMode", ProtoGameMode.GetDataForMode("Deathmatch").name } }));
+	}
+
 	[Fact]
 	public void DeathmatchAndMap1GiveAMatchItsTeamsAndBoard()
 	{
@@ -81,6 +90,21 @@ public class DataTests
 		Assert.Equal(tuning.coinUpgradeCosts[2], tuning.CoinCostForUpgrade(2, Rarity.Common));
 		Assert.Equal(tuning.coinUpgradeCosts[2 + tuning.GetBaseLevel(Rarity.Epic)], tuning.CoinCostForUpgrade(2, Rarity.Epic));
 		Assert.Equal(tuning.cardUpgradeCosts[2], tuning.CardCostForUpgrade(2, Rarity.Epic));
+	}
+
+	/// <summary>
+	/// Tables indexed by rarity hold Common, Rare, Epic, Legendary, then no rarity: a common card is
+	/// labelled Common, and no rarity has no upgrade levels.
+	/// </summary>
+	[Fact]
+	public void RarityTablesRunFromCommonToLegendaryThenNone()
+	{
+		ProtoMetagameTuning tuning = ProtoSingleton<ProtoMetagameTuning>.inst;
+
+		Assert.Equal("Common", LabelHelper.GetRarityString(ProtoChest.DropType.HeroCardCommon.GetRarity()).Data<ProtoLocalizedString>().GetValue());
+		Assert.Equal("Legendary", LabelHelper.GetRarityString(ProtoDatabase.Get<ProtoCharacter>("Titan").rarity).Data<ProtoLocalizedString>().GetValue());
+		Assert.Equal(0, tuning.GetMaxUpgradeLevel(Rarity.None));
+		Assert.True(tuning.GetMaxUpgradeLevel(Rarity.Common) > tuning.GetMaxUpgradeLevel(Rarity.Legendary));
 	}
 
 	[Fact]
