@@ -117,20 +117,23 @@ public static partial class Scenes
 		item.transform.SetParent(container.transform, false);
 	}
 
+	/// <summary>A chat row's name line, and the row with one line (14) of message below it.</summary>
+	const float MgNameLineHeight = 30f, MgChatRowHeight = MgNameLineHeight + 14f;
+
 	/// <summary>
-	/// A chat row: its message label fills the row's root below a name line 30 high, so that the root stays that
+	/// A chat row: its message label fills the row's root below the name line, so that the root stays that
 	/// much higher than the message (ElementPartyChat.GetPreferredHeightForMessage).
 	/// </summary>
 	static void MgChatRow(Component row)
 	{
 		var root = (RectTransform)row.GetType().GetField("chatRootTransform", MgFields).GetValue(row);
 		var message = (RectTransform)((Component)row.GetType().GetField("textPartyMsg", MgFields).GetValue(row)).transform;
-		root.sizeDelta = new Vector2(600f, 44f);
+		root.sizeDelta = new Vector2(600f, MgChatRowHeight);
 		message.SetParent(root, false);
 		message.anchorMin = Vector2.zero;
 		message.anchorMax = Vector2.one;
-		message.sizeDelta = new Vector2(0f, -30f);
-		message.anchoredPosition = new Vector2(0f, -15f);
+		message.sizeDelta = new Vector2(0f, -MgNameLineHeight);
+		message.anchoredPosition = new Vector2(0f, -MgNameLineHeight / 2f);
 	}
 
 	/// <summary>The cell prefabs a scroller's rows are sized by hold a LayoutElement, a chat row high (MgChatRow).</summary>
@@ -140,7 +143,7 @@ public static partial class Scenes
 		{
 			if (f.FieldType.Name == "EnhancedScrollerCellView" && f.GetValue(component) is Component cell)
 			{
-				cell.gameObject.AddComponent<UnityEngine.UI.LayoutElement>().preferredHeight = 44f;
+				cell.gameObject.AddComponent<UnityEngine.UI.LayoutElement>().preferredHeight = MgChatRowHeight;
 			}
 		}
 	}

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -20,23 +18,14 @@ public class MasterMatchTests
 	{
 		public readonly MasterRun master;
 		public readonly MetagameTests.Player player;
-		readonly Process server;
+		readonly MasterRun server;
 
 		/// <summary>The master with the options, its match server idle, and a new player logged in.</summary>
 		public Run(string options)
 		{
 			int port = ServerTests.FreePort();
 			master = MasterRun.Master("-port=" + port + " -matchPort=" + ServerTests.FreePort() + " " + options);
-			var info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\" -server -masterAddr=127.0.0.1 -masterPort=" + port + " -instanceId=1")
-			{
-				WorkingDirectory = Directory.CreateTempSubdirectory("matchserver").FullName,
-				RedirectStandardInput = true,
-				RedirectStandardOutput = true,
-				RedirectStandardError = true,
-			};
-			server = Process.Start(info);
-			server.BeginOutputReadLine();
-			server.BeginErrorReadLine();
+			server = new MasterRun("Host.dll", "-server -masterAddr=127.0.0.1 -masterPort=" + port + " -instanceId=1");
 			Assert.True(master.WaitFor("is idle", 60));
 			player = new MetagameTests.Player(port);
 		}
@@ -60,7 +49,6 @@ public class MasterMatchTests
 		{
 			player.Dispose();
 			master.Dispose();
-			if (!server.WaitForExit(10000)) server.Kill(true);
 			server.Dispose();
 		}
 	}
