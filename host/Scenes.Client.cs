@@ -51,7 +51,7 @@ public static partial class Scenes
 		go.AddComponent<RectTransform>().sizeDelta = new Vector2(Screen.width, Screen.height);
 		ClientUI ui = go.AddComponent<ClientUI>();
 
-		ui.BottomLeft = Child(go, "BottomLeft", Screen.width / 2, Screen.height).GetComponent<RectTransform>();
+		ui.BottomLeft = Corner(Child(go, "BottomLeft", Screen.width / 2, Screen.height), 0f);
 		GameObject joystick = Child(ui.BottomLeft.gameObject, "MoveJoystick", 200, 200);
 		joystick.AddComponent<FadeInOut>();
 		ui.MoveJoystickBg = Child(joystick, "MoveJoystickBg", 200, 200).GetComponent<RectTransform>();
@@ -60,7 +60,7 @@ public static partial class Scenes
 		quit.AddComponent<Image>();
 		ui.quitButton = quit.AddComponent<Button>();
 
-		ui.bottomRightRoot = Child(go, "BottomRight", Screen.width / 2, Screen.height);
+		ui.bottomRightRoot = Corner(Child(go, "BottomRight", Screen.width / 2, Screen.height), 1f).gameObject;
 		ui.bottomRightRoot.AddComponent<FadeInOut>();
 		GameObject super = Child(ui.bottomRightRoot, "SuperButton", 160, 160);
 		AbilityButtonUlt_Simple superButton = super.AddComponent<AbilityButtonUlt_Simple>();
@@ -95,6 +95,18 @@ public static partial class Scenes
 	static void Wire(Component component, string field, object value)
 	{
 		component.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).SetValue(component, value);
+	}
+
+	/// <summary>
+	/// Sets the object at its parent's lower-left (x 0) or lower-right (x 1) corner, its pivot
+	/// there, so its rect runs from the corner inwards.
+	/// </summary>
+	static RectTransform Corner(GameObject child, float x)
+	{
+		var rt = child.GetComponent<RectTransform>();
+		rt.anchorMin = rt.anchorMax = rt.pivot = new Vector2(x, 0f);
+		rt.anchoredPosition = Vector2.zero;
+		return rt;
 	}
 
 	static GameObject Child(GameObject parent, string name, float width, float height)

@@ -32,8 +32,9 @@ public class LoadoutManager : ClientMetagameNetworkManager.SubManager<LoadoutMan
 	}
 
 	/// <summary>
-	/// Selects an owned hero that the event allows (MetaEvent.FilterAllowedCharacters), here and on
-	/// the master, so the next match request takes it.
+	/// Selects a hero that the event offers (MetaEvent.FilterAllowedCharacters: the owned heroes, or
+	/// a modifier's hero), or with no event an owned one, here and on the master, so the next match
+	/// request takes it.
 	/// </summary>
 	public bool UpdateSelectedHeroId(string heroId, MetaEvent metaEvent)
 	{
@@ -44,7 +45,7 @@ public class LoadoutManager : ClientMetagameNetworkManager.SubManager<LoadoutMan
 			Debug.LogError("Hero " + heroId + " is not allowed in event " + metaEvent.eventId);
 			return false;
 		}
-		if (heroId != ProtoAvailableHeroList.RandomHero.Id && playerAccount.GetHero(heroId) == null)
+		if (metaEvent == null && heroId != ProtoAvailableHeroList.RandomHero.Id && playerAccount.GetHero(heroId) == null)
 		{
 			Debug.LogError("Hero " + heroId + " is not owned");
 			return false;

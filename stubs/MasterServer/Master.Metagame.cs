@@ -332,7 +332,7 @@ public partial class Master
 		MetaEvent metaEvent = eventId != null ? GetMetaEvents().Find(e => e.eventId == eventId) : null;
 		if (metaEvent != null && !metaEvent.FilterAllowedCharacters(account).Contains(heroId))
 			return false;
-		if (heroId != ProtoAvailableHeroList.RandomHero.Id && account.GetHero(heroId) == null)
+		if (metaEvent == null && heroId != ProtoAvailableHeroList.RandomHero.Id && account.GetHero(heroId) == null)
 			return false;
 		account.selectedHeroId = heroId;
 		return true;

@@ -107,6 +107,7 @@ public class MasterMatchTests
 	/// -modifiers= gives the master's events and matches their modifiers: Mod_Mirror's hero is the
 	/// event's only choice (MetaEvent.FilterAllowedCharacterSelection), and the event's match, which
 	/// matchmaking hands the modifier, puts every player on it (ServerNetworkHandler.LockHeroId).
+	/// The account may select that hero for the event without owning it, not for no event.
 	/// </summary>
 	[Fact]
 	public void AnEventsModifierReachesItsMatch()
@@ -116,6 +117,9 @@ public class MasterMatchTests
 			MetaEvent metaEvent = run.FirstEvent;
 			Assert.Equal("[Mod_Mirror:Sniper]", metaEvent.modifiers.Single().ToString());
 			Assert.Equal(new[] { "Sniper" }, metaEvent.FilterAllowedCharacters(run.player.Account));
+			Assert.False(run.player.Ok<bool>(ClientRpcMethods.UpdateSelectedHeroId("Sniper", null)));
+			Assert.False(run.player.Ok<bool>(ClientRpcMethods.UpdateSelectedHeroId(PlayerAccount.StartingHero.Id, metaEvent.eventId)));
+			Assert.True(run.player.Ok<bool>(ClientRpcMethods.UpdateSelectedHeroId("Sniper", metaEvent.eventId)));
 			MatchStats stats = run.Play(1, metaEvent.eventId);
 			Assert.Equal("Mod_Mirror", stats.gameModifiers.Single().id);
 			Assert.All(stats.players, p => Assert.Equal("Sniper", p.hero.heroId));

@@ -77,7 +77,8 @@ public class UiInputTests
 
 	/// <summary>
 	/// The tutorial's enemy is shot by a touch on the match screen at the point `dump` shows for its view
-	/// (the hero first stepped right, out of the wall's way).
+	/// (the hero first stepped right, out of the wall's way); a touch anywhere in the screen's left half
+	/// is the move joystick's.
 	/// </summary>
 	[Fact]
 	public void ATapAtTheScreenPointThatDumpShowsShootsTheTutorialsEnemy()
@@ -97,6 +98,9 @@ public class UiInputTests
 				Program.Handle("key D");
 				EnginePlayer.Frame(0.02f);
 			}
+			Program.Handle("tap ClientCanvas/InputCatcher 480 800");
+			EnginePlayer.Frame(0.02f);
+			Assert.Equal(new Vector2(480, 800), Interaction.inst.MoveState.Control.StartPos);
 			ClientMatchTests.FrameUntil(() => false, 1);
 			var dump = new System.IO.StringWriter();
 			Program.Dump(dump);

@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.RectTransform, RectTransformUtility, Canvas, CanvasGroup and TouchScreenKeyboard
 // (not Unity): a UI object's rectangle from its anchors, size and pivot inside its parent's rectangle
-// (a root canvas fills the screen). No layout pass runs and cameras have no projection: world space is
-// screen space. The on-screen keyboard is filled and finished by the start's input (`type`).
+// (a root canvas fills the screen). No layout pass runs. UI canvases draw over the screen, so a UI
+// object's world space is screen space (the match camera projects in Assets.cs). The on-screen
+// keyboard is filled and finished by the start's input (`type`).
 using System;
 
 namespace UnityEngine
