@@ -275,6 +275,7 @@ public class AudioMgr : KTSingleton<AudioMgr>
         }
         EventInstance ei = RuntimeManager.CreateInstance(trigger);
         ei.start();
+        ei.release();
     }
 
     public void MaybeTrigger(string trigger, Transform tr)
@@ -292,6 +293,7 @@ public class AudioMgr : KTSingleton<AudioMgr>
             RuntimeManager.AttachInstanceToGameObject(eventInstance, tr, tr.GetComponent<Rigidbody>());
             eventInstance.set3DAttributes(tr.position.To3DAttributes());
         }
+        eventInstance.release();
     }
 
     public void MaybeTrigger(string trigger, Vector3 pos)
@@ -304,6 +306,7 @@ public class AudioMgr : KTSingleton<AudioMgr>
         EventInstance eventInstance = RuntimeManager.CreateInstance(trigger);
         eventInstance.start();
         eventInstance.set3DAttributes(pos.To3DAttributes());
+        eventInstance.release();
     }
 
     public void SetListenerPos(Vector3 pos)
