@@ -9,6 +9,8 @@ public class BakeSoftNormalsToVertexColors : Spawnable
     /// </summary>
     private const float maxAngleBetweenNormalsToMergeVertsDegrees = 360.0f;
 
+    private Mesh bakedSkinnedMesh;
+
     public override void OnCreate()
     {
         base.OnCreate();
@@ -25,7 +27,9 @@ public class BakeSoftNormalsToVertexColors : Spawnable
         {
             // A copy of the skinned mesh is edited and assigned, so the original asset keeps its
             // colors.
-            var m = UnityEngine.Object.Instantiate(rendererSkinned.sharedMesh);
+            var m = (bakedSkinnedMesh != null && rendererSkinned.sharedMesh == bakedSkinnedMesh)
+                ? bakedSkinnedMesh
+                : UnityEngine.Object.Instantiate(rendererSkinned.sharedMesh);
             var normals = MeshUtils.RecalculateNormals(m, maxAngleBetweenNormalsToMergeVertsDegrees);
             Color32[] colors = new Color32[normals.Length];
             for (int i = 0; i < normals.Length; i++)
@@ -47,6 +51,7 @@ public class BakeSoftNormalsToVertexColors : Spawnable
             }
             m.colors32 = colors;
             rendererSkinned.sharedMesh = m;
+            bakedSkinnedMesh = m;
         }
 
         var meshFilter = renderer.GetComponent<MeshFilter>();
