@@ -242,7 +242,7 @@ public class BlastAndGrabModeState : GameModeState<BlastAndGrabModeState.BlastAn
         ProtoProjectile proto = GemProjectileRef.Data<ProtoProjectile>();
         GameVec startPos = centerPos;
         float travelAmt = UnityEngine.Random.Range(spawnTravelRange.x, spawnTravelRange.y);
-        GameVec travelDir = GameVec.GenRandom_UnitCircle() * travelAmt;
+        GameVec travelDir = GameVec.GenRandom_UnitCircle();
         GameVec endPos = startPos + travelDir * travelAmt;
 
         // collision check against level

@@ -161,9 +161,9 @@ public class ServerTests
 	}
 
 	/// <summary>
-	/// BlastAndGrab in one process, as the server's managers run it (statistics by player): a hero
-	/// on a landed gem carries it, a killed carrier drops its gems, and a team leading with
-	/// GemsToWin wins once the win countdown is over.
+	/// BlastAndGrab in one process, as the server's managers run it (statistics by player): a gem
+	/// lands within its travel range, a hero on a landed gem carries it, a killed carrier drops its
+	/// gems, and a team leading with GemsToWin wins once the win countdown is over.
 	/// </summary>
 	[Fact]
 	public void BlastAndGrabGemsAreCarriedDroppedOnDeathAndALeadWins()
@@ -181,6 +181,8 @@ public class ServerTests
 		}
 		var mode = (BlastAndGrabModeState)gsm.GameState.gameModeState;
 		MatchTests.Run(resolver, 9);
+		// A gem lands at most the top of its travel range (2.4) from where it starts.
+		Assert.All(gsm.GameState.projectiles.FindAll(p => p.IsPickup), p => Assert.True(GameVec.Distance(p.A, p.B) <= 2.41f));
 
 		HeroState carrier = gsm.GetHeroState(0), enemy = gsm.GetHeroState(3);
 		carrier.pos = gsm.GameState.projectiles.Find(p => p.IsPickup && p.vel == GameVec.zero).pos;
