@@ -137,6 +137,7 @@ public class CellAreaOverlay : Spawnable
 		{
 			case EState.OFF:
 			case EState.TURNING_OFF:
+			case EState.ON when updateProgressMinMax:
 				state = EState.TURNING_ON;
 				OnTick(0);
 				break;
