@@ -153,6 +153,7 @@ public class CellState : ICloneable
 		{
             IsDestroyed = IsDestroyed,
             isHalfVis = isHalfVis,
+            edgeState = edgeState,
 			region = region,
 			timeToRegenerate = timeToRegenerate,
 		};
