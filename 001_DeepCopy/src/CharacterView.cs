@@ -262,7 +262,7 @@ public class CharacterView : MonoBehaviour
         // Speed as a fraction of the modded maximum. For example, a velocity of 3 at a move speed
         // of 6 gives 0.5.
         var moveSpeedAbs = cs.vel.magnitude / moveSpeed;
-        ViewSub.SetMoveState(cs.vel, moveSpeedAbs);
+        if (ViewSub != null) ViewSub.SetMoveState(cs.vel, moveSpeedAbs);
 
         //============================
         if (HP != cs.hp)
@@ -283,9 +283,12 @@ public class CharacterView : MonoBehaviour
         var alive = HP.Val > 0;
 
         // The sub-view is hidden whenever HP is zero or less.
-        ViewSub.gameObject.SetActive(alive);
+        if (ViewSub != null)
+        {
+            ViewSub.gameObject.SetActive(alive);
 
-        ViewSub.UpdateStatusEffectViews();
+            ViewSub.UpdateStatusEffectViews();
+        }
     }
 
 
