@@ -111,6 +111,13 @@ public class CharacterView_Animation : Spawnable
 
         SetMoveDir( dir, 0.0f );
         SetLookDir( dir, 0.0f, false );
+
+        float theta         = KTTransform.GameToAngleDegLocal_360( dir );
+        control.walkTheta   = theta;
+        state.walkTheta     = theta;
+        state.lookTheta     = theta;
+        state.baseRotTheta  = 0.0f;
+
         OnTick( Time.deltaTime );
     }
 
