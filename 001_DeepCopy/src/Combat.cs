@@ -281,7 +281,7 @@ public class Combat : KTSingleton<Combat>
 
 			numProjectiles = protoAbility.numProjectiles;
 
-			if (protoAbility.doThetaRandomization || protoAbility.doVelRandomization || protoAbility.doTargetRandomization || protoAbility.doOrderRandomization)
+			if (protoAbility.doThetaRandomization || protoAbility.doVelRandomization || protoAbility.doTargetRandomization || protoAbility.doOrderRandomization || protoAbility.thetaRandomization != 0.0f)
 			{
 				random = new System.Random(abilityHandle);
 			}
@@ -364,8 +364,8 @@ public class Combat : KTSingleton<Combat>
 			case ProtoAbility.SpreadPattern.Cone:
 				// Shots spread evenly across spreadAmount, centered on the aim: 30 with 4 shots
 				// gives -15, -5, 5, 15, plus jitter within ±thetaRandomization/2.
-				float angle = pgp.protoAbility.spreadAmount / (pgp.protoAbility.numProjectiles - 1); // Total arc / (numProj - 1)
-				float thetaOffset = angle * index;
+				float angle = pgp.protoAbility.numProjectiles > 1 ? pgp.protoAbility.spreadAmount / (pgp.protoAbility.numProjectiles - 1) : 0.0f; // Total arc / (numProj - 1)
+				float thetaOffset = pgp.protoAbility.numProjectiles > 1 ? angle * index : pgp.protoAbility.spreadAmount / 2.0f;
 				float thetaBeginDelta = pgp.protoAbility.spreadAmount / -2.0f + thetaOffset;
 
 				if (pgp.protoAbility.thetaRandomization != 0.0f)
