@@ -166,13 +166,14 @@ public class DialogGuildInfo : DialogBase, IEnhancedScrollerDelegate
 
     /// <summary>
     /// Used both directly and as the GetGuild callback. A null guild, from disabled guilds or a
-    /// failed fetch, closes the dialog. Otherwise it swaps the waiting view for the main view and
-    /// removes the status overlay that Spawn shows while fetching.
+    /// failed fetch, closes the dialog. Otherwise it swaps the waiting view for the main view.
+    /// Either way it removes the status overlay that Spawn shows while fetching.
     /// </summary>
     private void Setup(GuildInfo guildInfo)
     {
         if (guildInfo == null)
         {
+            DialogStatus.UnSpawn();
             Close();
             return;
         }
@@ -185,6 +186,7 @@ public class DialogGuildInfo : DialogBase, IEnhancedScrollerDelegate
 
         // Joining is disabled at 50 members, the same cap shown in the member count below. This
         // only applies while the player has no guild.
+        buttonAction.enabled = true;
         if (ClientMetagameNetworkManager.SubManager<GuildManager>.inst.guild == null && _guild != null)
             buttonAction.enabled = _guild.memberCount < 50;
 

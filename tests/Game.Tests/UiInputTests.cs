@@ -115,7 +115,8 @@ public class UiInputTests
 
 	/// <summary>
 	/// On a phone the guild's chat button opens the on-screen keyboard; a `type` line types on it and
-	/// presses Done, and the line goes to the guild (the master prints it).
+	/// presses Done, and the line goes to the guild (the master prints it). An unknown guild's info
+	/// dialog closes with its status overlay.
 	/// </summary>
 	[Fact]
 	public void OnAPhoneAGuildChatLineIsTypedOnTheKeyboardAndSent()
@@ -139,6 +140,11 @@ public class UiInputTests
 			Program.Handle("type hello squad");
 
 			Assert.True(ClientMatchTests.FrameUntil(() => master.Output.Contains(": hello squad"), 10));
+
+			// A guild the master doesn't know closes its info dialog and the status overlay with it.
+			DialogGuildInfo.Spawn("no-such-guild", null);
+			Assert.True(DialogStatus.StatusDialogActive());
+			Assert.True(ClientMatchTests.FrameUntil(() => !DialogStatus.StatusDialogActive(), 10));
 			Stop();
 		}
 	}
