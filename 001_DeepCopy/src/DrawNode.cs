@@ -330,9 +330,9 @@ public class DrawNode : PoolObject
 
 
             uvs.Add(new Vector2(uL, (float)0));
-            uvs.Add(new Vector2(uL, (float)0));
+            uvs.Add(new Vector2(uR, (float)0));
             uvs.Add(new Vector2(uR, (float)1));
-            uvs.Add(new Vector2(uR, (float)1));
+            uvs.Add(new Vector2(uL, (float)1));
 
             triangles.Add(verts.Count - 4);
             triangles.Add(verts.Count - 2);
@@ -891,7 +891,7 @@ public class DrawNode : PoolObject
             if (xStrideCoef > 0.0f)
             {
                 u0 = PathProgress[iP0] * xStrideCoef;
-                u1 = PathProgress[iP1] * xStrideCoef;
+                u1 = PathProgress[i + 1] * xStrideCoef;
             }
 
             uvs.Add(new Vector2(u0, 0.0f));
