@@ -335,6 +335,7 @@ public class ElementEvent : UIPoolObject
 		// The tile art comes from the first map, so mapIds must hold at least one entry.
 		ProtoMapData dataForMapId = ProtoDatabase.Get<ProtoMapData>(me.mapIds[0]);
 		eventImage.sprite = AssetManager.Load<Sprite>(dataForMapId.eventImage);
+		KTUtils.DestroyAllChildren(overlayEffectRoot);
 		if (dataForMapId.eventOverlay.HasValue)
 		{
 			GameObject obj = UnityEngine.Object.Instantiate(AssetManager.Load<ParticleSystem>(dataForMapId.eventOverlay).gameObject);
