@@ -168,7 +168,8 @@ public class ElementHeroInfo : PoolObject
 		PlayerAccountHero pah = ClientMetagameNetworkManager.SubManager<PlayerAccountManager>.inst.Account.GetHero(protoCharacter.id);
         if (pah != null)
         {
-            ClientMetagameNetworkManager.SubManager<LoadoutManager>.inst.ClearNotificationType("heroNew", null);
+            ClientMetagameNetworkManager.SubManager<LoadoutManager>.inst.ClearNotificationType("heroNew",
+                (PlayerAccountNotif p) => { return p.s1 == pah.heroId; });
             bool notif = false;
             // The skins tab shows a badge while this hero has any skinNew or skinReady
             // notification.
