@@ -67,6 +67,8 @@ public class ElementLeaderboardTab : PoolObject
     {
 		// Stops clicks from firing the handler while the pooled tab is despawning.
 		tabButton.interactable = false;
+		subTabsSpawned = false;
+		System.Array.Clear(subTabs, 0, subTabs.Length);
 	}
 
 	public void Init(LeaderboardType type, TabSelectedHandler handler)
