@@ -16,12 +16,13 @@ public class ElementModIcon : PoolObject
     private ProtoGameModifier _protoMod;
 
 	/// <summary>
-	/// Each call adds another click listener to the same button.
+	/// Each call leaves a single click listener on the button.
 	/// </summary>
 	public void Init(ProtoGameModifier mod) 
 	{
         _protoMod = mod;
         _modIconImage.sprite = AssetManager.Load<Sprite>(mod.iconRef);
+        _button.onClick.RemoveListener(OnButtonPress);
         _button.onClick.AddListener(OnButtonPress);
 	}
 
