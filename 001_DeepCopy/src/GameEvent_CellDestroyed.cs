@@ -45,12 +45,13 @@ public class GameEvent_CellDestroyed : GameEvent
     }
 
     /// <summary>
-    /// Compares by coordinate only. obj must be a non-null GameEvent_CellDestroyed, because any
-    /// other value fails on the cast or the field access.
+    /// Compares by coordinate only. null or any other type is not equal.
     /// </summary>
     public override bool Equals(object obj)
     {
-        var rhs = (GameEvent_CellDestroyed)obj;
+        var rhs = obj as GameEvent_CellDestroyed;
+        if (rhs == null)
+            return false;
         if (this.coord != rhs.coord)
             return false;
         return true;

@@ -45,12 +45,13 @@ public class GameEvent_CellRegenerated : GameEvent
     }
 
     /// <summary>
-    /// Compares by coordinate only. obj must be a non-null GameEvent_CellRegenerated, because any
-    /// other value fails on the cast or the field access.
+    /// Compares by coordinate only. null or any other type is not equal.
     /// </summary>
     public override bool Equals(object obj)
     {
-        var rhs = (GameEvent_CellRegenerated)obj;
+        var rhs = obj as GameEvent_CellRegenerated;
+        if (rhs == null)
+            return false;
         if (this.coord != rhs.coord)
             return false;
         return true;

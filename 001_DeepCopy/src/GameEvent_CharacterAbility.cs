@@ -61,7 +61,9 @@ public class GameEvent_CharacterAbility : GameEvent
     /// </summary>
     public override bool Equals(object obj)
     {
-        GameEvent_CharacterAbility rhs = (GameEvent_CharacterAbility)obj;
+        GameEvent_CharacterAbility rhs = obj as GameEvent_CharacterAbility;
+        if (rhs == null)
+            return false;
         return matchId == rhs.matchId;
     }
 

@@ -42,7 +42,9 @@ public class GameEvent_CharacterDeath : GameEvent
 
     public override bool Equals(object obj)
     {
-        GameEvent_CharacterDeath rhs = (GameEvent_CharacterDeath)obj;
+        GameEvent_CharacterDeath rhs = obj as GameEvent_CharacterDeath;
+        if (rhs == null)
+            return false;
         return matchId == rhs.matchId;
     }
 

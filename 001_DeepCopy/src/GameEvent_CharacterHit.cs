@@ -61,7 +61,9 @@ public class GameEvent_CharacterHit : GameEvent
     /// </summary>
     public override bool Equals(object obj)
     {
-        GameEvent_CharacterHit rhs = (GameEvent_CharacterHit)obj;
+        GameEvent_CharacterHit rhs = obj as GameEvent_CharacterHit;
+        if (rhs == null)
+            return false;
         if (this.matchId != rhs.matchId)
             return false;
         if (this.srcMatchId != rhs.srcMatchId)

@@ -39,7 +39,9 @@ public class GameEvent_CharacterRespawn : GameEvent
 
     public override bool Equals(object obj)
     {
-        GameEvent_CharacterRespawn rhs = (GameEvent_CharacterRespawn)obj;
+        GameEvent_CharacterRespawn rhs = obj as GameEvent_CharacterRespawn;
+        if (rhs == null)
+            return false;
         return matchId == rhs.matchId;
     }
 

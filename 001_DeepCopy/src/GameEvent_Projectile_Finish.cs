@@ -38,7 +38,9 @@ public class GameEvent_Projectile_Finish : GameEvent
 
     public override bool Equals(object obj)
     {
-        var rhs = (GameEvent_Projectile_Finish)obj;
+        var rhs = obj as GameEvent_Projectile_Finish;
+        if (rhs == null)
+            return false;
         if (this.projId != rhs.projId)
             return false;
         return true;

@@ -53,7 +53,9 @@ public class GameEvent_Projectile_ImpactCell : GameEvent
 
     public override bool Equals(object obj)
     {
-        var rhs = (GameEvent_Projectile_ImpactCell)obj;
+        var rhs = obj as GameEvent_Projectile_ImpactCell;
+        if (rhs == null)
+            return false;
         return this.projectileId == rhs.projectileId && this.coord == rhs.coord;
     }
 

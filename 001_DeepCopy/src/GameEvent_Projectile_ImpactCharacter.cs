@@ -52,7 +52,9 @@ public class GameEvent_Projectile_ImpactCharacter : GameEvent
 
     public override bool Equals(object obj)
     {
-        var rhs = (GameEvent_Projectile_ImpactCharacter)obj;
+        var rhs = obj as GameEvent_Projectile_ImpactCharacter;
+        if (rhs == null)
+            return false;
         return this.projectileId == rhs.projectileId && this.impactedId == rhs.impactedId && this.damage == rhs.damage;
     }
 

@@ -47,7 +47,9 @@ public class GameEvent_Projectile_Start : GameEvent
 
     public override bool Equals(object obj)
     {
-        var rhs = (GameEvent_Projectile_Start)obj;
+        var rhs = obj as GameEvent_Projectile_Start;
+        if (rhs == null)
+            return false;
         return this.ps.Equals(rhs.ps);
     }
 

@@ -45,7 +45,9 @@ public class GameEvent_UnitRemoved : GameEvent
 
     public override bool Equals(object obj)
     {
-        var rhs = (GameEvent_UnitRemoved)obj;
+        var rhs = obj as GameEvent_UnitRemoved;
+        if (rhs == null)
+            return false;
         if (this.matchId != rhs.matchId)
             return false;
         return true;

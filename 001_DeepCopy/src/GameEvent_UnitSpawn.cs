@@ -65,7 +65,9 @@ public class GameEvent_UnitSpawn : GameEvent
     /// </summary>
     public override bool Equals(object obj)
     {
-        var rhs = (GameEvent_UnitSpawn)obj;
+        var rhs = obj as GameEvent_UnitSpawn;
+        if (rhs == null)
+            return false;
         if (this.unitMatchId != rhs.unitMatchId)
             return false;
         if (this.srcMatchId != rhs.srcMatchId)
