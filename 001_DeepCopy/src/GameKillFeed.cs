@@ -36,6 +36,7 @@ public class GameKillFeed : Spawnable
     {
         base.OnCreate();
         SpawnStart += OnSpawnStart;
+        DespawnStart += OnDespawnStart;
     }
 
     private void OnSpawnStart()
@@ -52,6 +53,12 @@ public class GameKillFeed : Spawnable
         {
             GameStateManager.inst.OnGameEvent += OnGameEvent;
         }
+    }
+
+    private void OnDespawnStart()
+    {
+        if (GameStateManager.inst != null)
+            GameStateManager.inst.OnGameEvent -= OnGameEvent;
     }
     #endregion // Init
 
