@@ -83,6 +83,7 @@ public abstract class GameModeDisplay : PoolObject
         {
             // Unhooked so a despawned pooled display is not initialized by a later phase start.
             GameStateManager.inst.PhaseStarted[GameStateManager.GamePhase.Active] -= Init;
+            GameStateManager.inst.PhaseStarted[GameStateManager.GamePhase.Conclusion] -= OnConclusionStarted;
         }
         SpawnDone -= OnSpawnDone;
     }
