@@ -327,6 +327,8 @@ public class Interaction : KTSingletonSpawned<Interaction>
 	public void OnDespawn()
 	{
 		Screen.sleepTimeout = SleepTimeout.SystemSetting;
+		if (InputCatcher.inst != null)
+			InputCatcher.inst.PostTick -= OnTick;
 		if (GameStateManager.inst != null)
 		{
 			GameStateManager.inst.GamePhaseChanged -= OnGamePhaseChanged;
@@ -386,6 +388,8 @@ public class Interaction : KTSingletonSpawned<Interaction>
 	/// </summary>
 	public static EMoveState CalcMoveState(MoveControl control)
 	{
+		if (control.IsDead || control.OutOfGamePhase)
+			return EMoveState.Suppressed;
 		if (control.IsEngagedKeyboard)
 			return EMoveState.Live;
 		if (control.IsEngagedTouch)

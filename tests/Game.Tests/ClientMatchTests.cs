@@ -70,7 +70,8 @@ public class ClientMatchTests
 
 	/// <summary>
 	/// The practice event's Play starts a standalone match with bots on the event's map; the W key
-	/// steers the local hero through Interaction and its Player, and the super button aims a charged super.
+	/// moves nothing before the Active phase, then steers the local hero through Interaction and its
+	/// Player, and the super button aims a charged super.
 	/// </summary>
 	[Fact]
 	public void APracticeMatchFillsWithBotsAndTheKeysMoveTheHero()
@@ -79,6 +80,10 @@ public class ClientMatchTests
 		{
 			StartClient();
 			ClientMetagameNetworkManager.SubManager<ActiveMatchManager>.inst.StartStandaloneMatch(ElementTutorialEvent.TutorialEvent);
+			// Before the Active phase the joystick is suppressed, keys and all.
+			Assert.True(FrameUntil(() => InPhase(GameStateManager.GamePhase.Countdown) && KTSingletonSpawned<Interaction>.inst != null && KTSingletonSpawned<Interaction>.inst.MoveState.Control.OutOfGamePhase));
+			HoldW(1);
+			Assert.Equal(Interaction.EMoveState.Suppressed, KTSingletonSpawned<Interaction>.inst.MoveState.State);
 			Assert.True(FrameUntil(() => InPhase(GameStateManager.GamePhase.Active)));
 
 			Assert.Equal(KTNetworkManager.EMode.Standalone, KTNetworkManager.Mode);
