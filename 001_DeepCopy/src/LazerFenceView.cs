@@ -412,7 +412,9 @@ public class LazerFenceView : MonoBehaviour {
 			yield return null;
 		}
 		transform.localScale = new Vector3(1f, 1f, 1f);
-		this.State = EState.Threat;
+		if(this.State == EState.Threatening) {
+			this.State = EState.Threat;
+		}
 	}
 
 	/// <summary>
