@@ -99,8 +99,6 @@ public class LazerFenceWarning : MonoBehaviour {
 
 	void Update() {
 
-		TimeAccumulator += Time.deltaTime;
-
 		switch(State) {
 		case EState.Entering:
 			TimeAccumulator += Time.deltaTime;
@@ -136,6 +134,7 @@ public class LazerFenceWarning : MonoBehaviour {
 	}
 
 	public void SetNextSector(int nextSector) {
+		dmc.Clear();
 		dmc.Offset = new Vector3(0f, 0.02f, 0f);
 
 
@@ -150,6 +149,10 @@ public class LazerFenceWarning : MonoBehaviour {
 				
 				var As = (C - A) * 0.1f;
 				var Ds = (D - B) * 0.1f;
+				dmc.AddUV(0f, 0f);
+				dmc.AddUV(1f, 0f);
+				dmc.AddUV(1f, 1f);
+				dmc.AddUV(0f, 1f);
 				
 				dmc.Add(A + As);
 				dmc.Add(B + Ds);
