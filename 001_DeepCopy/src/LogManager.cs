@@ -249,12 +249,15 @@ public static class LogManager
             }
             else
             {
-                deferredLogs.Add(new DeferredLog(filter, stackTraceIn, message));
+                lock (deferredLogs)
+                {
+                    deferredLogs.Add(new DeferredLog(filter, stackTraceIn, message));
+                }
             }
 		}
 		catch (Exception e)
 		{
-            PrintToFile(string.Format("[{0}] {1} {2}", "Exception during LogManager.Log", message.ToString(), string.Empty));
+            PrintToFile(string.Format("[{0}] {1} {2}", "Exception during LogManager.Log", Convert.ToString(message), string.Empty));
             PrintToFile(string.Format("[{0}] {1} {2}", "Exception", e.Message, e.StackTrace));
         }
 		
@@ -685,13 +688,16 @@ public class LogManagerHeartbeat : MonoBehaviour
 	{
 		// Count is read on every pass, so entries added during the loop are replayed before the
 		// list is cleared.
-		for (int i = 0; i < LogManager.deferredLogs.Count; ++i)
+		lock (LogManager.deferredLogs)
 		{
-			LogManager.DeferredLog log = LogManager.deferredLogs[i];
+			for (int i = 0; i < LogManager.deferredLogs.Count; ++i)
+			{
+				LogManager.DeferredLog log = LogManager.deferredLogs[i];
 
-			LogManager.Log(log.filter, log.stackTraceIn, log.message);
+				LogManager.Log(log.filter, log.stackTraceIn, log.message);
+			}
+			LogManager.deferredLogs.Clear();
 		}
-		LogManager.deferredLogs.Clear();
 		LogManager.TickFrameLogging();
 	}
 }
