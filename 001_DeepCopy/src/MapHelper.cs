@@ -544,10 +544,10 @@ public class MapHelper
     public bool RaycastShootableClamped(GameVec from, GameVec dest)
     {
         // The (int) cast truncates toward zero, so -0.5 becomes 0 before clamping.
-        int x = Mathf.Clamp((int)from.x, 0, MapHelper.inst.width);
-        int y = Mathf.Clamp((int)from.y, 0, MapHelper.inst.height);
-        int x2 = Mathf.Clamp((int)dest.x, 0, MapHelper.inst.width);
-        int y2 = Mathf.Clamp((int)dest.y, 0, MapHelper.inst.height);
+        int x = Mathf.Clamp((int)from.x, 0, MapHelper.inst.width - 1);
+        int y = Mathf.Clamp((int)from.y, 0, MapHelper.inst.height - 1);
+        int x2 = Mathf.Clamp((int)dest.x, 0, MapHelper.inst.width - 1);
+        int y2 = Mathf.Clamp((int)dest.y, 0, MapHelper.inst.height - 1);
         return !MapHelper.RaycastSimple(new Coord2(x, y), new Coord2(x2, y2), this.cellGrid);
     }
 
