@@ -122,6 +122,9 @@ public class MatchProgressOverlay : KTSingletonSpawned<MatchProgressOverlay>
     /// </summary>
     private void OnDespawnDone()
     {
+        GameStateManager.inst.PhaseStarted[GameStateManager.GamePhase.Countdown] -= OnCountdownStarted;
+        GameStateManager.inst.PhaseEnded[GameStateManager.GamePhase.Countdown] -= OnCountdownEnded;
+        GameStateManager.inst.PhaseStarted[GameStateManager.GamePhase.Conclusion] -= OnConclusionStarted;
         ClearCountdownText();
     }
 
@@ -232,6 +235,8 @@ public class MatchProgressOverlay : KTSingletonSpawned<MatchProgressOverlay>
 		if (countdown.isValid ()) countdown.stop (FMOD.Studio.STOP_MODE.ALLOWFADEOUT);
 
 		_centerText.transform.localScale = Vector3.one;
+		_modeText.transform.localScale = Vector3.one;
+		_introOverlay.SetAlpha(_introOverlayAlpha);
     }
 
     public void SetCenterText(ProtoDataRef text, Dictionary<string, object> replacements = null)
