@@ -14,12 +14,16 @@ public class MeshCombiner : MonoBehaviour
         List<CombineInstance> combines = new List<CombineInstance>();
         foreach (var meshFilter in toCombine)
         {
-            CombineInstance ci = new CombineInstance()
+            for (int i = 0; i < meshFilter.sharedMesh.subMeshCount; i++)
             {
-                mesh = meshFilter.sharedMesh,
-                transform = meshFilter.transform.localToWorldMatrix
-            };
-            combines.Add(ci);
+                CombineInstance ci = new CombineInstance()
+                {
+                    mesh = meshFilter.sharedMesh,
+                    subMeshIndex = i,
+                    transform = meshFilter.transform.localToWorldMatrix
+                };
+                combines.Add(ci);
+            }
         }
 
         Mesh m = new Mesh();

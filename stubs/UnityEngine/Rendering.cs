@@ -144,6 +144,7 @@ namespace UnityEngine
 	public struct CombineInstance
 	{
 		public Mesh mesh;
+		public int subMeshIndex;
 		public Matrix4x4 transform;
 	}
 
