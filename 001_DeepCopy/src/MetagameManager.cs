@@ -193,7 +193,7 @@ public class MetagameManager : KTSingleton<MetagameManager>
 
 					// Requests made during this transition run one after another, each exiting the
 					// state just entered.
-					if(_stateTransitionQueue.Count > 0)
+					if(!_transitioning && _stateTransitionQueue.Count > 0)
 					{
 						StartCoroutine(ExecuteStateTransition(nextState));
 					}
