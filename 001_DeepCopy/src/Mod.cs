@@ -54,7 +54,7 @@ using UnityEngine;
 		bool success = false;
 		if ( iStar != -1 )
 		{
-			string subStar = str.Substring( iStar+1 );
+			string subStar = iPlus > iStar ? str.Substring( iStar+1, iPlus-iStar-1 ) : str.Substring( iStar+1 );
 			float mul;
 			if ( float.TryParse(subStar, out mul) )
 			{
@@ -70,7 +70,6 @@ using UnityEngine;
 				int add;
 				if ( int.TryParse( subAdd, out add ))
 				{
-					this.mul = 0f;
 					this.add = add;
 					success = true;
 				}
