@@ -20,6 +20,7 @@ public class MovementPath
     public void Clear()
     {
         path.Clear();
+        CalculatePathLength();
     }
 
     public void Add(Coord2 node)
