@@ -108,7 +108,7 @@ public class NotificationManager : MonoBehaviour
 			{
 				MetaEvent evt = upcoming[i];
 
-				if(evt.order <= ClientMetagameNetworkManager.SubManager<PlayerAccountManager>.inst.Account.AvailableEventOrders)
+				if(ClientMetagameNetworkManager.SubManager<PlayerAccountManager>.inst != null && ClientMetagameNetworkManager.SubManager<PlayerAccountManager>.inst.Account != null && evt.order <= ClientMetagameNetworkManager.SubManager<PlayerAccountManager>.inst.Account.AvailableEventOrders)
 				{
 					Dictionary<string, object> replacements = new Dictionary<string, object>();
 
