@@ -302,7 +302,7 @@ public class ProjectileMgr : KTSingletonSpawned<ProjectileMgr>
                     ((eff.MinDamage <= 0) || evt.damage >= eff.MinDamage) &&
                     ((eff.MaxDamage <= 0) || evt.damage < eff.MaxDamage);
                 if (isInDamageRange &&
-                    AcquireImpactTrigger(state, eff))
+                    (eff.Prefab.HasValue || AcquireImpactTrigger(state, eff)))
                 {
                     if (eff.Prefab.HasValue)
                     {
