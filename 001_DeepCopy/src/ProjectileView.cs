@@ -182,7 +182,7 @@ public class ProjectileView : PoolObject
                     // end.
                     float dist = GameVec.Distance(ps.A, ps.B);
                     float distTraveled = GameVec.Distance(ps.A, ps.pos);
-                    float progress = distTraveled / dist;
+                    float progress = dist > 0f ? distTraveled / dist : 1.0f;
                     if(ps.isRestitution)
                     {
                         progress = 1.0f;
@@ -200,7 +200,7 @@ public class ProjectileView : PoolObject
                     float dist2 = GameVec.Distance(ps.A, ps.B);
                     float distTraveled2 = GameVec.Distance(ps.A, ps.pos);
                     // Clamped to 0..1, which the lobbed case is not.
-                    float progress2 = Mathf.Clamp01(distTraveled2 / dist2);
+                    float progress2 = dist2 > 0f ? Mathf.Clamp01(distTraveled2 / dist2) : 1.0f;
 
                     Vector3 pos2 = KTTransform.GameToWorld(ps.pos);
 
