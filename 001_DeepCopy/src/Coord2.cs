@@ -106,6 +106,8 @@ public struct Coord2 : IEquatable<Coord2>
 
     public override bool Equals(object obj)
     {
+        if (!(obj is Coord2))
+            return false;
         var rhs = (Coord2)obj;
         return (x == rhs.x) && (y == rhs.y);
     }

@@ -93,6 +93,8 @@ public struct GameVec
     }
     public override bool Equals(object obj)
     {
+        if (!(obj is GameVec))
+            return false;
         GameVec rhs = (GameVec)obj;
         return this == rhs;
     }

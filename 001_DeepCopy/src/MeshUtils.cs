@@ -133,6 +133,8 @@ public static class MeshUtils
 		
 		public override bool Equals(object obj)
 		{
+			if (!(obj is VertexKey))
+				return false;
 			var rhs = (VertexKey)obj;
 			return _x == rhs._x && _y == rhs._y && _z == rhs._z;
 		}

@@ -68,7 +68,7 @@ public struct ProtoDataRef : IEquatable<ProtoDataRef>, ICloneable
 
     public object Clone()
     {
-        return new ProtoDataRef(string.Copy(_idRef));
+        return new ProtoDataRef(_idRef == null ? null : string.Copy(_idRef));
     }
 
     /// <summary>
@@ -101,6 +101,10 @@ public struct ProtoDataRef : IEquatable<ProtoDataRef>, ICloneable
     public override bool Equals(object obj)
     {
         bool retVal = base.Equals(obj);
+        if (!(obj is ProtoDataRef))
+        {
+            return false;
+        }
         ProtoDataRef pdr_obj = (ProtoDataRef)obj;
 
         retVal = retVal || Equals(pdr_obj);

@@ -193,6 +193,8 @@ public struct StatScalar
 
     public override bool Equals(object obj)
     {
+        if (!(obj is StatScalar))
+            return false;
         StatScalar ss = (StatScalar)obj;
         return this.val == ss.val;
     }

@@ -176,6 +176,8 @@ public struct StatScalarLocal
 
     public override bool Equals(object obj)
     {
+        if (!(obj is StatScalarLocal))
+            return false;
         StatScalarLocal ss = (StatScalarLocal)obj;
         return this.val == ss.val;
     }
