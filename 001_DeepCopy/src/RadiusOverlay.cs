@@ -13,12 +13,13 @@ public class RadiusOverlay : MonoBehaviour
 	public Vector3 offset = new Vector3(0, 0, -10);
 
 	/// <summary>
-	/// Only the outline is emptied; the filled circle keeps its last mesh.
+	/// Empties both the outline and the filled circle meshes.
 	/// </summary>
 	public void Hide()
 	{
 		DynamicMesh dm = new DynamicMesh();
 		dm.CreateMesh(mfBounds.mesh);
+		dm.CreateMesh(mfCircle.mesh);
 	}
 
 	public void Show(Vector3 center, Quaternion rot, float radius)
