@@ -357,8 +357,8 @@ public class ServerNetworkHandler : GameNetworkHandler
             if (this._aiPlayersByTeam[player.team].Count > 0)
             {
                 humanPlayerInfo = this._aiPlayersByTeam[player.team].Dequeue();
-                player.NetworkheroId = humanPlayerInfo.hero.heroId;
-                player.playerId = LockHeroId(player.team, humanPlayerInfo.hero.playerId, false);
+                player.NetworkheroId = LockHeroId(player.team, humanPlayerInfo.hero.heroId, false);
+                player.playerId = humanPlayerInfo.hero.playerId;
             }
             else
             {
