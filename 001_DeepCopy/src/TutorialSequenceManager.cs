@@ -296,8 +296,8 @@ public class TutorialSequenceManager : ClientMetagameNetworkManager.SubManager< 
 
     public void UpdateTutorialState()
     {
-        // Sends a copy of the account's tutorialState, so playerAccount must be set.
-        TutorialState ts = new TutorialState( playerAccount.tutorialState );
+        // Sends a copy of the cached tutorial state.
+        TutorialState ts = new TutorialState( state );
         this.QueueRpc<bool>(
             ClientRpcMethods.UpdateTutorialState( ts ), 
             true
@@ -309,7 +309,7 @@ public class TutorialSequenceManager : ClientMetagameNetworkManager.SubManager< 
     /// </summary>
     public void AwardTutorialChest( string grantKey, System.Action onFinished )
     {
-        string sequenceId = playerAccount.tutorialState.currentSequence;
+        string sequenceId = state.currentSequence;
         this.QueueRpc<TutorialChestAward>(
             ClientRpcMethods.AwardTutorialChest( sequenceId, grantKey ),
             false,
