@@ -241,7 +241,7 @@ public static class Utils
 
 			// Backslashes are normalised first so the forward-slash project root can be stripped,
 			// giving project-relative paths.
-			string path = file.FullName.Replace("\\", "/").Replace(ProjectPath, string.Empty);
+			string path = file.FullName.Replace("\\", "/").Replace(ProjectPath.Replace("\\", "/"), string.Empty);
 			callback(path);
 		}
 	}
