@@ -4,7 +4,7 @@ using UnityEngine.UI;
 
 /// <summary>
 /// The debug menu: opened by DebugMenuSpawner's three-finger touch, under the debug canvas' DialogRoot.
-/// Shows the A/B test values (DialogDebugStuff.cs) and opens the FPS indicator.
+/// Shows the A/B test values (ABTestWrapper.cs) and opens the FPS indicator.
 /// </summary>
 public class DialogDebug : MonoBehaviour
 {
