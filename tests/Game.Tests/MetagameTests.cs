@@ -8,12 +8,12 @@ using Newtonsoft.Json.Linq;
 using Xunit;
 
 /// <summary>
-/// The metagame: chests, heroes, events, guilds, leaderboards, parties. The jobs run as a user runs
-/// them (the master stand-in and game clients); the rules through the game's shared code.
+/// The metagame: chests, heroes, events, guilds, leaderboards, parties. Each runs as a user runs
+/// it (the master stand-in and game clients); the rules through the game's shared code.
 /// </summary>
 public class MetagameTests : IClassFixture<MetagameTests.Master>
 {
-	/// <summary>One master stand-in for the jobs' tests, new accounts given what the jobs cost.</summary>
+	/// <summary>One master stand-in for these tests, new accounts given what the tests spend.</summary>
 	public sealed class Master : IDisposable
 	{
 		public readonly int port;
@@ -118,7 +118,7 @@ public class MetagameTests : IClassFixture<MetagameTests.Master>
 		}
 	}
 
-	/// <summary>The master stand-in on a free port, new accounts given what the jobs cost.</summary>
+	/// <summary>The master stand-in on a free port, new accounts given what the tests spend.</summary>
 	static MasterRun StartMaster(out int port, string grant = "Coins:3000,Gems:100,Commando_Card:10")
 	{
 		var probe = new TcpListener(IPAddress.Loopback, 0);

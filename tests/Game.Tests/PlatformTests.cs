@@ -11,7 +11,7 @@ using Xunit;
 
 /// <summary>
 /// Platform services, audio and the debug UI, on the client as the start builds it (ClientBoot),
-/// logged in to the master stand-in on 127.0.0.1 where a job needs the account.
+/// logged in to the master stand-in on 127.0.0.1 where a test needs the account.
 /// </summary>
 [Collection("Engine")]
 public class PlatformTests

@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The in-match views (F8, F9) over a bot match: character views, hero plates, projectiles, the mode display and the kill feed.</summary>
+/// <summary>The in-match views over a bot match: character views, hero plates, projectiles, the mode display and the kill feed.</summary>
 [Collection("Engine")]
 public class PresentationTests
 {
