@@ -71,24 +71,24 @@ public class MapHelper
         for (int i = 0; i < map.cellData.Count; i++)
         {
             ProtoMapData.ProtoCellData protoCellData = map.cellData[i];
-            CellState cellState = null;
+            CellState matchedState = null;
             using (List<CellState>.Enumerator enumerator = gameState.modifiedCellStates.GetEnumerator())
             {
                 while (enumerator.MoveNext())
                 {
-                    CellState cellState2 = enumerator.Current;
+                    CellState modifiedCell = enumerator.Current;
                     // If several modified states share a coordinate, the last one in the list
                     // wins.
-                    if (cellState2.coord == protoCellData.coord)
+                    if (modifiedCell.coord == protoCellData.coord)
                     {
-                        cellState = cellState2;
+                        matchedState = modifiedCell;
                     }
                 }
             }
             // Cells missing from map.cellData stay null here. The flag loop below reads every slot
             // of cellGrid, so the map data must cover the full width × height.
-            CellState cellState3 = cellState ?? new CellState(map.cellData[i]);
-            this.cellGrid[cellState3.coord.y, cellState3.coord.x] = cellState3;
+            CellState cellState = matchedState ?? new CellState(map.cellData[i]);
+            this.cellGrid[cellState.coord.y, cellState.coord.x] = cellState;
         }
         // The eight neighbours, diagonals first. FindPath_Internal pushes neighbours in this
         // order.
@@ -114,13 +114,13 @@ public class MapHelper
             this.WalkableGrid = new bool[this.height, this.width];
             this.NotWalkableGrid = new bool[this.height, this.width];
         }
-        for (int j = 0; j < this.height; j++)
+        for (int y = 0; y < this.height; y++)
         {
-            for (int k = 0; k < this.width; k++)
+            for (int x = 0; x < this.width; x++)
             {
-                this.ConsumesProjectilesGrid[j, k] = this.cellGrid[j, k].ConsumesProjectiles;
-                this.WalkableGrid[j, k] = this.cellGrid[j, k].IsWalkable;
-                this.NotWalkableGrid[j, k] = !this.cellGrid[j, k].IsWalkable;
+                this.ConsumesProjectilesGrid[y, x] = this.cellGrid[y, x].ConsumesProjectiles;
+                this.WalkableGrid[y, x] = this.cellGrid[y, x].IsWalkable;
+                this.NotWalkableGrid[y, x] = !this.cellGrid[y, x].IsWalkable;
             }
         }
         this.UpdateRegions();
@@ -130,11 +130,11 @@ public class MapHelper
 
     public void ClearRegions()
     {
-        for (int i = 0; i < this.height; i++)
+        for (int y = 0; y < this.height; y++)
         {
-            for (int j = 0; j < this.width; j++)
+            for (int x = 0; x < this.width; x++)
             {
-                CellState cellState = this.cellGrid[i, j];
+                CellState cellState = this.cellGrid[y, x];
                 if (cellState != null)
                 {
                     cellState.region = 0;
@@ -151,20 +151,20 @@ public class MapHelper
     private void UpdateRegions()
     {
         this.ClearRegions();
-        int num = 1;
-        for (int i = 0; i < this.height; i++)
+        int regionId = 1;
+        for (int y = 0; y < this.height; y++)
         {
-            for (int j = 0; j < this.width; j++)
+            for (int x = 0; x < this.width; x++)
             {
-                CellState cellState = this.cellGrid[i, j];
+                CellState cellState = this.cellGrid[y, x];
                 if (cellState != null)
                 {
                     if (cellState.state != CellState.State.Hidden)
                     {
-                        this.UpdateRegionSub(j, i, cellState.state, num);
+                        this.UpdateRegionSub(x, y, cellState.state, regionId);
                     }
                 }
-                num++;
+                regionId++;
             }
         }
     }
@@ -197,11 +197,11 @@ public class MapHelper
     private void ResetOpenAndClosed()
     {
         this.open.Clear();
-        for (int i = 0; i < this.height; i++)
+        for (int y = 0; y < this.height; y++)
         {
-            for (int j = 0; j < this.width; j++)
+            for (int x = 0; x < this.width; x++)
             {
-                this.closed[i, j] = float.MaxValue;
+                this.closed[y, x] = float.MaxValue;
             }
         }
     }
@@ -281,12 +281,12 @@ public class MapHelper
         }
         CellArea cellArea = new CellArea();
         BinaryHeap<SearchNode> binaryHeap = this.open;
-        SearchNode item = new SearchNode
+        SearchNode node = new SearchNode
         {
             distance = 0f,
             coord = origin
         };
-        binaryHeap.Add(item);
+        binaryHeap.Add(node);
         this.closed[origin.y, origin.x] = 0f;
         while (this.open.HasItems)
         {
@@ -304,40 +304,40 @@ public class MapHelper
                     // reaches cells up to two orthogonal steps away.
                     if (searchNode.distance < (float)radius)
                     {
-                        int num = 0;
-                        for (int i = -1; i <= 1; i += 2)
+                        int neighbourCount = 0;
+                        for (int dy = -1; dy <= 1; dy += 2)
                         {
-                            Coord2 other = new Coord2(coord.x, coord.y + i);
-                            float num2 = 1f;
-                            float num3 = searchNode.distance + num2;
-                            if (other.IsValid(this.width, this.height) && num3 < this.closed[other.y, other.x])
+                            Coord2 neighbour = new Coord2(coord.x, coord.y + dy);
+                            float stepCost = 1f;
+                            float newDistance = searchNode.distance + stepCost;
+                            if (neighbour.IsValid(this.width, this.height) && newDistance < this.closed[neighbour.y, neighbour.x])
                             {
-                                this.closed[other.y, other.x] = num3;
-                                this.parents[other.y, other.x] = coord;
-                                item = new SearchNode();
-                                item.coord = other;
-                                item.distance = num3;
-                                SearchNode item2 = item;
-                                this.open.Add(item2);
+                                this.closed[neighbour.y, neighbour.x] = newDistance;
+                                this.parents[neighbour.y, neighbour.x] = coord;
+                                node = new SearchNode();
+                                node.coord = neighbour;
+                                node.distance = newDistance;
+                                SearchNode neighbourNode = node;
+                                this.open.Add(neighbourNode);
                             }
-                            num++;
+                            neighbourCount++;
                         }
-                        for (int j = -1; j <= 1; j += 2)
+                        for (int dx = -1; dx <= 1; dx += 2)
                         {
-                            Coord2 other2 = new Coord2(coord.x + j, coord.y);
-                            float num4 = 1f;
-                            float num5 = searchNode.distance + num4;
-                            if (other2.IsValid(this.width, this.height) && num5 < this.closed[other2.y, other2.x])
+                            Coord2 neighbour = new Coord2(coord.x + dx, coord.y);
+                            float stepCost = 1f;
+                            float newDistance = searchNode.distance + stepCost;
+                            if (neighbour.IsValid(this.width, this.height) && newDistance < this.closed[neighbour.y, neighbour.x])
                             {
-                                this.closed[other2.y, other2.x] = num5;
-                                this.parents[other2.y, other2.x] = coord;
-                                item = new SearchNode();
-                                item.coord = other2;
-                                item.distance = num5;
-                                SearchNode item3 = item;
-                                this.open.Add(item3);
+                                this.closed[neighbour.y, neighbour.x] = newDistance;
+                                this.parents[neighbour.y, neighbour.x] = coord;
+                                node = new SearchNode();
+                                node.coord = neighbour;
+                                node.distance = newDistance;
+                                SearchNode neighbourNode = node;
+                                this.open.Add(neighbourNode);
                             }
-                            num++;
+                            neighbourCount++;
                         }
                     }
                 }
@@ -387,26 +387,26 @@ public class MapHelper
             }
             lastNode = this.open.Pop();
             Coord2 crumbCoord = lastNode.coord;
-            bool flag = false;
+            bool isWalkable = false;
             if (this.cellGrid[crumbCoord.y, crumbCoord.x].IsWalkable)
             {
-                flag = true;
+                isWalkable = true;
             }
             // Nodes whose distanceI exceeds maxDistance are popped but never expanded.
-            if (flag && lastNode.distanceI <= maxDistance)
+            if (isWalkable && lastNode.distanceI <= maxDistance)
             {
                 if (crumbCoord == dest)
                 {
                     // Follows parents back from dest to from. When from equals dest, the path is
                     // the single coordinate.
                     MovementPath movementPath = new MovementPath();
-                    Coord2 item = crumbCoord;
-                    while (item != from)
+                    Coord2 pathCoord = crumbCoord;
+                    while (pathCoord != from)
                     {
-                        movementPath.Add(item);
-                        item = this.parents[item.y, item.x];
+                        movementPath.Add(pathCoord);
+                        pathCoord = this.parents[pathCoord.y, pathCoord.x];
                     }
-                    movementPath.Add(item);
+                    movementPath.Add(pathCoord);
                     movementPath.Reverse();
                     return movementPath;
                 }
@@ -426,14 +426,14 @@ public class MapHelper
                                 continue;
                             }
                         }
-                        float num = Mathf.Abs((float)x) + Mathf.Abs((float)y);
-                        float num2 = lastNode.distance + num;
-                        if (num2 < this.closed[coord.y, coord.x])
+                        float stepCost = Mathf.Abs((float)x) + Mathf.Abs((float)y);
+                        float newDistance = lastNode.distance + stepCost;
+                        if (newDistance < this.closed[coord.y, coord.x])
                         {
                             this.parents[coord.y, coord.x] = crumbCoord;
-                            this.closed[coord.y, coord.x] = num2;
-                            SearchNode item2 = this.CreateSearchNode(coord, num2);
-                            this.open.Add(item2);
+                            this.closed[coord.y, coord.x] = newDistance;
+                            SearchNode neighbourNode = this.CreateSearchNode(coord, newDistance);
+                            this.open.Add(neighbourNode);
                         }
                     }
                 }
@@ -490,9 +490,9 @@ public class MapHelper
     /// </summary>
     public static bool DistanceCheck(Coord2 from, Coord2 dest, float minRadius, float maxRadius)
     {
-        float num = Coord2.DistanceCrow(from, dest);
-        num = Mathf.Floor(num);
-        return num >= minRadius && num <= maxRadius;
+        float distance = Coord2.DistanceCrow(from, dest);
+        distance = Mathf.Floor(distance);
+        return distance >= minRadius && distance <= maxRadius;
     }
 
     public static bool DistanceCheck(Coord2 from, Coord2 dest, float minRadius, float maxRadius, out float dist)
@@ -511,21 +511,21 @@ public class MapHelper
     {
         if (!this.MovePointAdjustTest(src, dest))
         {
-            GameVec gameVec = KTTransform.CoordToGame(src);
-            GameVec gameVec2 = KTTransform.CoordToGame(dest);
-            GameVec gameVec3 = gameVec2 - gameVec;
-            float num = gameVec3.magnitude - 0.5f;
-            while (num >= 0f)
+            GameVec srcPos = KTTransform.CoordToGame(src);
+            GameVec destPos = KTTransform.CoordToGame(dest);
+            GameVec toDest = destPos - srcPos;
+            float distance = toDest.magnitude - 0.5f;
+            while (distance >= 0f)
             {
-                GameVec lhs = gameVec3.normalized * num;
-                GameVec gameVec4 = gameVec + lhs;
-                Coord2 coord = KTTransform.GameToCoord(gameVec4);
+                GameVec offset = toDest.normalized * distance;
+                GameVec candidatePos = srcPos + offset;
+                Coord2 coord = KTTransform.GameToCoord(candidatePos);
                 if (this.MovePointAdjustTest(src, coord))
                 {
                     dest = coord;
                     break;
                 }
-                num -= 0.5f;
+                distance -= 0.5f;
             }
         }
         return dest;
@@ -544,11 +544,11 @@ public class MapHelper
     public bool RaycastShootableClamped(GameVec from, GameVec dest)
     {
         // The (int) cast truncates toward zero, so -0.5 becomes 0 before clamping.
-        int x = Mathf.Clamp((int)from.x, 0, MapHelper.inst.width - 1);
-        int y = Mathf.Clamp((int)from.y, 0, MapHelper.inst.height - 1);
-        int x2 = Mathf.Clamp((int)dest.x, 0, MapHelper.inst.width - 1);
-        int y2 = Mathf.Clamp((int)dest.y, 0, MapHelper.inst.height - 1);
-        return !MapHelper.RaycastSimple(new Coord2(x, y), new Coord2(x2, y2), this.cellGrid);
+        int fromX = Mathf.Clamp((int)from.x, 0, MapHelper.inst.width - 1);
+        int fromY = Mathf.Clamp((int)from.y, 0, MapHelper.inst.height - 1);
+        int destX = Mathf.Clamp((int)dest.x, 0, MapHelper.inst.width - 1);
+        int destY = Mathf.Clamp((int)dest.y, 0, MapHelper.inst.height - 1);
+        return !MapHelper.RaycastSimple(new Coord2(fromX, fromY), new Coord2(destX, destY), this.cellGrid);
     }
 
     /// <summary>
@@ -559,85 +559,85 @@ public class MapHelper
     /// </summary>
     private static bool RaycastSimple(Coord2 from, Coord2 dest, CellState[,] grid)
     {
-        float num = ProtoSingleton<ProtoBoardTuning>.inst.RaycastBlockThreshold;
-        int num2 = dest.x - from.x;
-        int num3 = dest.y - from.y;
+        float threshold = ProtoSingleton<ProtoBoardTuning>.inst.RaycastBlockThreshold;
+        int dx = dest.x - from.x;
+        int dy = dest.y - from.y;
         // The same cell counts as blocked, so RaycastShootable is false when from equals dest.
-        if (num2 == 0 && num3 == 0)
+        if (dx == 0 && dy == 0)
         {
             return true;
         }
-        if (Mathf.Abs(num2) >= Mathf.Abs(num3))
+        if (Mathf.Abs(dx) >= Mathf.Abs(dy))
         {
-            // num2 cannot be 0 here: both-zero returned above, and |num2| is at least |num3|.
-            float num4 = (float)num3 / (float)num2;
-            int num5;
-            if (num2 > 0)
+            // dx cannot be 0 here: both-zero returned above, and |dx| is at least |dy|.
+            float yPerX = (float)dy / (float)dx;
+            int xStep;
+            if (dx > 0)
             {
-                num5 = 1;
+                xStep = 1;
             }
             else
             {
-                num5 = -1;
+                xStep = -1;
             }
-            int num6 = 0;
-            while (num6 != num2)
+            int xOffset = 0;
+            while (xOffset != dx)
             {
-                float num7 = (float)num6 * num4;
-                int num8 = Mathf.FloorToInt(num7);
-                int num9 = Mathf.CeilToInt(num7);
-                float num10 = num7 - (float)num8;
-                float num11 = 1f - num10;
-                int num12 = from.x + num6;
-                int num13 = from.y + num8;
-                int num14 = from.y + num9;
+                float yOffset = (float)xOffset * yPerX;
+                int yOffsetFloor = Mathf.FloorToInt(yOffset);
+                int yOffsetCeil = Mathf.CeilToInt(yOffset);
+                float ceilWeight = yOffset - (float)yOffsetFloor;
+                float floorWeight = 1f - ceilWeight;
+                int cellX = from.x + xOffset;
+                int floorCellY = from.y + yOffsetFloor;
+                int ceilCellY = from.y + yOffsetCeil;
                 try
                 {
-                    float num15 = num11 * ((!grid[num13, num12].IsWalkable) ? 1f : 0f) + num10 * ((!grid[num14, num12].IsWalkable) ? 1f : 0f);
-                    num = num15;
-                    num = ProtoSingleton<ProtoBoardTuning>.inst.RaycastBlockThreshold;
+                    float tryBlockedAmount = floorWeight * ((!grid[floorCellY, cellX].IsWalkable) ? 1f : 0f) + ceilWeight * ((!grid[ceilCellY, cellX].IsWalkable) ? 1f : 0f);
+                    threshold = tryBlockedAmount;
+                    threshold = ProtoSingleton<ProtoBoardTuning>.inst.RaycastBlockThreshold;
                 }
                 catch
                 {
                     Debug.LogError("Failed to run the tryRun");
                 }
-                float num16 = num11 * ((!grid[num13, num12].IsWalkable) ? 1f : 0f) + num10 * ((!grid[num14, num12].IsWalkable) ? 1f : 0f);
-                if (num16 > num)
+                float blockedAmount = floorWeight * ((!grid[floorCellY, cellX].IsWalkable) ? 1f : 0f) + ceilWeight * ((!grid[ceilCellY, cellX].IsWalkable) ? 1f : 0f);
+                if (blockedAmount > threshold)
                 {
                     return true;
                 }
-                num6 += num5;
+                xOffset += xStep;
             }
         }
         else
         {
-            float num17 = (float)num2 / (float)num3;
-            int num18;
-            if (num3 > 0)
+            float xPerY = (float)dx / (float)dy;
+            int yStep;
+            if (dy > 0)
             {
-                num18 = 1;
+                yStep = 1;
             }
             else
             {
-                num18 = -1;
+                yStep = -1;
             }
-            int num19 = 0;
-            while (num19 != num3)
+            int yOffset = 0;
+            while (yOffset != dy)
             {
-                float num20 = (float)num19 * num17;
-                int num21 = Mathf.FloorToInt(num20);
-                int num22 = Mathf.CeilToInt(num20);
-                float num23 = num20 - (float)num21;
-                float num24 = 1f - num23;
-                int num25 = from.x + num21;
-                int num26 = from.x + num22;
-                int num27 = from.y + num19;
-                float num28 = num24 * ((!grid[num27, num25].IsWalkable) ? 1f : 0f) + num23 * ((!grid[num27, num26].IsWalkable) ? 1f : 0f);
-                if (num28 > num)
+                float xOffset = (float)yOffset * xPerY;
+                int xOffsetFloor = Mathf.FloorToInt(xOffset);
+                int xOffsetCeil = Mathf.CeilToInt(xOffset);
+                float ceilWeight = xOffset - (float)xOffsetFloor;
+                float floorWeight = 1f - ceilWeight;
+                int floorCellX = from.x + xOffsetFloor;
+                int ceilCellX = from.x + xOffsetCeil;
+                int cellY = from.y + yOffset;
+                float blockedAmount = floorWeight * ((!grid[cellY, floorCellX].IsWalkable) ? 1f : 0f) + ceilWeight * ((!grid[cellY, ceilCellX].IsWalkable) ? 1f : 0f);
+                if (blockedAmount > threshold)
                 {
                     return true;
                 }
-                num19 += num18;
+                yOffset += yStep;
             }
         }
         return false;
@@ -650,23 +650,23 @@ public class MapHelper
     public CellArea GetTargettableArea(Coord2 from, float minRadius, float maxRadius)
     {
         CellArea cellArea = new CellArea();
-        int num = Mathf.CeilToInt(maxRadius);
-        for (int i = -num; i <= num; i++)
+        int searchRadius = Mathf.CeilToInt(maxRadius);
+        for (int dy = -searchRadius; dy <= searchRadius; dy++)
         {
-            for (int j = -num; j <= num; j++)
+            for (int dx = -searchRadius; dx <= searchRadius; dx++)
             {
-                if ((j != 0 || i != 0))
+                if ((dx != 0 || dy != 0))
                 {
-                    Coord2 coord = new Coord2(from.x + j, from.y + i);
+                    Coord2 coord = new Coord2(from.x + dx, from.y + dy);
                     float dist;
                     if (coord.IsValid(this.width, this.height) && MapHelper.DistanceCheck(from, coord, minRadius, maxRadius, out dist) && this.RaycastShootable(from, coord))
                     {
-                        SearchNode item = new SearchNode
+                        SearchNode node = new SearchNode
                         {
                             distance = (float)Mathf.CeilToInt(dist),
                             coord = coord
                         };
-                        cellArea.coords.Add(item);
+                        cellArea.coords.Add(node);
                     }
                 }
             }
@@ -709,29 +709,29 @@ public class MapHelper
     public Vector4 CalcMinMaxVector4(ProtoMapData mapData)
     {
         Vector4 result = Vector4.zero;
-        bool flag = true;
+        bool isFirst = true;
         foreach (ProtoMapData.ProtoCellData protoCellData in mapData.cellData)
         {
-            Vector3 vector = KTTransform.CoordToWorld(protoCellData.coord);
-            Vector3 lhs = vector - new Vector3(0.5f, 0f, 0.5f);
-            Vector3 rhs = vector + new Vector3(0.5f, 0f, 0.5f);
-            if (flag || lhs.x < result.x)
+            Vector3 cellCenter = KTTransform.CoordToWorld(protoCellData.coord);
+            Vector3 cellMin = cellCenter - new Vector3(0.5f, 0f, 0.5f);
+            Vector3 cellMax = cellCenter + new Vector3(0.5f, 0f, 0.5f);
+            if (isFirst || cellMin.x < result.x)
             {
-                result.x = lhs.x;
+                result.x = cellMin.x;
             }
-            if (flag || lhs.z < result.y)
+            if (isFirst || cellMin.z < result.y)
             {
-                result.y = lhs.z;
+                result.y = cellMin.z;
             }
-            if (flag || rhs.x > result.z)
+            if (isFirst || cellMax.x > result.z)
             {
-                result.z = rhs.x;
+                result.z = cellMax.x;
             }
-            if (flag || rhs.z > result.w)
+            if (isFirst || cellMax.z > result.w)
             {
-                result.w = rhs.z;
+                result.w = cellMax.z;
             }
-            flag = false;
+            isFirst = false;
         }
         return result;
     }
@@ -743,118 +743,118 @@ public class MapHelper
     public GameVec MoveBody_Charge(GameVec pos, GameVec vel, float radius, float dtime, bool ignoreWalls, out bool didCollide, out bool hitEdgeOfMap)
     {
         hitEdgeOfMap = false;
-        GameVec lhs = pos;
-        GameVec a = lhs + vel * dtime;
-        GameVec result = a;
-        float num = a.x + 0.5f;
-        float num2 = a.y + 0.5f;
-        float num3 = num - radius;
-        float num4 = num;
-        float num5 = num + radius;
-        float num6 = num2 - radius;
-        float num7 = num2;
-        float num8 = num2 + radius;
-        int num9 = Mathf.FloorToInt(num3);
-        int num10 = Mathf.FloorToInt(num4);
-        int num11 = Mathf.FloorToInt(num5);
-        int num12 = Mathf.FloorToInt(num6);
-        int num13 = Mathf.FloorToInt(num7);
-        int num14 = Mathf.FloorToInt(num8);
-        float num15 = 0.5f;
-        float num16 = 0f;
+        GameVec startPos = pos;
+        GameVec targetPos = startPos + vel * dtime;
+        GameVec result = targetPos;
+        float shiftedX = targetPos.x + 0.5f;
+        float shiftedY = targetPos.y + 0.5f;
+        float left = shiftedX - radius;
+        float centerX = shiftedX;
+        float right = shiftedX + radius;
+        float bottom = shiftedY - radius;
+        float centerY = shiftedY;
+        float top = shiftedY + radius;
+        int leftCell = Mathf.FloorToInt(left);
+        int centerCellX = Mathf.FloorToInt(centerX);
+        int rightCell = Mathf.FloorToInt(right);
+        int bottomCell = Mathf.FloorToInt(bottom);
+        int centerCellY = Mathf.FloorToInt(centerY);
+        int topCell = Mathf.FloorToInt(top);
+        float halfCell = 0.5f;
+        float angledCollideDistance = 0f;
         // Radius at which a corner cell counts as touching: sqrt(r² + (r + 0.5)²). Example: r 0.5
         // gives about 1.118. Cached per exact float radius in a static dictionary shared by all
         // instances.
-        if (!MapHelper.heroRadiusToAngledCollideDist.TryGetValue(radius, out num16))
+        if (!MapHelper.heroRadiusToAngledCollideDist.TryGetValue(radius, out angledCollideDistance))
         {
-            float num17 = radius;
-            float num18 = radius + num15;
-            num16 = Mathf.Sqrt(num17 * num17 + num18 * num18);
-            MapHelper.heroRadiusToAngledCollideDist[radius] = num16;
+            float shortSide = radius;
+            float longSide = radius + halfCell;
+            angledCollideDistance = Mathf.Sqrt(shortSide * shortSide + longSide * longSide);
+            MapHelper.heroRadiusToAngledCollideDist[radius] = angledCollideDistance;
         }
         didCollide = false;
-        float num19 = 0f;
-        GameVec gameVec = GameVec.zero;
-        int num20 = 0;
-        int num21 = 0;
-        for (int i = num9; i <= num11; i++)
+        float deepestPenetration = 0f;
+        GameVec pushNormal = GameVec.zero;
+        int orthogonalHits = 0;
+        int cornerHits = 0;
+        for (int cellX = leftCell; cellX <= rightCell; cellX++)
         {
-            for (int j = num12; j <= num14; j++)
+            for (int cellY = bottomCell; cellY <= topCell; cellY++)
             {
-                CellState cellStateSafe = this.GetCellStateSafe(i, j);
-                bool flag = false;
+                CellState cellStateSafe = this.GetCellStateSafe(cellX, cellY);
+                bool isBlocked = false;
                 // Cells off the map always block and set hitEdgeOfMap. With ignoreWalls, only
                 // cells that cannot be charged through block.
                 if (cellStateSafe == null)
                 {
-                    flag = true;
+                    isBlocked = true;
                     hitEdgeOfMap = true;
                 }
                 else if (ignoreWalls)
                 {
-                    flag = !cellStateSafe.CanBeChargedThrough;
+                    isBlocked = !cellStateSafe.CanBeChargedThrough;
                 }
                 else
                 {
-                    flag = !cellStateSafe.IsWalkable;
+                    isBlocked = !cellStateSafe.IsWalkable;
                 }
-                if (flag)
+                if (isBlocked)
                 {
-                    float num22 = 0f;
-                    GameVec rhs = GameVec.zero;
-                    if (j == num13)
+                    float penetration = 0f;
+                    GameVec normal = GameVec.zero;
+                    if (cellY == centerCellY)
                     {
-                        if (i >= num10)
+                        if (cellX >= centerCellX)
                         {
-                            num22 = MathUtils.Frac(num5);
-                            rhs = new GameVec(-1f, 0f);
+                            penetration = MathUtils.Frac(right);
+                            normal = new GameVec(-1f, 0f);
                         }
                         else
                         {
-                            num22 = 1f - MathUtils.Frac(num3);
-                            rhs = new GameVec(1f, 0f);
+                            penetration = 1f - MathUtils.Frac(left);
+                            normal = new GameVec(1f, 0f);
                         }
-                        if (num22 > 0f)
+                        if (penetration > 0f)
                         {
-                            num20++;
+                            orthogonalHits++;
                         }
                     }
-                    else if (i == num10)
+                    else if (cellX == centerCellX)
                     {
-                        if (j >= num13)
+                        if (cellY >= centerCellY)
                         {
-                            num22 = MathUtils.Frac(num8);
-                            rhs = new GameVec(0f, -1f);
+                            penetration = MathUtils.Frac(top);
+                            normal = new GameVec(0f, -1f);
                         }
                         else
                         {
-                            num22 = 1f - MathUtils.Frac(num6);
-                            rhs = new GameVec(0f, 1f);
+                            penetration = 1f - MathUtils.Frac(bottom);
+                            normal = new GameVec(0f, 1f);
                         }
-                        if (num22 > 0f)
+                        if (penetration > 0f)
                         {
-                            num20++;
+                            orthogonalHits++;
                         }
                     }
                     else
                     {
                         // Corner cells measure from the starting pos, not the moved position.
                         // Penetration is how far inside the angled touch radius the centre is.
-                        GameVec lhs2 = new GameVec((float)i, (float)j);
-                        GameVec lhs3 = pos - lhs2;
-                        float magnitude = lhs3.magnitude;
-                        num22 = num16 - magnitude;
-                        if (num22 > 0f)
+                        GameVec cornerPos = new GameVec((float)cellX, (float)cellY);
+                        GameVec fromCorner = pos - cornerPos;
+                        float cornerDistance = fromCorner.magnitude;
+                        penetration = angledCollideDistance - cornerDistance;
+                        if (penetration > 0f)
                         {
-                            rhs = lhs3.normalized;
-                            num21++;
+                            normal = fromCorner.normalized;
+                            cornerHits++;
                         }
                     }
                     // Only the deepest penetration supplies the push normal.
-                    if (num22 > num19)
+                    if (penetration > deepestPenetration)
                     {
-                        num19 = num22;
-                        gameVec = rhs;
+                        deepestPenetration = penetration;
+                        pushNormal = normal;
                         didCollide = true;
                     }
                 }
@@ -865,27 +865,27 @@ public class MapHelper
             // Adds the normal scaled by |v·n|, then rescales to the original speed, so the body
             // slides without losing speed. If the sum is zero, as in a head-on hit, the velocity
             // is turned clockwise instead.
-            float magnitude2 = vel.magnitude;
-            GameVec lhs4 = gameVec * Mathf.Abs(GameVec.Dot(vel, gameVec));
-            GameVec b = vel + lhs4;
-            float magnitude3 = b.magnitude;
-            float d = 1f;
-            if (magnitude3 > 0f)
+            float speed = vel.magnitude;
+            GameVec deflection = pushNormal * Mathf.Abs(GameVec.Dot(vel, pushNormal));
+            GameVec newVel = vel + deflection;
+            float newSpeed = newVel.magnitude;
+            float speedScale = 1f;
+            if (newSpeed > 0f)
             {
-                d = magnitude2 / magnitude3;
-                b *= d;
+                speedScale = speed / newSpeed;
+                newVel *= speedScale;
             }
             else
             {
-                b = vel.RotatedCW;
+                newVel = vel.RotatedCW;
             }
-            result = lhs + b * dtime;
+            result = startPos + newVel * dtime;
             // An extra push out by the full depth is applied only for a corner hit or for more
             // than one orthogonal hit.
-            if (num21 > 0 || num20 > 1)
+            if (cornerHits > 0 || orthogonalHits > 1)
             {
-                GameVec b2 = gameVec * num19;
-                result += b2;
+                GameVec pushOut = pushNormal * deepestPenetration;
+                result += pushOut;
             }
         }
         return result;
@@ -909,181 +909,181 @@ public class MapHelper
         {
             return pos;
         }
-        int length = walkableGrid.GetLength(1);
-        int length2 = walkableGrid.GetLength(0);
-        GameVec lhs = pos;
-        GameVec a = lhs + vel * dtime;
-        GameVec result = a;
+        int gridWidth = walkableGrid.GetLength(1);
+        int gridHeight = walkableGrid.GetLength(0);
+        GameVec startPos = pos;
+        GameVec targetPos = startPos + vel * dtime;
+        GameVec result = targetPos;
         // Adding 0.5 before Floor maps cell i to the span [i - 0.5, i + 0.5). Example: x 3.3,
         // radius 0.4 gives a right edge of 4.2, which is cell 4 with a penetration of 0.2.
-        float num = a.x + 0.5f;
-        float num2 = a.y + 0.5f;
-        float num3 = num - radius;
-        float num4 = num;
-        float num5 = num + radius;
-        float num6 = num2 - radius;
-        float num7 = num2;
-        float num8 = num2 + radius;
-        int num9 = Mathf.FloorToInt(num3);
-        int num10 = Mathf.FloorToInt(num4);
-        int num11 = Mathf.FloorToInt(num5);
-        int num12 = Mathf.FloorToInt(num6);
-        int num13 = Mathf.FloorToInt(num7);
-        int num14 = Mathf.FloorToInt(num8);
+        float shiftedX = targetPos.x + 0.5f;
+        float shiftedY = targetPos.y + 0.5f;
+        float left = shiftedX - radius;
+        float centerX = shiftedX;
+        float right = shiftedX + radius;
+        float bottom = shiftedY - radius;
+        float centerY = shiftedY;
+        float top = shiftedY + radius;
+        int leftCell = Mathf.FloorToInt(left);
+        int centerCellX = Mathf.FloorToInt(centerX);
+        int rightCell = Mathf.FloorToInt(right);
+        int bottomCell = Mathf.FloorToInt(bottom);
+        int centerCellY = Mathf.FloorToInt(centerY);
+        int topCell = Mathf.FloorToInt(top);
         // If the centre cell is off the grid, the body stays where it was and is reported as
         // touching the edge.
-        if (num10 < 0 || num10 >= length || num13 < 0 || num13 >= length2)
+        if (centerCellX < 0 || centerCellX >= gridWidth || centerCellY < 0 || centerCellY >= gridHeight)
         {
             hitEdgeOfMap = true;
             return pos;
         }
-        int num15 = 0;
+        int orthogonalHits = 0;
         MapHelper.orthoPenetrations[0] = 0f;
         MapHelper.orthoPenetrations[1] = 0f;
         MapHelper.orthoPenetrations[2] = 0f;
         MapHelper.orthoPenetrations[3] = 0f;
-        float num16 = 0f;
+        float totalPenetration = 0f;
         // Orthogonal checks use only the centre row and centre column. Leaving the grid counts as
-        // blocked and also sets hitEdgeOfMap. num16 sums every push so the slide below can move
+        // blocked and also sets hitEdgeOfMap. totalPenetration sums every push so the slide below can move
         // the same total distance.
-        if (num9 < 0 || (!ignoreWalls && !walkableGrid[num13, num9]))
+        if (leftCell < 0 || (!ignoreWalls && !walkableGrid[centerCellY, leftCell]))
         {
-            if (num9 < 0)
+            if (leftCell < 0)
             {
                 hitEdgeOfMap = true;
             }
-            float num17 = 1f - MathUtils.Frac(num3);
-            MapHelper.orthoPenetrations[0] = num17;
-            num15++;
-            result += new GameVec(num17, 0f);
-            num16 += num17;
+            float leftPenetration = 1f - MathUtils.Frac(left);
+            MapHelper.orthoPenetrations[0] = leftPenetration;
+            orthogonalHits++;
+            result += new GameVec(leftPenetration, 0f);
+            totalPenetration += leftPenetration;
         }
-        if (num11 >= length || (!ignoreWalls && !walkableGrid[num13, num11]))
+        if (rightCell >= gridWidth || (!ignoreWalls && !walkableGrid[centerCellY, rightCell]))
         {
-            if (num11 >= length)
+            if (rightCell >= gridWidth)
             {
                 hitEdgeOfMap = true;
             }
-            float num18 = MathUtils.Frac(num5);
-            MapHelper.orthoPenetrations[1] = num18;
-            num15++;
-            result -= new GameVec(num18, 0f);
-            num16 += num18;
+            float rightPenetration = MathUtils.Frac(right);
+            MapHelper.orthoPenetrations[1] = rightPenetration;
+            orthogonalHits++;
+            result -= new GameVec(rightPenetration, 0f);
+            totalPenetration += rightPenetration;
         }
-        if (num12 < 0 || (!ignoreWalls && !walkableGrid[num12, num10]))
+        if (bottomCell < 0 || (!ignoreWalls && !walkableGrid[bottomCell, centerCellX]))
         {
-            if (num12 < 0)
+            if (bottomCell < 0)
             {
                 hitEdgeOfMap = true;
             }
-            float num19 = 1f - MathUtils.Frac(num6);
-            MapHelper.orthoPenetrations[2] = num19;
-            num15++;
-            result += new GameVec(0f, num19);
-            num16 += num19;
+            float bottomPenetration = 1f - MathUtils.Frac(bottom);
+            MapHelper.orthoPenetrations[2] = bottomPenetration;
+            orthogonalHits++;
+            result += new GameVec(0f, bottomPenetration);
+            totalPenetration += bottomPenetration;
         }
-        if (num14 >= length2 || (!ignoreWalls && !walkableGrid[num14, num10]))
+        if (topCell >= gridHeight || (!ignoreWalls && !walkableGrid[topCell, centerCellX]))
         {
-            if (num14 >= length2)
+            if (topCell >= gridHeight)
             {
                 hitEdgeOfMap = true;
             }
-            float num20 = MathUtils.Frac(num8);
-            MapHelper.orthoPenetrations[3] = num20;
-            num15++;
-            result -= new GameVec(0f, num20);
-            num16 += num20;
+            float topPenetration = MathUtils.Frac(top);
+            MapHelper.orthoPenetrations[3] = topPenetration;
+            orthogonalHits++;
+            result -= new GameVec(0f, topPenetration);
+            totalPenetration += topPenetration;
         }
-        if (num15 > 0)
+        if (orthogonalHits > 0)
         {
             didCollide = true;
         }
         else
         {
-            // Corner cells are tested only when no orthogonal cell blocked. That means num9,
-            // num11, num12 and num14 are all inside the grid here, so these lookups stay in range.
+            // Corner cells are tested only when no orthogonal cell blocked. That means leftCell,
+            // rightCell, bottomCell and topCell are all inside the grid here, so these lookups stay in range.
             // Each blocked corner pushes out along its shallower axis.
-            if (!ignoreWalls && !walkableGrid[num12, num9])
+            if (!ignoreWalls && !walkableGrid[bottomCell, leftCell])
             {
-                float num21 = 1f - MathUtils.Frac(num3);
-                float num22 = 1f - MathUtils.Frac(num6);
-                if (num21 < num22)
+                float xPenetration = 1f - MathUtils.Frac(left);
+                float yPenetration = 1f - MathUtils.Frac(bottom);
+                if (xPenetration < yPenetration)
                 {
-                    MapHelper.orthoPenetrations[0] = num21;
-                    result += new GameVec(num21, 0f);
-                    num16 += num21;
+                    MapHelper.orthoPenetrations[0] = xPenetration;
+                    result += new GameVec(xPenetration, 0f);
+                    totalPenetration += xPenetration;
                 }
                 else
                 {
-                    MapHelper.orthoPenetrations[2] = num22;
-                    result += new GameVec(0f, num22);
-                    num16 += num22;
+                    MapHelper.orthoPenetrations[2] = yPenetration;
+                    result += new GameVec(0f, yPenetration);
+                    totalPenetration += yPenetration;
                 }
                 didCollide = true;
             }
-            if (!ignoreWalls && !walkableGrid[num12, num11])
+            if (!ignoreWalls && !walkableGrid[bottomCell, rightCell])
             {
-                float num23 = MathUtils.Frac(num5);
-                float num24 = 1f - MathUtils.Frac(num6);
-                if (num23 < num24)
+                float xPenetration = MathUtils.Frac(right);
+                float yPenetration = 1f - MathUtils.Frac(bottom);
+                if (xPenetration < yPenetration)
                 {
-                    MapHelper.orthoPenetrations[1] = num23;
-                    result -= new GameVec(num23, 0f);
-                    num16 += num23;
+                    MapHelper.orthoPenetrations[1] = xPenetration;
+                    result -= new GameVec(xPenetration, 0f);
+                    totalPenetration += xPenetration;
                 }
                 else
                 {
-                    MapHelper.orthoPenetrations[2] = num24;
-                    result += new GameVec(0f, num24);
-                    num16 += num24;
+                    MapHelper.orthoPenetrations[2] = yPenetration;
+                    result += new GameVec(0f, yPenetration);
+                    totalPenetration += yPenetration;
                 }
                 didCollide = true;
             }
-            if (!ignoreWalls && !walkableGrid[num14, num9])
+            if (!ignoreWalls && !walkableGrid[topCell, leftCell])
             {
-                float num25 = 1f - MathUtils.Frac(num3);
-                float num26 = MathUtils.Frac(num8);
-                if (num25 < num26)
+                float xPenetration = 1f - MathUtils.Frac(left);
+                float yPenetration = MathUtils.Frac(top);
+                if (xPenetration < yPenetration)
                 {
-                    MapHelper.orthoPenetrations[0] = num25;
-                    result += new GameVec(num25, 0f);
-                    num16 += num25;
+                    MapHelper.orthoPenetrations[0] = xPenetration;
+                    result += new GameVec(xPenetration, 0f);
+                    totalPenetration += xPenetration;
                 }
                 else
                 {
-                    MapHelper.orthoPenetrations[3] = num26;
-                    result -= new GameVec(0f, num26);
-                    num16 += num26;
+                    MapHelper.orthoPenetrations[3] = yPenetration;
+                    result -= new GameVec(0f, yPenetration);
+                    totalPenetration += yPenetration;
                 }
                 didCollide = true;
             }
-            if (!ignoreWalls && !walkableGrid[num14, num11])
+            if (!ignoreWalls && !walkableGrid[topCell, rightCell])
             {
-                float num27 = MathUtils.Frac(num5);
-                float num28 = MathUtils.Frac(num8);
-                if (num27 < num28)
+                float xPenetration = MathUtils.Frac(right);
+                float yPenetration = MathUtils.Frac(top);
+                if (xPenetration < yPenetration)
                 {
-                    MapHelper.orthoPenetrations[1] = num27;
-                    result -= new GameVec(num27, 0f);
-                    num16 += num27;
+                    MapHelper.orthoPenetrations[1] = xPenetration;
+                    result -= new GameVec(xPenetration, 0f);
+                    totalPenetration += xPenetration;
                 }
                 else
                 {
-                    MapHelper.orthoPenetrations[3] = num28;
-                    result -= new GameVec(0f, num28);
-                    num16 += num28;
+                    MapHelper.orthoPenetrations[3] = yPenetration;
+                    result -= new GameVec(0f, yPenetration);
+                    totalPenetration += yPenetration;
                 }
                 didCollide = true;
             }
         }
         if (didCollide)
         {
-            GameVec normalized = vel.normalized;
+            GameVec direction = vel.normalized;
             // A direction is only a slide candidate when the side it moves toward had no
             // penetration. Blocked sides get -1, which can never win.
             if (MapHelper.orthoPenetrations[1] <= 0f)
             {
-                MapHelper.dots[0] = GameVec.Dot(new GameVec(1f, 0f), normalized);
+                MapHelper.dots[0] = GameVec.Dot(new GameVec(1f, 0f), direction);
             }
             else
             {
@@ -1091,7 +1091,7 @@ public class MapHelper
             }
             if (MapHelper.orthoPenetrations[0] <= 0f)
             {
-                MapHelper.dots[1] = GameVec.Dot(new GameVec(-1f, 0f), normalized);
+                MapHelper.dots[1] = GameVec.Dot(new GameVec(-1f, 0f), direction);
             }
             else
             {
@@ -1099,7 +1099,7 @@ public class MapHelper
             }
             if (MapHelper.orthoPenetrations[3] <= 0f)
             {
-                MapHelper.dots[2] = GameVec.Dot(new GameVec(0f, 1f), normalized);
+                MapHelper.dots[2] = GameVec.Dot(new GameVec(0f, 1f), direction);
             }
             else
             {
@@ -1107,104 +1107,104 @@ public class MapHelper
             }
             if (MapHelper.orthoPenetrations[2] <= 0f)
             {
-                MapHelper.dots[3] = GameVec.Dot(new GameVec(0f, -1f), normalized);
+                MapHelper.dots[3] = GameVec.Dot(new GameVec(0f, -1f), direction);
             }
             else
             {
                 MapHelper.dots[3] = -1f;
             }
-            float num29 = 0f;
-            int num30 = -1;
+            float bestDot = 0f;
+            int bestDirection = -1;
             // Picks the free direction best aligned with the velocity. A direction counts only
-            // with a dot above 0, so if none qualifies num30 stays -1 and no slide happens.
+            // with a dot above 0, so if none qualifies bestDirection stays -1 and no slide happens.
             for (int i = 0; i < MapHelper.dots.Length; i++)
             {
-                if (MapHelper.dots[i] > num29)
+                if (MapHelper.dots[i] > bestDot)
                 {
-                    num30 = i;
-                    num29 = MapHelper.dots[i];
+                    bestDirection = i;
+                    bestDot = MapHelper.dots[i];
                 }
             }
             // Slides along the chosen axis by the total penetration, then pushes back out if the
             // new leading edge is now inside a blocked or off-grid cell.
-            switch (num30)
+            switch (bestDirection)
             {
             case 0:
             {
-                GameVec rhs = new GameVec(num16, 0f);
-                result += rhs;
-                float num31 = result.x + 0.5f + radius;
-                int num32 = Mathf.FloorToInt(num31);
-                if (num32 >= length || (!ignoreWalls && !walkableGrid[num13, num32]))
+                GameVec slide = new GameVec(totalPenetration, 0f);
+                result += slide;
+                float leadingEdge = result.x + 0.5f + radius;
+                int edgeCell = Mathf.FloorToInt(leadingEdge);
+                if (edgeCell >= gridWidth || (!ignoreWalls && !walkableGrid[centerCellY, edgeCell]))
                 {
-                    if (num32 >= length)
+                    if (edgeCell >= gridWidth)
                     {
                         hitEdgeOfMap = true;
                     }
-                    float num33 = MathUtils.Frac(num31);
-                    result -= new GameVec(num33, 0f);
+                    float penetration = MathUtils.Frac(leadingEdge);
+                    result -= new GameVec(penetration, 0f);
                 }
                 break;
             }
             case 1:
             {
-                GameVec rhs = new GameVec(-num16, 0f);
-                result += rhs;
-                float num34 = result.x + 0.5f - radius;
-                int num35 = Mathf.FloorToInt(num34);
-                if (num35 < 0 || (!ignoreWalls && !walkableGrid[num13, num35]))
+                GameVec slide = new GameVec(-totalPenetration, 0f);
+                result += slide;
+                float leadingEdge = result.x + 0.5f - radius;
+                int edgeCell = Mathf.FloorToInt(leadingEdge);
+                if (edgeCell < 0 || (!ignoreWalls && !walkableGrid[centerCellY, edgeCell]))
                 {
-                    if (num35 < 0)
+                    if (edgeCell < 0)
                     {
                         hitEdgeOfMap = true;
                     }
-                    float num36 = 1f - MathUtils.Frac(num34);
-                    result += new GameVec(num36, 0f);
+                    float penetration = 1f - MathUtils.Frac(leadingEdge);
+                    result += new GameVec(penetration, 0f);
                 }
                 break;
             }
             case 2:
             {
-                GameVec rhs = new GameVec(0f, num16);
-                result += rhs;
-                float num37 = result.y + 0.5f + radius;
-                int num38 = Mathf.FloorToInt(num37);
-                if (num38 >= length2 || (!ignoreWalls && !walkableGrid[num38, num10]))
+                GameVec slide = new GameVec(0f, totalPenetration);
+                result += slide;
+                float leadingEdge = result.y + 0.5f + radius;
+                int edgeCell = Mathf.FloorToInt(leadingEdge);
+                if (edgeCell >= gridHeight || (!ignoreWalls && !walkableGrid[edgeCell, centerCellX]))
                 {
-                    if (num38 >= length2)
+                    if (edgeCell >= gridHeight)
                     {
                         hitEdgeOfMap = true;
                     }
-                    float num39 = MathUtils.Frac(num37);
-                    result -= new GameVec(0f, num39);
+                    float penetration = MathUtils.Frac(leadingEdge);
+                    result -= new GameVec(0f, penetration);
                 }
                 break;
             }
             case 3:
             {
-                GameVec rhs = new GameVec(0f, -num16);
-                result += rhs;
-                float num40 = result.y + 0.5f - radius;
-                int num41 = Mathf.FloorToInt(num40);
-                if (num41 < 0 || (!ignoreWalls && !walkableGrid[num41, num10]))
+                GameVec slide = new GameVec(0f, -totalPenetration);
+                result += slide;
+                float leadingEdge = result.y + 0.5f - radius;
+                int edgeCell = Mathf.FloorToInt(leadingEdge);
+                if (edgeCell < 0 || (!ignoreWalls && !walkableGrid[edgeCell, centerCellX]))
                 {
-                    if (num41 < 0)
+                    if (edgeCell < 0)
                     {
                         hitEdgeOfMap = true;
                     }
-                    float num42 = 1f - MathUtils.Frac(num40);
-                    result += new GameVec(0f, num42);
+                    float penetration = 1f - MathUtils.Frac(leadingEdge);
+                    result += new GameVec(0f, penetration);
                 }
                 break;
             }
             }
             // Caps the corrected step so it is never longer than the unobstructed step. Example: a
             // 0.1 step that resolves to 0.25 is scaled by 0.4.
-            float magnitude = (a - lhs).magnitude;
-            float magnitude2 = (result - lhs).magnitude;
-            if (magnitude2 > magnitude)
+            float freeStepLength = (targetPos - startPos).magnitude;
+            float resolvedStepLength = (result - startPos).magnitude;
+            if (resolvedStepLength > freeStepLength)
             {
-                result = lhs + (result - lhs) * (magnitude / magnitude2);
+                result = startPos + (result - startPos) * (freeStepLength / resolvedStepLength);
             }
         }
         return result;
