@@ -856,8 +856,8 @@ public class ActiveMatchManager : ClientMetagameNetworkManager.SubManager<Active
 			}
 
 			// Reset to local address
-			KTNetworkManager.inst.networkAddress = "0.0.0.0";
-			KTNetworkManager.inst.networkPort = 7777;
+			KTNetworkManager.inst.networkAddress = MatchInfo.DefaultAddress;
+			KTNetworkManager.inst.networkPort = MatchInfo.DefaultPort;
 		}
 	}
 

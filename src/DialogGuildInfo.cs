@@ -188,7 +188,7 @@ public class DialogGuildInfo : DialogBase, IEnhancedScrollerDelegate
         // only applies while the player has no guild.
         buttonAction.enabled = true;
         if (ClientMetagameNetworkManager.SubManager<GuildManager>.inst.guild == null && _guild != null)
-            buttonAction.enabled = _guild.memberCount < 50;
+            buttonAction.enabled = _guild.memberCount < GuildBaseInfo.MAX_NUM_MEMBERS;
 
         OnDataUpdated();
     }
@@ -212,7 +212,7 @@ public class DialogGuildInfo : DialogBase, IEnhancedScrollerDelegate
             textGuildDescription.SetExact(_guild.description);
             // iconIndex must be a valid index into guildIcons.
             imageGuildIcon.sprite = AssetManager.Load<Sprite>(ProtoSingleton<ProtoGuildIconList>.inst.guildIcons[_guild.iconIndex]);
-            textGuildMembers.SetXOfY(_guild.memberCount, 50);
+            textGuildMembers.SetXOfY(_guild.memberCount, GuildBaseInfo.MAX_NUM_MEMBERS);
             textGuildType.Set(LabelHelper.GetGuildType(_guild.guildType));
             textGuildRequiredTrophies.SetNum(_guild.requiredTrophies);
             textGuildTrophies.SetNum(_guild.trophies);

@@ -457,7 +457,7 @@ public class DrawNode : PoolObject
                 Vector3 nextDir = pNext - p;
                 Vector3 nextDirNorm = Vector3.Normalize(nextDir);
                 Vector3 nextOffset = Vector3.Cross(nextDirNorm, Vector3.down);
-                offset = ((prevOffset + nextOffset) * (float)System.Math.Sqrt(0.5)) * section.strokeWidth;
+                offset = ((prevOffset + nextOffset) * MathUtils.Sqrt2Half) * section.strokeWidth;
             }
 
             verts.Add(p);
@@ -650,7 +650,7 @@ public class DrawNode : PoolObject
 
         // Without the adjustment the length is exact only for a 90° turn; a straight run yields
         // 1.414·width.
-        return ((ACNR + BANR) * (float)System.Math.Sqrt(0.5)) * strokeWidth;
+        return ((ACNR + BANR) * MathUtils.Sqrt2Half) * strokeWidth;
     }
 
 
@@ -747,7 +747,7 @@ public class DrawNode : PoolObject
                         {
                             // One midpoint, whose distance from p1 equals the stroke width only at
                             // a 90° turn.
-                            var offsetMid = (offsetWidth + offsetNextWidth) * (float)System.Math.Sqrt(0.5);
+                            var offsetMid = (offsetWidth + offsetNextWidth) * MathUtils.Sqrt2Half;
 
                             verts.Add(p1);
                             verts.Add((p1 + offsetWidth));
@@ -791,8 +791,8 @@ public class DrawNode : PoolObject
                             // on a straight run, 1.414·width.
                             float a = 1.9f;
                             float b = 3.0f - a;
-                            var offsetMid = (a * offsetWidth + b * offsetNextWidth) * (float)(System.Math.Sqrt(2.0 / 9.0));
-                            var offsetMid2 = (a * offsetNextWidth + b * offsetWidth) * (float)(System.Math.Sqrt(2.0 / 9.0));
+                            var offsetMid = (a * offsetWidth + b * offsetNextWidth) * MathUtils.Sqrt2Third;
+                            var offsetMid2 = (a * offsetNextWidth + b * offsetWidth) * MathUtils.Sqrt2Third;
 
                             verts.Add(p1);
                             verts.Add((p1 + offsetWidth));

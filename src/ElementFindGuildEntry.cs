@@ -35,7 +35,7 @@ public class ElementFindGuildEntry : PoolObject {
         textGuildName.SetExact(data.guildName);
         textGuildMedals.SetNum(data.trophies);
         // The member count is shown against a fixed cap of fifty.
-        textGuildCount.SetXOfY(data.memberCount, 50);
+        textGuildCount.SetXOfY(data.memberCount, GuildBaseInfo.MAX_NUM_MEMBERS);
         // iconIndex must be a valid index into guildIcons.
         imageGuildIcon.sprite = AssetManager.Load<Sprite>(ProtoSingleton<ProtoGuildIconList>.inst.guildIcons[data.iconIndex]);
     }

@@ -266,7 +266,7 @@ public class ElementGuild : PoolObject, IEnhancedScrollerDelegate
     {
         int numOnlineMembers = ClientMetagameNetworkManager.SubManager<GuildManager>.inst.GetNumOnlineMembers();
         // The member total is shown against a fixed 50.
-        textMemberCount.SetXOfY(numOnlineMembers, 50);
+        textMemberCount.SetXOfY(numOnlineMembers, GuildBaseInfo.MAX_NUM_MEMBERS);
     }
 
     void OnClickInfo()

@@ -32,7 +32,7 @@ public class ElementGuildLeaderboardEntry : EnhancedUI.EnhancedScroller.Enhanced
         // iconIndex must be a valid index into the guild icon list.
         imageGuildIcon.sprite = AssetManager.Load<Sprite>(ProtoSingleton<ProtoGuildIconList>.inst.guildIcons[data.iconIndex]);
         // Member count is always shown out of a fixed 50.
-        memberCountLabel.SetXOfY(data.memberCount, 50);
+        memberCountLabel.SetXOfY(data.memberCount, GuildBaseInfo.MAX_NUM_MEMBERS);
 
         var country = ProtoSingleton<ProtoCountryInfoTuning>.inst.GetCountryInfoById(data.countryCode);
         this.locationLabel.SetExact(country.GetLocalizedCountryName());

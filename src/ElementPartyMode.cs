@@ -347,7 +347,7 @@ public class ElementPartyMode : PoolObject
         if (ClientMetagameNetworkManager.SubManager<PartyManager>.inst.party != null)
         {
             // A party with 3 members is full, so there is nothing to advertise.
-            if (ClientMetagameNetworkManager.SubManager<PartyManager>.inst.party.members.Count >= 3)
+            if (ClientMetagameNetworkManager.SubManager<PartyManager>.inst.party.members.Count >= PartyData.MAXNUM_PARTY_MEMBERS)
             {
                 toggleAdvertiseButton.gameObject.SetActive(false);
             }

@@ -28,8 +28,8 @@ public class GameStartContext : KTSingleton<GameStartContext>
 		if (NumTeams < 2) {
 			NumTeams = 2;
 		}
-		if (NumTeams > 2) {
-			NumTeams = 2;
+		if (NumTeams > kNumTeamsMax) {
+			NumTeams = kNumTeamsMax;
 		}
 	}
 

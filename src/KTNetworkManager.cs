@@ -88,9 +88,9 @@ public class KTNetworkManager : UnityEngine.Networking.NetworkManager
                 categoryLogs[i].totalSent = 0;
                 categoryLogs[i].longestMessage = 0;
             }
-            // Fixed at 14 slots. LogGameEvent indexes by (byte)type, so every GameEvent.EType
-            // value it receives must be below 14.
-            gameEventCounts = new int[14];
+            // One slot per GameEvent.EType. LogGameEvent indexes by (byte)type, so every value it
+            // receives must be below _NUM.
+            gameEventCounts = new int[(int)GameEvent.EType._NUM];
         }
 
         public string ToStringVerbose( NetReport[] clientReports )

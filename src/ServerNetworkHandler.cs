@@ -245,7 +245,7 @@ public class ServerNetworkHandler : GameNetworkHandler
     {
         if (!KTNetworkManager.standalone)
         {
-            NetworkServer.RegisterHandler((short)147, BindPlayerGameObjectToClient);
+            NetworkServer.RegisterHandler(KTNetworkManager.BindPlayerMessageId, BindPlayerGameObjectToClient);
         }
 
         GameObject serverManager = (GameObject)Instantiate(Resources.Load<GameObject>("ServerMgr"));

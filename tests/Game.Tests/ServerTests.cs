@@ -73,7 +73,7 @@ public class ServerTests
 		var frame = new MemoryStream();
 		var w = new BinaryWriter(frame);
 		w.Write(name.Length + 3);
-		w.Write((short)147);
+		w.Write(KTNetworkManager.BindPlayerMessageId);
 		w.Write((byte)name.Length);
 		w.Write(name);
 		tcp.GetStream().Write(frame.ToArray());
