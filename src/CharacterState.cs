@@ -389,7 +389,7 @@ public class CharacterState : System.ICloneable
         byte ammoInt = reader.ReadByte();
         ammo = ammoInt / 64.0f;
 
-        int visBitmask = (int)reader.ReadByte();
+        int visBitmask = reader.ReadByte();
         int visBit = 1;
 
         // Always fills keys 0 to 3, so keys the writer lacked arrive as Invisible.

@@ -329,10 +329,10 @@ public class DrawNode : PoolObject
             }
 
 
-            uvs.Add(new Vector2(uL, (float)0));
-            uvs.Add(new Vector2(uR, (float)0));
-            uvs.Add(new Vector2(uR, (float)1));
-            uvs.Add(new Vector2(uL, (float)1));
+            uvs.Add(new Vector2(uL, 0.0f));
+            uvs.Add(new Vector2(uR, 0.0f));
+            uvs.Add(new Vector2(uR, 1.0f));
+            uvs.Add(new Vector2(uL, 1.0f));
 
             triangles.Add(verts.Count - 4);
             triangles.Add(verts.Count - 2);
@@ -370,10 +370,10 @@ public class DrawNode : PoolObject
             colors.Add(sectionColor);
             colors.Add(sectionColor);
 
-            uvs.Add(new Vector2((float)0, (float)0));
-            uvs.Add(new Vector2((float)1, (float)0));
-            uvs.Add(new Vector2((float)1, (float)1));
-            uvs.Add(new Vector2((float)0, (float)1));
+            uvs.Add(new Vector2(0.0f, 0.0f));
+            uvs.Add(new Vector2(1.0f, 0.0f));
+            uvs.Add(new Vector2(1.0f, 1.0f));
+            uvs.Add(new Vector2(0.0f, 1.0f));
 
             triangles.Add(verts.Count - 4);
             triangles.Add(verts.Count - 2);

@@ -215,7 +215,7 @@ public class ElementGuild : PoolObject, IEnhancedScrollerDelegate
             // cooldown gives a send time of 20:00, so at 17:30 the label shows 2:30.
             if (DateTime.TryParse(ClientMetagameNetworkManager.SubManager<PlayerAccountManager>.inst.Account.timeLastCardRequest, out cardRequestTime))
             {
-                DateTime dateCanSend = cardRequestTime.AddMinutes((double)ProtoSingleton<ProtoMetagameTuning>.inst.guildCardRequestCooldownMinutes);
+                DateTime dateCanSend = cardRequestTime.AddMinutes(ProtoSingleton<ProtoMetagameTuning>.inst.guildCardRequestCooldownMinutes);
                 TimeSpan timeUntilCanRequest = dateCanSend - SharedMath.Now;
                 textRequestCardsTimer.SetTime(timeUntilCanRequest);
             }

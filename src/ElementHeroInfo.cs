@@ -170,10 +170,9 @@ public class ElementHeroInfo : PoolObject
         {
             ClientMetagameNetworkManager.SubManager<LoadoutManager>.inst.ClearNotificationType("heroNew",
                 (PlayerAccountNotif p) => { return p.s1 == pah.heroId; });
-            bool notif = false;
             // The skins tab shows a badge while this hero has any skinNew or skinReady
             // notification.
-            notif = ClientMetagameNetworkManager.SubManager<LoadoutManager>.inst.AnyNotifsOfType("skinNew",
+            bool notif = ClientMetagameNetworkManager.SubManager<LoadoutManager>.inst.AnyNotifsOfType("skinNew",
                 (PlayerAccountNotif p) => { return p.s1 == protoCharacter.id; }) || ClientMetagameNetworkManager.SubManager<LoadoutManager>.inst.AnyNotifsOfType("skinReady",
                 (PlayerAccountNotif p) => { return p.s1 == protoCharacter.id; });
             skinsTab.hasNotif = notif;

@@ -401,7 +401,7 @@ public class PaymentMgr : MonoBehaviour {
             if(Products.TryGetValue(googlePurchase.productId, out p)){
                 GetIAPGrants(googlePurchase.productId, out amount, out item);
                 if(!ClientMetagameNetworkManager.Submission){
-                    FunPlusData.GetInstance().TracePayment((double)p.priceAmountMicros/ 1000000.0, p.priceCurrencyCode, googlePurchase.productId, p.title , "consumable", googlePurchase.orderId, "googleplay", amount, item);
+                    FunPlusData.GetInstance().TracePayment(p.priceAmountMicros/ 1000000.0, p.priceCurrencyCode, googlePurchase.productId, p.title , "consumable", googlePurchase.orderId, "googleplay", amount, item);
                 }
                 PurchaseMade(googlePurchase.productId);
             }else{

@@ -32,13 +32,13 @@ public struct ProtoDataRef : IEquatable<ProtoDataRef>, ICloneable
         if(!ProtoDatabase.Instance.TryGetValue(_idRef, out outVal))
         {
             Debug.LogError("Failed to get ProtoData with key " + _idRef + " of type " + typeof(T));
-            return (T)(object)null;
+            return null;
         }
 
         if(outVal == null)
         {
             Debug.LogError("Failed to get ProtoData because object with key " + _idRef + " is null! Type is " + typeof(T));
-            return (T)(object)null;
+            return null;
         }
 
         T val = outVal as T;

@@ -110,7 +110,7 @@ class SerializationInput {
     }
 
     public void Serialize(out double value) {
-        byte[] buffer = BitConverter.GetBytes((double)0.0);
+        byte[] buffer = BitConverter.GetBytes(0.0);
         if (stream.Read(buffer, 0, buffer.Length) == buffer.Length) {
             value = BitConverter.ToDouble(buffer, 0);
         } else {

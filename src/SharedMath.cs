@@ -6,29 +6,17 @@ public static class SharedMath
 {
 	public static int CeilToInt(float f)
 	{
-		int val = 0;
-
-		val = Mathf.CeilToInt(f);
-
-		return val;
+		return Mathf.CeilToInt(f);
 	}
 
 	public static int RoundToInt(float f)
 	{
-		int val = 0;
-
-		val = Mathf.RoundToInt(f);
-
-		return val;
+		return Mathf.RoundToInt(f);
 	}
 
 	public static int FloorToInt(float f)
 	{
-		int val = 0;
-
-		val = Mathf.FloorToInt(f);
-
-		return val;
+		return Mathf.FloorToInt(f);
 	}
 	
 	/// <summary>

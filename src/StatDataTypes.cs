@@ -115,8 +115,7 @@ public class MatchPlayer {
 			data[stat] = val;
 		}
 
-		var result = val;
-		return result;		
+		return val;
 	}
 	
 	public bool GetBool(MatchStatType stat) {

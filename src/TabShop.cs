@@ -113,7 +113,7 @@ public class TabShop : TabBase
 		// Each pack is taken as an equal share of the IAP group's width. With padding 10, group
 		// widths 300 and 400, an IAP width of 600 over 6 packs and spacing 20, idx 3 gives
 		// 10+300+400+2*100+40 = 950.
-		sizeToScroll += (idx - 1) * (groupElements [2].preferredWidth / (float)ElementShopGroup.GemsIAPs.Length);
+		sizeToScroll += (idx - 1) * (groupElements [2].preferredWidth / ElementShopGroup.GemsIAPs.Length);
 		// This adds the two gaps between the first three groups.
 		sizeToScroll += 2 * layoutGroup.spacing;
 

@@ -275,8 +275,7 @@ public class TutorialSequenceManager : ClientMetagameNetworkManager.SubManager< 
             return false;
         }
 
-        bool enableTutorial = true;
-        return enableTutorial;
+        return true;
     }
 
     private void LoadState()
