@@ -189,7 +189,7 @@ public class ElementCardRarityContainer : UIPoolObject
   /// </summary>
   private int CountForDropType(ProtoChest.DropType type, int level)
   {
-    int num = 1;
+    int count = 1;
     switch (type)
     {
       case ProtoChest.DropType.CoinsSmall:
@@ -204,7 +204,7 @@ public class ElementCardRarityContainer : UIPoolObject
       case ProtoChest.DropType.Gems:
         return ProtoSingleton<ProtoMetagameTuning>.inst.gemStackSizes[level];
     }
-    return num;
+    return count;
   }
 
   /// <summary>

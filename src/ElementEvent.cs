@@ -164,20 +164,20 @@ public class ElementEvent : UIPoolObject
 			}
 			// Level is checked before champions, so only one hint shows. If both requirements are
 			// already met, no tip appears.
-			int num = account.NeededLevelForEventOrder(me.order);
-			int num2 = account.NeededChampionsForEventOrder(me.order);
-			if (account.accountLevel < num)
+			int neededLevel = account.NeededLevelForEventOrder(me.order);
+			int neededChampions = account.NeededChampionsForEventOrder(me.order);
+			if (account.accountLevel < neededLevel)
 			{
 				TipText.Spawn(lockedByLevelFormat, new Dictionary<string, object>
 				{
-					{ "level", num }
+					{ "level", neededLevel }
 				});
 			}
-			else if (account.heroes.Count < num2)
+			else if (account.heroes.Count < neededChampions)
 			{
 				TipText.Spawn(lockedByChampionsFormat, new Dictionary<string, object>
 				{
-					{ "count", num2 }
+					{ "count", neededChampions }
 				});
 			}
 		}
@@ -269,8 +269,8 @@ public class ElementEvent : UIPoolObject
 				timeLeftLabel.transform.parent.gameObject.SetActive(value: false);
 				eventImage.sprite = AssetManager.Load<Sprite>(lockedSprite);
 				int count = account.heroes.Count;
-				int num = account.NeededChampionsForEventOrder(me.order);
-				requiredHeroesLabel.SetXOfY(count, num);
+				int neededChampions = account.NeededChampionsForEventOrder(me.order);
+				requiredHeroesLabel.SetXOfY(count, neededChampions);
 			}
 			// Snapshot compared in OnDataUpdated. It is only updated when an event exists.
 			wasAvailable = IsAvailable;
@@ -314,10 +314,10 @@ public class ElementEvent : UIPoolObject
 		int maxCoins = me.maxCoins;
 		// Any progress is drawn as at least 20% of the bar. For example, 5 of 20 coins gives 0.25,
 		// which becomes 0.4.
-		float num = (float)coinsEarned / (float)maxCoins;
-		if (num > 0f)
+		float coinsFraction = (float)coinsEarned / (float)maxCoins;
+		if (coinsFraction > 0f)
 		{
-			coinsSlider.value = Mathf.Lerp(0.2f, 1f, num);
+			coinsSlider.value = Mathf.Lerp(0.2f, 1f, coinsFraction);
 		}
 		else
 		{

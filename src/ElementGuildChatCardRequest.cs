@@ -125,7 +125,7 @@ public class ElementGuildChatCardRequest : EnhancedScrollerCellView
 	{
 		if (ClientMetagameNetworkManager.SubManager<GuildManager>.inst.guild != null && _cardRequest != null)
 		{
-			bool flag = ClientMetagameNetworkManager.SubManager<PlayerAccountManager>.inst.Account.playerId == _cardRequest.playerId;
+			bool isMyRequest = ClientMetagameNetworkManager.SubManager<PlayerAccountManager>.inst.Account.playerId == _cardRequest.playerId;
 			int numDonated = _cardRequest.GetNumDonated();
 			textDonatedCount.SetXOfY(numDonated, _cardRequest.numRequested);
 			// For example, 3 donated of 5 requested fills the slider to 0.6.
@@ -145,29 +145,29 @@ public class ElementGuildChatCardRequest : EnhancedScrollerCellView
 			{
 				textRequesterName.SetExact(_cardRequest.playerName);
 			}
-			backgroundImage.color = ((!flag) ? backgroundColorOther : backgroundColorMine);
+			backgroundImage.color = ((!isMyRequest) ? backgroundColorOther : backgroundColorMine);
 			string cardId = ProtoDatabase.Get<ProtoCharacter>(_cardRequest.heroId).GetCardId();
-			int value2 = 0;
-			// value2 stays 0 on your own request or when the card isn't in the inventory, which
+			int numOwned = 0;
+			// numOwned stays 0 on your own request or when the card isn't in the inventory, which
 			// also keeps Donate disabled below.
-			if (!flag && ClientMetagameNetworkManager.SubManager<PlayerAccountManager>.inst.Account.inventory.TryGetValue(cardId, out value2))
+			if (!isMyRequest && ClientMetagameNetworkManager.SubManager<PlayerAccountManager>.inst.Account.inventory.TryGetValue(cardId, out numOwned))
 			{
 				int maxNumCardsAllowedToDonate = ClientMetagameNetworkManager.SubManager<GuildManager>.inst.GetMaxNumCardsAllowedToDonate(_cardRequest);
 				textOwnedCount.gameObject.SetActive(value: true);
-				textOwnedCount.SetXOfY(value2, maxNumCardsAllowedToDonate);
+				textOwnedCount.SetXOfY(numOwned, maxNumCardsAllowedToDonate);
 			}
 			else
 			{
 				textOwnedCount.gameObject.SetActive(value: false);
 			}
-			bool flag2 = ClientMetagameNetworkManager.SubManager<GuildManager>.inst.CanDonateCardToMember(_cardRequest, false);
+			bool canDonate = ClientMetagameNetworkManager.SubManager<GuildManager>.inst.CanDonateCardToMember(_cardRequest, false);
 			// Donate needs an owned card, permission to donate, and no donation already in flight
 			// for this requester.
-			buttonDonate.interactable = value2 > 0 && flag2 && !ClientMetagameNetworkManager.SubManager<GuildManager>.inst.IsCardDonationBeingProcessed(_cardRequest.playerId);
+			buttonDonate.interactable = numOwned > 0 && canDonate && !ClientMetagameNetworkManager.SubManager<GuildManager>.inst.IsCardDonationBeingProcessed(_cardRequest.playerId);
 			buttonDonate.disabled = !buttonDonate.interactable;
-			buttonDonateLabel.Set(flag2 ? donateTextAllowed : donateTextDisabled);
+			buttonDonateLabel.Set(canDonate ? donateTextAllowed : donateTextDisabled);
 			buttonDonate.gameObject.SetActive(value: true);
-			if (flag)
+			if (isMyRequest)
 			{
 				buttonDonate.gameObject.SetActive(value: false);
 			}
@@ -208,7 +208,7 @@ public class ElementGuildChatCardRequest : EnhancedScrollerCellView
 			int accountLevel = ClientMetagameNetworkManager.SubManager<PlayerAccountManager>.inst.Account.accountLevel;
 			// The daily cap is indexed by account level, so the tuning table needs an entry for
 			// every level.
-			int num = ProtoSingleton<ProtoMetagameTuning>.inst.guildCardDonationsMaxPerLevel_Daily[accountLevel];
+			int maxDailyDonations = ProtoSingleton<ProtoMetagameTuning>.inst.guildCardDonationsMaxPerLevel_Daily[accountLevel];
 			// Time left until the last tick of the current day. For example, at 22:30 this gives
 			// about 1:29:59.9999999.
 			TimeSpan timeSpan = SharedMath.Now.Date.AddDays(1.0).AddTicks(-1L) - SharedMath.Now;
@@ -216,7 +216,7 @@ public class ElementGuildChatCardRequest : EnhancedScrollerCellView
 			Dictionary<string, object> replacements = new Dictionary<string, object>
 			{
 				{ "valueLeft", dailyDonationCount },
-				{ "valueRight", num },
+				{ "valueRight", maxDailyDonations },
 				{ "countdownTime", timerStringHelper }
 			};
 			ect.InitWithText(tooltipTitleText, null, tooltipBodyText, replacements);

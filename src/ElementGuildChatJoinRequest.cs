@@ -61,14 +61,14 @@ public class ElementGuildChatJoinRequest : EnhancedScrollerCellView
 		textTitle.Set(titleFormat, "name", playerName);
 		textPersonalMessage.SetExact(personalMessage);
 		// Stays false when the local player has no guild info, which hides both buttons.
-		bool flag = false;
+		bool canHandleJoinRequests = false;
 		GuildPlayerInfo myGuildPlayerInfo = ClientMetagameNetworkManager.SubManager<GuildManager>.inst.MyGuildPlayerInfo;
 		if (myGuildPlayerInfo != null && myGuildPlayerInfo.CanHandleGuildJoinRequests)
 		{
-			flag = true;
+			canHandleJoinRequests = true;
 		}
-		buttonAccept.gameObject.SetActive(flag);
-		buttonReject.gameObject.SetActive(flag);
+		buttonAccept.gameObject.SetActive(canHandleJoinRequests);
+		buttonReject.gameObject.SetActive(canHandleJoinRequests);
 	}
 
 	public static void Init(ElementGuildChatJoinRequest element, string playerId, string playerName, string personalMessage)

@@ -49,7 +49,7 @@ public class FlyoffTextMgr : KTSingletonSpawned<FlyoffTextMgr>
 
 	List<int> toRemove = new List<int>();
 
-	public void OnTick(float barf)
+	public void OnTick(float dtime)
 	{
 		toRemove.Clear();
 		for (int x = 0; x < Pending.Count; x++)

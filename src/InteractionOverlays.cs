@@ -464,8 +464,8 @@ public class InteractionOverlays : Spawnable
                 // across the joint. For example, da=0.5 doubles the seam offset. Near-parallel
                 // offsets would blow up this factor, so they fall back to a single straight beam
                 // below.
-                float baras = 1.0f / da;
-                deltaHit *= baras;
+                float seamScale = 1.0f / da;
+                deltaHit *= seamScale;
 
                 //first beam
                 path.Points.Add(Q + delta0);

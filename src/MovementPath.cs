@@ -126,13 +126,13 @@ public class MovementPath
 
     void CalculatePathLength()
     {
-        int num = 0;
+        int length = 0;
         for (int i = 1; i < path.Count; i++)
         {
             Coord2 diff = path[i] - path[i - 1];
-            num += diff.MoveDistance;
+            length += diff.MoveDistance;
         }
-        Length = num;
+        Length = length;
     }
 
     public MovementPath Clone()
