@@ -624,7 +624,7 @@ public class CellAreaBounds : MonoBehaviour {
     /// <summary>
     /// Shows a 5x5 square of cells covering 10 to 14 on both axes, whose border is one closed loop.
     /// </summary>
-    public void DoTest()
+    public void ShowTestSquare()
     {
         CellArea ca = new CellArea();
         for(int j = 10; j < 15; j++)
@@ -641,7 +641,7 @@ public class CellAreaBounds : MonoBehaviour {
     /// Shows a 10x10 block with two notches cut into its edges and two single cells attached
     /// outside it.
     /// </summary>
-    public void DoTest2()
+    public void ShowTestNotchedBlock()
     {
         CellArea ca = new CellArea();
         for (int j = 10; j < 20; j++)
@@ -664,7 +664,7 @@ public class CellAreaBounds : MonoBehaviour {
     /// <summary>
     /// Fills each map cell with a 50% chance, so each call shows a different area.
     /// </summary>
-    public void DoTest3()
+    public void ShowTestRandomArea()
     {
         CellArea ca = new CellArea();
         for (int j = 0; j < MapHelper.inst.height; j++)

@@ -159,8 +159,8 @@ public class Combat : KTSingleton<Combat>
 
 
 
-	public static StatScalar GetModdedStat2(CharacterState sourceCharacter, CharacterState targetCharacter, ProtoStatusEffect.StatProperty.Stat stat,
-	                                        StatScalar baseStatVal, string abilityId, ref List<string> modFlags, bool isPrediction)
+	public static StatScalar GetModdedStatScalar(CharacterState sourceCharacter, CharacterState targetCharacter, ProtoStatusEffect.StatProperty.Stat stat,
+	                                             StatScalar baseStatVal, string abilityId, ref List<string> modFlags, bool isPrediction)
 	{
 		return new StatScalar(GetModdedStat(sourceCharacter, targetCharacter, stat, baseStatVal.Val, abilityId, ref modFlags, isPrediction));
 	}

@@ -107,6 +107,6 @@ public class LazerFenceMgr : MonoBehaviour
 		{
 			fence.State = fence.Progress >= 1.0f ? LazerFenceView.EState.Active : LazerFenceView.EState.Activating;
 		}
-		fence.GenMesh();
+		fence.RefreshVisuals();
 	}
 }

@@ -50,12 +50,12 @@ public class LazerFenceView : MonoBehaviour {
 	/// Refreshes the fence visuals for the current Progress. Activate calls this every frame during
 	/// the sweep.
 	/// </summary>
-	public void GenMesh() {
+	public void RefreshVisuals() {
 		UpdateProbes();
 	}
 
 	// wall
-	void GenMesh0() {
+	void GenWallMesh() {
 
 		DynamicMeshColors mesh = new DynamicMeshColors();
 
@@ -165,7 +165,7 @@ public class LazerFenceView : MonoBehaviour {
 	}
 
 	// door
-	void GenMesh1() {
+	void GenDoorMesh() {
 
 
 		DynamicMeshColors mesh = new DynamicMeshColors();
@@ -404,7 +404,7 @@ public class LazerFenceView : MonoBehaviour {
 	/// end with n just past 1, so the scale is set to exactly 1 afterwards.
 	/// </summary>
 	public IEnumerator ScaleIn() {
-		GenMesh();
+		RefreshVisuals();
 		var n = 0f;
 		while(n < 1f) {
 			transform.localScale = new Vector3(1f, n, 1f);
@@ -433,7 +433,7 @@ public class LazerFenceView : MonoBehaviour {
 		var n = 0f;
 		while(n < 1f) {
 			Progress = n;
-			GenMesh();
+			RefreshVisuals();
 			n += Time.deltaTime / scaleInTime;
 			yield return null;
 		}
@@ -441,7 +441,7 @@ public class LazerFenceView : MonoBehaviour {
 		// The last loop step leaves Progress just under 1, so the final position is set explicitly
 		// before marking the fence Active.
 		Progress = 1f;
-		GenMesh();
+		RefreshVisuals();
 
 		this.State = EState.Active;
 	}
