@@ -109,16 +109,16 @@ public static class AvailableLoadoutHelper
 
     public static List<string> AllAvailableItemIdsWithRarity(Rarity rarity)
     {
-        List<string> heroIds = AllAvailableHeroIds();
+        List<string> itemIds = AllAvailableItemIds();
 
-        for (int i = heroIds.Count - 1; i >= 0; i--)
+        for (int i = itemIds.Count - 1; i >= 0; i--)
         {
-            ProtoCharacter protoChar = ProtoDatabase.Get<ProtoCharacter>(heroIds[i]);
-            if (protoChar.rarity != rarity)
-                heroIds.RemoveAt(i);
+            ProtoItem protoItem = ProtoDatabase.Get<ProtoItem>(itemIds[i]);
+            if (protoItem.rarity != rarity)
+                itemIds.RemoveAt(i);
         }
 
-        return heroIds;
+        return itemIds;
     }
 
     public static List<string> GetItemIds(int lockLevel, bool includeHidden)
