@@ -115,9 +115,9 @@ public class BlastAndGrabGameModeDisplay : GameModeDisplay<BlastAndGrabModeState
 
         // Zeroed before the state update, so any nonzero gem count gets redrawn.
         _lastTeamGems = new int[MaxTeams];
-        OnGameModeStateUpdated();
         _scoreLabels[0].text = "0";
         _scoreLabels[1].text = "0";
+        OnGameModeStateUpdated();
     }
 
     private void OnTick(float dtime)

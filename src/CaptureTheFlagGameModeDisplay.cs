@@ -69,9 +69,9 @@ public class CaptureTheFlagGameModeDisplay : GameModeDisplay<CaptureTheFlagModeS
         UnspawnChildren();
         // Zeroed before the update, so any nonzero score redraws and flashes.
         _lastTeamScore = new int[MaxTeams];
-        OnGameModeStateUpdated();
         _scoreLabels[0].text = "0";
         _scoreLabels[1].text = "0";
+        OnGameModeStateUpdated();
     }
 
     private void OnTick(float dtime)
