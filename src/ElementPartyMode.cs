@@ -46,11 +46,11 @@ public class ElementPartyMode : PoolObject
         buttonLeaveParty.onClick.AddListener(OnClickLeaveParty);
         buttonReady.onClick.AddListener(OnClickReady);
 
+        toggleAdvertiseButton.onClick.AddListener(OnGuildAdClick);
         // Shown only if the player is in a guild when created. Refresh may show it again later.
         if (ClientMetagameNetworkManager.SubManager<GuildManager>.inst.guild != null)
         {
             toggleAdvertiseButton.gameObject.SetActive(true);
-            toggleAdvertiseButton.onClick.AddListener(OnGuildAdClick);
         }
         else
         {

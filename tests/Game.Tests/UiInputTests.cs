@@ -115,19 +115,24 @@ public class UiInputTests
 
 	/// <summary>
 	/// On a phone the guild's chat button opens the on-screen keyboard; a `type` line types on it and
-	/// presses Done, and the line goes to the guild (the master prints it). An unknown guild's info
-	/// dialog closes with its status overlay.
+	/// presses Done, and the line goes to the guild (the master prints it). A party made before the
+	/// guild is advertised in it from the party panel. An unknown guild's info dialog closes with its
+	/// status overlay.
 	/// </summary>
 	[Fact]
 	public void OnAPhoneAGuildChatLineIsTypedOnTheKeyboardAndSent()
 	{
 		const string friends = "MainMenuCanvas/PanelMaster/Pages/Content/Page3/TabFriends(Clone)";
 		const string settings = friends + "/previewContents/ElementGuildSettings(Clone)";
+		const string party = "MainMenuCanvas/PanelMaster/Pages/Content/Page2/TabMain(Clone)/listRoot/ElementPartyMode(Clone)";
 		int port = 18300 + System.Environment.ProcessId % 500;
 		using (MasterRun master = MasterRun.Master("-port=" + port + " -grant=Coins:3000"))
 		{
 			StartClient(port, RuntimePlatform.IPhonePlayer);
 			Assert.True(ClientMatchTests.FrameUntil(() => GameObject.Find("MainMenuCanvas/PanelMaster/TabBar/TabFriends") != null));
+			Program.Handle("tap MainMenuCanvas/PanelMaster/Pages/Content/Page2/TabMain(Clone)/listRoot/ElementEvent(Clone)#0/buttonEvent");
+			Program.Handle("tap DialogCanvas/Dialogs/DialogStartMatch(Clone)/buttonParty");
+			Assert.True(ClientMatchTests.FrameUntil(() => GameObject.Find(party) != null));
 			Program.Handle("tap MainMenuCanvas/PanelMaster/TabBar/TabFriends");
 			ClientMatchTests.FrameUntil(() => false, 1);
 			Program.Handle("tap " + friends + "/previewTabs/ElementGuildTab(Clone)#1/tabButton");
@@ -140,6 +145,10 @@ public class UiInputTests
 			Program.Handle("type hello squad");
 
 			Assert.True(ClientMatchTests.FrameUntil(() => master.Output.Contains(": hello squad"), 10));
+			Program.Handle("tap MainMenuCanvas/PanelMaster/TabBar/TabMain");
+			ClientMatchTests.FrameUntil(() => false, 1);
+			Program.Handle("tap " + party + "/toggleAdvertiseButton");
+			Assert.True(ClientMatchTests.FrameUntil(() => GameObject.Find(party + "/toggleAdvertiseCheckRoot") != null, 10));
 
 			// A guild the master doesn't know closes its info dialog and the status overlay with it.
 			DialogGuildInfo.Spawn("no-such-guild", null);
