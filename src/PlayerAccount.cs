@@ -265,8 +265,8 @@ public class PlayerAccount
                 else if(data is ProtoCharacterSkin)
                 {
                     ProtoCharacterSkin skin = data as ProtoCharacterSkin;
-                    PlayerAccountHero hero = GetHero( skin.GetCharacter().id );
-                    notifsUnseen.Add( new PlayerAccountNotif( "skinNew" + hero.heroId + skin.id, "skinNew", hero.heroId, skin.id ) );
+                    string heroId = skin.GetCharacter().id;
+                    notifsUnseen.Add( new PlayerAccountNotif( "skinNew" + heroId + skin.id, "skinNew", heroId, skin.id ) );
                 }
                 else if(data is ProtoItem)
                 {

@@ -163,8 +163,8 @@ public class SessionTests
 	}
 
 	/// <summary>
-	/// Cards of a new hero unlock it for one card; cards over the hero's cap become coins; costs
-	/// are paid all or nothing.
+	/// Cards of a new hero unlock it for one card; a skin of a hero not owned yet gets its notice;
+	/// cards over the hero's cap become coins; costs are paid all or nothing.
 	/// </summary>
 	[Fact]
 	public void InventoryUnlocksHeroesConvertsOverflowAndPaysAllOrNothing()
@@ -173,6 +173,8 @@ public class SessionTests
 		account.AddToInventory("Commando_Card", 5);
 		Assert.NotNull(account.GetHero("Commando"));
 		Assert.Equal(4, account.inventory["Commando_Card"]);
+		account.AddToInventory("Skin_Sniper_Default", 1);
+		Assert.Contains(account.notifsUnseen, n => n.id == "skinNewSniperSkin_Sniper_Default");
 
 		int cap = account.GetInventoryMax("Commando_Card");
 		var tuning = ProtoSingleton<ProtoMetagameTuning>.inst;
