@@ -322,8 +322,8 @@ public class PlayerAccount
             if(data is ProtoCharacterSkin)
             {
                 var skin =              data as ProtoCharacterSkin;
-                PlayerAccountHero hero =  GetHero( skin.GetCharacter().id );
-                notifsUnseen.Add( new PlayerAccountNotif( "skinReady" + hero.heroId + skin.id, "skinReady", hero.heroId, skin.id ) );
+                string heroId = skin.GetCharacter().id;
+                notifsUnseen.Add( new PlayerAccountNotif( "skinReady" + heroId + skin.id, "skinReady", heroId, skin.id ) );
             }
         }
 

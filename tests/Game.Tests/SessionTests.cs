@@ -163,7 +163,7 @@ public class SessionTests
 	}
 
 	/// <summary>
-	/// Cards of a new hero unlock it for one card; a skin of a hero not owned yet gets its notice;
+	/// Cards of a new hero unlock it for one card; a skin of a hero not owned yet gets its notices;
 	/// cards over the hero's cap become coins; costs are paid all or nothing.
 	/// </summary>
 	[Fact]
@@ -173,8 +173,9 @@ public class SessionTests
 		account.AddToInventory("Commando_Card", 5);
 		Assert.NotNull(account.GetHero("Commando"));
 		Assert.Equal(4, account.inventory["Commando_Card"]);
-		account.AddToInventory("Skin_Sniper_Default", 1);
+		account.AddToInventory("Skin_Sniper_Default", account.GetInventoryMax("Skin_Sniper_Default"));
 		Assert.Contains(account.notifsUnseen, n => n.id == "skinNewSniperSkin_Sniper_Default");
+		Assert.Contains(account.notifsUnseen, n => n.id == "skinReadySniperSkin_Sniper_Default");
 
 		int cap = account.GetInventoryMax("Commando_Card");
 		var tuning = ProtoSingleton<ProtoMetagameTuning>.inst;
